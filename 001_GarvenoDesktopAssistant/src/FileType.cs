@@ -1,0 +1,27 @@
+namespace Garveno.DesktopAssistant
+{
+	public class FileType
+	{
+        public string Name { get; private set; }
+        public string[] Extensions { get; private set; }
+        public string MimeType { get; private set; }
+
+        public FileType(string name, string[] extensions, string mimeType)
+        {
+            this.Name = name;
+            this.Extensions = extensions;
+            this.MimeType = mimeType;
+        }
+
+        public FileType(string name, string extensions, string mimeType)
+        {
+            this.Name = name;
+            if (extensions != null)
+            {
+                this.Extensions = new string[] { extensions };
+
+            }
+            this.MimeType = mimeType;
+        }
+    }
+}

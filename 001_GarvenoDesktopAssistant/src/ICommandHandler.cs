@@ -1,0 +1,8 @@
+namespace Garveno.DesktopAssistant
+{
+    public interface ICommandHandler
+    {
+        string Name { get; }
+        void Execute(string args);
+    }
+}

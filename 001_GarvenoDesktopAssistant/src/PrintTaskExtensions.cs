@@ -1,0 +1,58 @@
+using System;
+using System.Drawing.Printing;
+using Garveno.DesktopAssistant.Utility;
+
+namespace Garveno.DesktopAssistant
+{
+	public static class PrintTaskExtensions
+	{
+		public static void ApplyTo(this PrintTask args, PrinterSettings printerSettings)
+		{
+			printerSettings.PrinterName = args.PrinterName;
+			PageSettings defaultPageSettings = printerSettings.DefaultPageSettings;
+			defaultPageSettings.Landscape = args.Orientation == PaperOrientation.Landscape;
+			defaultPageSettings.Margins = StringToMargins(args.Margin);
+		}
+
+		public static void ApplyFrom(this PrintTask args, PrinterSettings printerSettings)
+		{
+		}
+
+		private static Margins StringToMargins(string margin)
+		{
+			if (string.IsNullOrEmpty(margin))
+			{
+				return null;
+			}
+			string[] array = margin.Split(new char[]
+			{
+				','
+			}, StringSplitOptions.RemoveEmptyEntries);
+			switch (array.Length)
+			{
+			case 0:
+				return null;
+			case 1:
+				UnitConverter.ToHundredthsOfInch(array[0]);
+				break;
+			case 2:
+				UnitConverter.ToHundredthsOfInch(array[0]);
+				UnitConverter.ToHundredthsOfInch(array[1]);
+				break;
+			case 3:
+				UnitConverter.ToHundredthsOfInch(array[0]);
+				UnitConverter.ToHundredthsOfInch(array[1]);
+				UnitConverter.ToHundredthsOfInch(array[2]);
+				break;
+			case 4:
+			default:
+				UnitConverter.ToHundredthsOfInch(array[0]);
+				UnitConverter.ToHundredthsOfInch(array[1]);
+				UnitConverter.ToHundredthsOfInch(array[2]);
+				UnitConverter.ToHundredthsOfInch(array[3]);
+				break;
+			}
+			return null;
+		}
+	}
+}

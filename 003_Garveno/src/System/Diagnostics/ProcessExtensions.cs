@@ -1,0 +1,49 @@
+/*
+ * Turns a process's Exited event into a task that a token can cancel; the second overload also
+ * races that task against a timeout.
+ */
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace System.Diagnostics
+{
+    public static class ProcessExtensions
+    {
+        public static Task WaitForExitAsync(
+            this Process process, CancellationToken cancellationToken = default)
+        {
+            var tcs = new TaskCompletionSource<object>();
+            // Exited is raised only when this is true, so without it the task would finish only
+            // through cancellation.
+            process.EnableRaisingEvents = true;
+            process.Exited += (sender, args) => tcs.TrySetResult(null);
+            if (cancellationToken != default)
+                cancellationToken.Register(() => tcs.TrySetCanceled());
+
+            return tcs.Task;
+        }
+
+        public static async Task<bool> WaitForExitAsync(
+            this Process process, int milliseconds, CancellationToken cancellationToken = default)
+        {
+            var tcs = new TaskCompletionSource<object>();
+            process.EnableRaisingEvents = true;
+            process.Exited += (sender, args) => tcs.TrySetResult(null);
+            if (cancellationToken != default)
+                cancellationToken.Register(() => tcs.TrySetCanceled());
+
+            // Returns false once the delay wins even though the process may still exit later; if
+            // the token fires first, awaiting the cancelled task throws an
+            // OperationCanceledException.
+            if (await Task.WhenAny(tcs.Task, Task.Delay(milliseconds)) == tcs.Task)
+            {
+                await tcs.Task;
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+    }
+}
