@@ -105,7 +105,7 @@ namespace Garveno.ProductionClient
 			Int32 employeeId = this.Employee?.Id ?? this.EmployeeId;
 			// The photo id doubles as the cache file name and as the timestamp query value, so a
 			// changed id means a new file and a fresh download.
-			String photoId = this.Employee?.Phone ?? this.PhotoId;
+			String photoId = this.Employee?.Photo ?? this.PhotoId;
 
 			// Without a positive id and a photo id there is nothing to fetch, so the default
 			// picture is shown, or nothing when no default is set.
@@ -134,7 +134,7 @@ namespace Garveno.ProductionClient
 					// After the await the box may have been given another employee; the download
 					// is only applied if the photo id still matches, so a slow response never
 					// replaces a newer photo.
-					if (this.Employee?.Phone == photoId || this.PhotoId == photoId)
+					if (this.Employee?.Photo == photoId || this.PhotoId == photoId)
 					{
 						if (remoteStream != null)
 						{

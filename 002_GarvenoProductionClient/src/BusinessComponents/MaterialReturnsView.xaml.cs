@@ -1,7 +1,6 @@
 using Garveno.Client;
 using Garveno.ProductionClient.Dialogs;
 using Garveno.ProductionClient.Models;
-using Garveno.ProductionClient.Models.Printing;
 using Garveno.ProductionClient.Remote;
 using System;
 using System.Linq;

@@ -362,7 +362,12 @@ namespace Garveno.ProductionClient.BusinessComponents
                 Owner = Window.GetWindow(this),
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 Title = Lang.Current.GetText("Select Boxes"),
-                MaterialBoxes = this.SelectedBoxes.ToList(),
+                // Copies, so unticking in the dialog (even when cancelled) leaves the return selection alone.
+                MaterialBoxes = this.SelectedBoxes.Select(sb => new MaterialBox
+                {
+                    Id = sb.Id, Code = sb.Code, MaterialId = sb.MaterialId, MaterialCode = sb.MaterialCode, MaterialName = sb.MaterialName,
+                    MaterialSpecification = sb.MaterialSpecification, Quantity = sb.Quantity, IsSelected = true,
+                }).ToList(),
                 ShowInTaskbar = false,
                 AllowMultiSelect = true,
             };

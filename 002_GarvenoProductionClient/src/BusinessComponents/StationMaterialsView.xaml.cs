@@ -202,7 +202,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
             MessageDialog.ConfirmToDo("Are you sure you want to print this box?", () =>
             {
-                Garveno.ProductionClient.BusinessComponents.PrintHelper.Default.Print(
+                Garveno.ProductionClient.PrintHelper.Default.Print(
                     "BoxTag",
                     box.MaterialBoxCode,
                     new[] { box.MaterialBoxId }

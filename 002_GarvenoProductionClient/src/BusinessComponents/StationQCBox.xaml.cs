@@ -3,7 +3,6 @@ namespace Garveno.ProductionClient.BusinessComponents
     using Garveno.Client;
     using Garveno.ProductionClient.Models;
     using Garveno.ProductionClient.Remote;
-    using Garveno.ProductionClient.Settings;
     using System;
     using System.Linq;
     using System.Windows;

@@ -27,6 +27,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             this.WorkModes = Enum.GetValues(typeof(ClientWorkMode))
                 .OfType<ClientWorkMode>()
                 .ToList();
+            this.CurrentWorkMode = (ClientWorkMode)Settings.Default.GetInt("ClientWorkMode", (int)ClientWorkMode.WorkStationProduction);
         }
 
         /// <summary>
@@ -52,6 +53,8 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         private void DialogOK_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            Settings.Default.Set("ClientWorkMode", (int)this.CurrentWorkMode);
+            AppStatus.Default.ClosePopup(this);
         }
     }
 }

@@ -138,6 +138,7 @@ namespace Garveno.ProductionClient.Models
     {
         ByPiece = 0,
         ByBatch = 1,
+        Regular = ByPiece,
     }
 
     /// <summary>
@@ -215,6 +216,14 @@ namespace Garveno.ProductionClient.Models
         Shipped = 7,
         Received = 8,
         Cancelled = 9,
+        Default = New,
+        Stocked = InStock,
+    }
+
+    public enum ProductionTimeType
+    {
+        Normal = 0,
+        Abnormal = 1,
     }
 
     public enum ProductionMaterialStatus
@@ -301,6 +310,12 @@ namespace Garveno.ProductionClient.Models
         Default = 0,
         UpperCase = 1,
         LowerCase = 2,
+    }
+
+    public enum WarehouseStatus
+    {
+        Warehouse = 0,
+        ProductionStation = 1,
     }
 
     public enum WorkCardStatus

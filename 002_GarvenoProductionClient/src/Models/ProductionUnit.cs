@@ -1,7 +1,84 @@
 namespace Garveno.ProductionClient.Models
 {
     using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.ComponentModel;
+    using System.Threading.Tasks;
+    using Garveno.Client;
     using Garveno.Client.Models;
+    using Garveno.ProductionClient.Remote;
+
+    /// <summary>
+    /// A production line or one of its stations, with its active work cards, tools, check rules,
+    /// workers and materials. WorkCards, Workers and Materials keep one instance, so handlers
+    /// attached to them stay valid when the lists are refreshed.
+    /// </summary>
+    public class ProductionUnit : IEntity, IEntity<int>, INotifyPropertyChanged
+    {
+        public int Id { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public string QCTag { get; set; }
+
+        public ObservableCollection<WorkCard> WorkCards { get; } = new ObservableCollection<WorkCard>();
+        public List<ProductionUnitTool> Tools { get; set; } = new List<ProductionUnitTool>();
+        public List<ProcedureCheckRule> ProcedureCheckRules { get; set; } = new List<ProcedureCheckRule>();
+        public ObservableCollection<ProductionUnitWorker> Workers { get; } = new ObservableCollection<ProductionUnitWorker>();
+
+        /// <summary>
+        /// Loaded materials of the unit for its current work card's order, filled by RefreshMaterials.
+        /// </summary>
+        public ObservableCollection<MaterialQuantity> Materials { get; } = new ObservableCollection<MaterialQuantity>();
+
+        private WorkCard _CurrentWorkCard;
+        public WorkCard CurrentWorkCard
+        {
+            get { return _CurrentWorkCard; }
+            set { if (_CurrentWorkCard != value) { _CurrentWorkCard = value; OnPropertyChanged(nameof(CurrentWorkCard)); } }
+        }
+
+        private bool _IsBusy;
+        public bool IsBusy
+        {
+            get { return _IsBusy; }
+            set { if (_IsBusy != value) { _IsBusy = value; OnPropertyChanged(nameof(IsBusy)); } }
+        }
+
+        private ProductionUnitError _CurrentError;
+        public ProductionUnitError CurrentError
+        {
+            get { return _CurrentError; }
+            set { if (_CurrentError != value) { _CurrentError = value; OnPropertyChanged(nameof(CurrentError)); } }
+        }
+
+        private StationMaterialsSummary _MaterialsSummary;
+        public StationMaterialsSummary MaterialsSummary
+        {
+            get { return _MaterialsSummary; }
+            set { if (_MaterialsSummary != value) { _MaterialsSummary = value; OnPropertyChanged(nameof(MaterialsSummary)); } }
+        }
+
+        /// <summary>
+        /// Reloads Materials from the server: the loaded materials of the current work card's
+        /// order, with those of the sub-units when includeSubs is true.
+        /// </summary>
+        public async Task RefreshMaterials(bool includeSubs = true)
+        {
+            var productionOrderId = this.CurrentWorkCard?.ProductionOrderId ?? 0;
+            var items = await ProductionUnitMaterialHelper.GetMaterialSummaryAsync(this.Id, productionOrderId, new int[0], ProductionMaterialStatus.Loaded, includeSubs);
+            this.Materials.Clear();
+            if (items != null)
+                this.Materials.AddRange(items);
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
 
     /// <summary>
     /// Error shown for a production unit. Title is null when it is built from a message only.

@@ -50,8 +50,6 @@ namespace Garveno.ProductionClient.Panels
 
         public MaterialsPanel()
         {
-            InitializeComponent();
-
             // Name is the key saved in settings. Renaming one discards a user's saved choice for
             // that view.
             this.ViewTypes = new List<ViewTypeInfo>
@@ -64,6 +62,7 @@ namespace Garveno.ProductionClient.Panels
                 new ViewTypeInfo { Name = nameof(UnregisteredMaterialsView), Title = "Unregistered Materials", ViewType = typeof(UnregisteredMaterialsView) },
                 new ViewTypeInfo { Name = nameof(StockInListView), Title = "Stock In Form", ViewType = typeof(StockInListView) },
             };
+            InitializeComponent();
 
             // Setting SelectedViewType here also writes it back to settings, which replaces an
             // unknown saved name with the one actually chosen.

@@ -1,7 +1,5 @@
 using Garveno.ProductionClient.Models;
 
-using Garveno.ProductionClient.Features.Library;
-using Garveno.ProductionClient.Features.Mvvm;
 using System;
 using System.Threading.Tasks;
 using System.Net.Http.Headers;
@@ -9,7 +7,6 @@ using System.Collections.Generic;
 using System.Windows;
 using Garveno.Client.Models;
 using Garveno.Client;
-using Garveno.Client.Remote;
 
 namespace Garveno.ProductionClient.Remote
 {

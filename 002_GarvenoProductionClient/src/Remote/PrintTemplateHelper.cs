@@ -3,7 +3,6 @@ using Garveno.Client.Models;
 using Garveno.ProductionClient.Models;
 using System;
 using System.Collections.Generic;
-using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 
 namespace Garveno.ProductionClient.Remote

@@ -157,5 +157,49 @@ namespace Garveno.ProductionClient.Remote
             result?.ThrowIfError();
             return result?.Value;
         }
+
+        public static async Task<List<ProductionTime>> GetActiveProductionTimes(int productionOrderId, int productionUnitId, ProductionTimeType type)
+        {
+            var url = $"api/Productions/ActiveProductionTimes?productionOrderId={productionOrderId}&productionUnitId={productionUnitId}&type={type}";
+            var result = await AppStatus.Default.Rest.GetAsync<ApiResult<List<ProductionTime>>>(url, true);
+
+            result?.ThrowIfError();
+            return result?.Value;
+        }
+
+        public static async Task StartAbnormalTime(StartAbnormalTimeArgs args)
+        {
+            var result = await AppStatus.Default.Rest.PostAsync<ApiResult>("api/Productions/StartAbnormalTime", args, true);
+
+            result?.ThrowIfError();
+        }
+
+        public static async Task EndAbnormalTime(EndAbnormalTimeArgs args)
+        {
+            var result = await AppStatus.Default.Rest.PostAsync<ApiResult>("api/Productions/EndAbnormalTime", args, true);
+
+            result?.ThrowIfError();
+        }
+
+        /// <summary>
+        /// Starts an abnormal time of the order at the unit; the reasons are code item names.
+        /// </summary>
+        public class StartAbnormalTimeArgs
+        {
+            public int ProductionOrderId { get; set; }
+            public int ProductionUnitId { get; set; }
+            public string[] AbnormalReasons { get; set; }
+        }
+
+        /// <summary>
+        /// Ends the given abnormal times; RecoverToNormal puts the unit back into normal time.
+        /// </summary>
+        public class EndAbnormalTimeArgs
+        {
+            public int ProductionOrderId { get; set; }
+            public int ProductionUnitId { get; set; }
+            public int[] AbnormalIds { get; set; }
+            public bool RecoverToNormal { get; set; }
+        }
     }
 }

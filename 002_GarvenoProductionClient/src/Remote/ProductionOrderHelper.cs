@@ -24,12 +24,12 @@ namespace Garveno.ProductionClient.Remote
         public static async Task<DataPage<ProductionOrder>> GetAsync(
             int productionUnitId,
             IEnumerable<ProductionOrderStatus> statuses,
-            string processMethod,
-            DateTime? expectedStartTimeFrom,
-            DateTime? expectedStartTimeTo,
-            bool withSubUnits,
-            int pageSize,
-            int pageIndex)
+            string processMethod = null,
+            DateTime? expectedStartTimeFrom = null,
+            DateTime? expectedStartTimeTo = null,
+            bool withSubUnits = false,
+            int pageSize = 20,
+            int pageIndex = 0)
         {
             // A null statuses leaves statusCsv null, so no status filter is sent, as opposed to an
             // empty filter.
@@ -119,7 +119,7 @@ namespace Garveno.ProductionClient.Remote
             var uri = "api/ProductionOrders/ProductionConfirm";
             var param = new { ids = ids.ToArray() };
             var result = await
-                AppStatus.Default.Rest.PostAsync<ApiResult>(uri, param, withToken: true);
+                AppStatus.Default.Rest.PostAsync<ApiResult>(uri, param, authorized: true);
             result?.ThrowIfError();
 
             // True only when the server reply exists and reports success; a null reply gives false
@@ -174,7 +174,7 @@ namespace Garveno.ProductionClient.Remote
             };
 
             var result
-                = await AppStatus.Default.Rest.PostAsync<ApiResult>(uri, param, withToken: true);
+                = await AppStatus.Default.Rest.PostAsync<ApiResult>(uri, param, authorized: true);
             result?.ThrowIfError();
 
             return result?.IsSuccess == true;
@@ -273,7 +273,7 @@ namespace Garveno.ProductionClient.Remote
 
             var result =
                 await AppStatus.Default.Rest.PostAsync<ApiResult<List<MaterialBox>>>(
-                    uri, param, withToken: true);
+                    uri, param, authorized: true);
             result?.ThrowIfError();
 
             return result?.Value;
@@ -297,7 +297,7 @@ namespace Garveno.ProductionClient.Remote
 
             // The order id travels in the query string and the body is null.
             var result =
-                await AppStatus.Default.Rest.PostAsync<ApiResult>(uri, null, withToken: true);
+                await AppStatus.Default.Rest.PostAsync<ApiResult>(uri, null, authorized: true);
             result?.ThrowIfError();
 
             return result?.IsSuccess == true;

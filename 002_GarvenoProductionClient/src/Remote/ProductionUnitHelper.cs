@@ -185,5 +185,24 @@ namespace Garveno.ProductionClient.Remote
             result?.ThrowIfError();
             return result == null ? false : result.IsSuccess;
         }
+
+        public static async Task<DataPage<Pallet>> GetPackingHistoryAsync(int productionLineId, DateTime? beforeDate, int pageSize, int pageIndex)
+        {
+            string url = $"api/Productions/PackingHistory?productionLineId={productionLineId}&pageSize={pageSize}&pageIndex={pageIndex}";
+            // Without a date the whole history is paged, newest first as the server orders it.
+            if (beforeDate.HasValue)
+                url += "&beforeDate=" + Uri.EscapeDataString(beforeDate.Value.ToString("yyyy-MM-dd HH:mm:ss"));
+            var result = await AppStatus.Default.Rest.GetAsync<ApiResult<DataPage<Pallet>>>(url, true);
+            result?.ThrowIfError();
+            return result == null ? null : result.Value;
+        }
+
+        public static async Task<List<MaterialBox>> GetPalletBoxesAsync(int palletId)
+        {
+            string url = $"api/Productions/PalletBoxes?palletId={palletId}";
+            var result = await AppStatus.Default.Rest.GetAsync<ApiResult<List<MaterialBox>>>(url, true);
+            result?.ThrowIfError();
+            return result == null ? null : result.Value;
+        }
     }
 }

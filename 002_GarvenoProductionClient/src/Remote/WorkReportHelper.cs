@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Garveno.Client;
 using Garveno.Client.Models;
-using Garveno.ProductionClient.AppCode;
 using Garveno.ProductionClient.Models;
 
 namespace Garveno.ProductionClient.Remote

@@ -124,9 +124,10 @@ namespace Garveno.Client
                     }
                 }
             }
-            catch (UnauthorizedAccessException)
+            catch (Exception ex) when (ex is UnauthorizedAccessException || ex is PlatformNotSupportedException)
             {
-                // Only a refused read of the ACL becomes false; other exceptions reach the caller.
+                // A refused read of the ACL, or a platform without ACLs (Mono), becomes false; other
+                // exceptions reach the caller.
                 return false;
             }
 

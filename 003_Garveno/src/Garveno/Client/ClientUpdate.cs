@@ -368,7 +368,7 @@ namespace Garveno.Client
             foreach (var folder in items.Where(it => it.ParentId == parentId && it.IsFolder).ToList())
             {
                 if (!await CheckAndDownloadFilesAsync(CombineWithin(sourcePath, folder.Name), CombineWithin(targetPath, folder.Name),
-                    items, folder.Id, changes, cancellationToken))
+                    folder.Items ?? items, folder.Id, changes, cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     return false;

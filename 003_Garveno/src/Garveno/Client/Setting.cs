@@ -14,7 +14,7 @@ using System.Xml;
 
 namespace Garveno.Client
 {
-    public class SettingGroup : IPropertyProvider
+    public partial class SettingGroup : IPropertyProvider
     {
         /// <summary>
         /// Names ignore case, so "Width" and "width" are one setting and the later write replaces

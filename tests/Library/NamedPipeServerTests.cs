@@ -1,0 +1,32 @@
+using System;
+using System.Threading;
+using Garveno.Client;
+using Xunit;
+
+namespace Garveno.Tests.Library
+{
+    public class NamedPipeServerTests
+    {
+        [Fact]
+        public void MessageSentReachesTheServer()
+        {
+            string name = "GarvenoTest" + Guid.NewGuid().ToString("N");
+            var server = new NamedPipeServer();
+            string received = null;
+            var arrived = new ManualResetEventSlim();
+            server.NewMessageReceived += (s, e) => { received = e.Message; arrived.Set(); };
+            server.Start(name);
+            try
+            {
+                Assert.True(NamedPipeServer.SendMessage(name, "rohanda://Print/e30="));
+                Assert.True(arrived.Wait(10000));
+                Assert.Equal("rohanda://Print/e30=", received);
+            }
+            finally
+            {
+                server.Stop();
+            }
+            Assert.False(NamedPipeServer.SendMessage(name, "late", 500));
+        }
+    }
+}
