@@ -10,7 +10,7 @@ namespace Garveno.Tests.Library
         [Fact]
         public void MessageSentReachesTheServer()
         {
-            string name = "GarvenoTest" + Guid.NewGuid().ToString("N");
+            string name = "Garveno Test " + Guid.NewGuid().ToString("N"); // program names hold spaces
             var server = new NamedPipeServer();
             string received = null;
             var arrived = new ManualResetEventSlim();

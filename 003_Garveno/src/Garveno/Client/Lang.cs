@@ -51,7 +51,7 @@ namespace Garveno.Client
         public static void AddXmlString(string xml)
         {
             var document = new XmlDocument { XmlResolver = null };
-            document.LoadXml(xml);
+            document.LoadXml(xml.TrimStart('\uFEFF')); // a byte order mark read as text is no XML
             var language = LoadXml(document);
             if (language != null)
             {

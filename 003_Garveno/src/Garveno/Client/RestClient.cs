@@ -4,8 +4,8 @@
  * When a call is authorized and Token is set, the request carries "Authorization: Bearer Token".
  * GET parameter objects become the query string: each public property is one name=value pair,
  * null values are left out, lists repeat the name for each item, enums go by name and dates in ISO
- * form. A failed status whose body is JSON is still read into T (the server answers errors as
- * ApiResult, which the caller checks); any other failed status throws HttpRestException. With
+ * form. A failed status whose body is an ApiResult is still read into T (the server answers
+ * errors so, and the caller checks them); any other failed status throws HttpRestException. With
  * traceEnabled, each request and its status are written to the log.
  */
 namespace Garveno.Client
@@ -131,13 +131,26 @@ namespace Garveno.Client
             using (var response = await this.SendRawAsync(method, url, data, authorized, traceEnabled, HttpCompletionOption.ResponseContentRead, cancellationToken))
             {
                 string body = await response.Content.ReadAsStringAsync();
-                bool isJson = response.Content.Headers.ContentType?.MediaType?.Contains("json") == true;
-                if (!response.IsSuccessStatusCode && !(isJson && !string.IsNullOrWhiteSpace(body)))
+                if (!response.IsSuccessStatusCode && !IsApiResult(response, body))
                 {
                     throw new HttpRestException(url, method.Method, response.StatusCode,
                         string.IsNullOrWhiteSpace(body) ? response.ReasonPhrase : body);
                 }
                 return string.IsNullOrWhiteSpace(body) ? default : JsonConvert.DeserializeObject<T>(body);
+            }
+        }
+
+        private static bool IsApiResult(HttpResponseMessage response, string body)
+        {
+            try
+            {
+                return response.Content.Headers.ContentType?.MediaType?.Contains("json") == true
+                    && JToken.Parse(body) is JObject result
+                    && result.Properties().Any(p => string.Equals(p.Name, nameof(Models.ApiResult.IsSuccess), StringComparison.OrdinalIgnoreCase));
+            }
+            catch (JsonException)
+            {
+                return false;
             }
         }
 
