@@ -24,6 +24,7 @@ namespace Garveno.DesktopAssistant
         {
             NotifyIcon = new AppNotifyIcon();
             NotifyIcon.Show();
+            Application.ApplicationExit += (sender, e) => NotifyIcon.Hide();
 
             this.UIThreadContext = new WindowsFormsSynchronizationContext();
             CheckUpdateUrl = ConfigurationManager.AppSettings["update-url"];
@@ -88,7 +89,7 @@ namespace Garveno.DesktopAssistant
         {
             try
             {
-                if (ClientUpdate != null && await ClientUpdate.DownloadUploadFilesAsync())
+                if (ClientUpdate != null && await ClientUpdate.DownloadUploadFilesAsync(CancellationToken.None))
                 {
                     ClientUpdate.StartUpdateInstall();
                 }

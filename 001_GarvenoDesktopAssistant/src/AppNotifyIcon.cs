@@ -90,6 +90,7 @@ namespace Garveno.DesktopAssistant
 			if (this.notifyIcon != null)
 			{
 				this.notifyIcon.Visible = false;
+				this.notifyIcon.Dispose();
 			}
         }
   

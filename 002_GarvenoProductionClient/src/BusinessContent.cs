@@ -92,11 +92,20 @@ namespace Garveno.ProductionClient
             get { return ProductionLine == null ? ProductionStations : new[] { ProductionLine }.Concat(ProductionStations); }
         }
 
+        private Task initializeTask;
+
         /// <summary>
-        /// Loads everything for the line that the login opened. Called once after login, before the
-        /// main window shows.
+        /// Loads everything for the line that the login opened. A second call while (or after) the
+        /// first runs gets the same task; a failed load can be started again.
         /// </summary>
-        public async Task InitializeAsync(ProductionUnit productionLine)
+        public Task InitializeAsync(ProductionUnit productionLine)
+        {
+            if (initializeTask == null || initializeTask.IsFaulted || initializeTask.IsCanceled)
+                initializeTask = LoadAsync(productionLine);
+            return initializeTask;
+        }
+
+        private async Task LoadAsync(ProductionUnit productionLine)
         {
             ProductionLine = productionLine ?? throw new ArgumentNullException(nameof(productionLine));
             ProductionStations.Clear();
@@ -113,8 +122,8 @@ namespace Garveno.ProductionClient
                 await RefreshStationsWorkersAsync(unit);
             }
             await RefreshCurrentWorksAsync(null);
+            await productionLine.RefreshMaterials(false);
             await InitializeWorkShiftAsync();
-            RefreshInAbnormalState();
 
             BarcodeHelper.RegisterBarcodeMonitor(OnBarcodeInput);
             EpiCollectionJob = new EpiCollectionJob { IsEnabled = true };
@@ -139,10 +148,10 @@ namespace Garveno.ProductionClient
             var codes = new[] { EmployeeNumberCode, ProductTrackingNumberCode, MaterialTrackingNumberCode, BoxTagCode };
             var rules = await CodeRuleHelper.GetCodeRulesAsync(codes);
             // Rules are tried in the order of codes, so a scan that fits two rules gets the first.
-            codeRules = (rules ?? Enumerable.Empty<CodeRule>())
-                .Where(r => !string.IsNullOrEmpty(r.ValidationRegex))
-                .OrderBy(r => Array.FindIndex(codes, c => string.Equals(c, r.Code, StringComparison.OrdinalIgnoreCase)))
-                .Select(r => new KeyValuePair<string, Regex>(r.Code, new Regex(r.ValidationRegex, r.TextCase == TextCase.Default ? RegexOptions.IgnoreCase : RegexOptions.None)))
+            codeRules = codes
+                .Select(c => new { Code = c, Rule = rules?.FirstOrDefault(r => string.Equals(r.Code, c, StringComparison.OrdinalIgnoreCase)) })
+                .Where(a => !string.IsNullOrEmpty(a.Rule?.ValidationRegex))
+                .Select(a => new KeyValuePair<string, Regex>(a.Code, new Regex(a.Rule.ValidationRegex, a.Rule.TextCase == TextCase.Default ? RegexOptions.IgnoreCase : RegexOptions.None)))
                 .ToList();
             EmployeeNumberCodeRegex = FindCodeRegex(EmployeeNumberCode) ?? EmployeeNumberCodeRegex;
             ProductTrackingNumberCodeRegex = FindCodeRegex(ProductTrackingNumberCode) ?? ProductTrackingNumberCodeRegex;
@@ -210,6 +219,8 @@ namespace Garveno.ProductionClient
                     : new List<ProcedureCheckRule>();
             }
             CurrentWorkCard = ProductionLine?.CurrentWorkCard;
+            if (units.Contains(ProductionLine))
+                RefreshInAbnormalState();
             EpiCollectionJob?.RefrehStatus();
         }
 

@@ -14,7 +14,7 @@ namespace Garveno.ProductionClient
         /// StaysOpen defaults to false, so a view that never sets it reads as not staying open.
         /// </summary>
         public static readonly DependencyProperty StaysOpenProperty = DependencyProperty.RegisterAttached(
-            nameof(StaysOpen), typeof(bool), typeof(PopupView), new PropertyMetadata(false));
+            "StaysOpen", typeof(bool), typeof(PopupView), new PropertyMetadata(false));
 
         /// <summary>
         /// Registered with no metadata, so the default is a Thickness with all four sides zero.

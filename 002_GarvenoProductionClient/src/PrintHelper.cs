@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.IO;
 using System.Windows;
 using System.Windows.Threading;
+using PrintJobStatus = Garveno.ProductionClient.Models.PrintJobStatus;
 
 namespace Garveno.ProductionClient
 {
@@ -77,6 +78,7 @@ namespace Garveno.ProductionClient
 
         public async Task InitializeAsync()
         {
+            this.ClearLocalCache();
             var printTemplates = await PrintTemplateHelper.GetListAsync();
             // A null result keeps the old template list. Any other result, even an empty one,
             // replaces it completely.
@@ -233,6 +235,26 @@ namespace Garveno.ProductionClient
         {
             this.PrintQuery(documentType, subject, string.Format("id={0}&exportpdf=true", id), printerName);
         }
+        /// <summary>
+        /// Prints the box tags of each pallet's boxes, one job per pallet; errors become toasts.
+        /// </summary>
+        public async void PrintPallet(IEnumerable<Pallet> pallets)
+        {
+            foreach (var pallet in pallets)
+            {
+                try
+                {
+                    var boxes = await ProductionUnitHelper.GetPalletBoxesAsync(pallet.Id);
+                    if (boxes != null && boxes.Any())
+                        this.Print("BoxTag", pallet.Code, boxes.Select(b => b.Id));
+                }
+                catch (Exception ex)
+                {
+                    MessageHost.Default.AddMessage(ex, MessageBehaviour.Toast);
+                }
+            }
+        }
+
         /// <summary>
         /// 重新打印
         /// </summary>

@@ -72,6 +72,9 @@ namespace Garveno.DesktopAssistant.Utility
                     sb.Append(" -sPAPERSIZE=\"" + StripQuotes(PaperSize.ToLower()) + "\"");
             }
 
+            if (Copies > 1)
+                sb.Append(" -dNumCopies=" + Copies);
+
             sb.Append(" -sOutputFile=\"%printer%" + StripQuotes(PrinterName) + "\"");
             sb.Append(" \"" + pdfFilename + "\"");
 

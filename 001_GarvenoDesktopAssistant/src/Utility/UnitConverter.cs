@@ -5,7 +5,7 @@ namespace Garveno.DesktopAssistant.Utility
 {
     public static class UnitConverter
     {
-        private static readonly Regex LengthRegex = new Regex(@"(\d+)(cm|mm|px|in)?", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex LengthRegex = new Regex(@"(\d+(?:\.\d+)?)(cm|mm|px|in)?", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         #region Methods
 

@@ -37,8 +37,6 @@ namespace Garveno.ProductionClient.BusinessComponents {
 		readonly OptionItem UnfinishedProducts = new OptionItem("Unfinished", "Unfinished");
 
 		public ProductionOrderCompletionsView() {
-			this.InitializeComponent();
-
 			this.FilteredProducts = CollectionViewSource.GetDefaultView(this.Products);
 			this.FilteredProducts.Filter = this.ProductFilterPredicate;
 
@@ -55,6 +53,7 @@ namespace Garveno.ProductionClient.BusinessComponents {
 			// filtered view.
 			this.SelectedStatus = StatusList.FirstOrDefault(s => s.EqualsValue<string>(defaultStatus, StringComparer.OrdinalIgnoreCase))
 				?? StatusList.FirstOrDefault();
+			this.InitializeComponent();
 		}
 
 		public ProductionOrder ProductionOrder {

@@ -75,6 +75,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
             if (e.Property == OnlyOnlineBoxesProperty)
             {
+                Garveno.Client.Settings.Default.Set("WorkStationMaterials_OnlyOnlineBoxes", this.OnlyOnlineBoxes);
                 if (this.IsLoaded)
                 {
                     RefreshData();
@@ -82,6 +83,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
             else  if (e.Property == OnlyInsufficientMaterialsProperty)
             {
+                Garveno.Client.Settings.Default.Set("WorkStationMaterials_OnlyInsufficientMaterials", this.OnlyInsufficientMaterials);
                 if (this.IsLoaded)
                 {
                     RefreshData();

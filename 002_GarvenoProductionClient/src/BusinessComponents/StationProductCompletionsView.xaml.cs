@@ -129,6 +129,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
             else if (e.Property == SelectedStatusProperty)
             {
+                Settings.Default.Set("ProductCompletions_Status", this.SelectedStatus?.Value);
                 this.FilteredProducts.Refresh();
             }
         }

@@ -116,7 +116,7 @@ namespace Garveno.ProductionClient.Dialogs
             var scrapSubtype = SelectedScrapSubtype;
             if (scrapSubtype == null)
             {
-                MessageDialog.Error(this, "Please select the scrap type.");
+                MessageDialog.Error(this, "Please select the scrap subtype.");
                 return;
             }
             // Quantity must be above zero and not above the box's quantity; for a box holding 20,

@@ -18,7 +18,6 @@ namespace Garveno.ProductionClient.Panels
 
         public PackingAndHistoryPanel()
         {
-            InitializeComponent();
             ViewTypes = new List<ViewTypeInfo>
             {
                 new ViewTypeInfo
@@ -34,6 +33,7 @@ namespace Garveno.ProductionClient.Panels
                     ViewType = typeof(PackingHistoryPanel)
                 },
             };
+            InitializeComponent();
 
             var filter = Settings.Default.Get<string>("PackingAndHistoryViewType");
             SelectedViewType = ViewTypes.FirstOrDefault(vt => vt.Name == filter) ?? ViewTypes.First();

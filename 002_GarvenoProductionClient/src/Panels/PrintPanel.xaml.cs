@@ -21,7 +21,7 @@ namespace Garveno.ProductionClient.Panels
             "SelectedPrintJob", typeof(PrintJob), typeof(PrintPanel));
 
         public static readonly DependencyProperty SelectedStatusProperty = DependencyProperty.Register(
-            "SelectedStatus", typeof(OptionItem), typeof(NotificationsPanel));
+            "SelectedStatus", typeof(OptionItem), typeof(PrintPanel));
 
         #region Properties
 

@@ -271,20 +271,19 @@ namespace Garveno.ProductionClient.Panels
                 // instances.
                 this.ProductionOrders.Clear();
 
-                var productionOrders = await ProductionOrderHelper.GetCurrentProductionOrdersAsync(BusinessContent.Default.ProductionLine.Id);
-                if (productionOrders is not null)
-                {
-                    this.ProductionOrders.AddRange(productionOrders);
-                }
-
                 // Only orders from the last seven days are requested, in pages of 10, starting
                 // from midnight today.
                 var newOrders = await ProductionOrderHelper.GetUnboxedProductionOrdersAsync(BusinessContent.Default.ProductionLine.Id, DateTime.Today.AddDays(-7), 10, pageIndex);
-                // Assign runs after AddRange, so the unboxed page may replace the current orders
-                // added just above. Whether both sets end up in the list depends on
-                // PageCollection.Assign.
+                // Assign replaces the list and its paging, so it runs before the current orders
+                // are added to the page.
                 if (newOrders is not null)
                     this.ProductionOrders.Assign(newOrders);
+
+                var productionOrders = await ProductionOrderHelper.GetCurrentProductionOrdersAsync(BusinessContent.Default.ProductionLine.Id);
+                if (productionOrders is not null)
+                {
+                    this.ProductionOrders.AddRange(productionOrders.Where(po => !this.ProductionOrders.Any(x => x.Id == po.Id)).ToList());
+                }
 
                 if (selectedId.HasValue)
                 {

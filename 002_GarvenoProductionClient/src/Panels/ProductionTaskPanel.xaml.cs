@@ -51,8 +51,6 @@ namespace Garveno.ProductionClient.Panels
         /// <summary>默认构造</summary>
         public ProductionTaskPanel()
         {
-            InitializeComponent();
-
             this.Loaded += ProductionTaskPanel_Loaded;
 
             // A view whose Tag is null, such as "All", falls back to the full status list when
@@ -86,6 +84,7 @@ namespace Garveno.ProductionClient.Panels
             var cvs = new CollectionViewSource { Source = WorkCardMaterials };
             SmallPieceMaterials = cvs.View;
             SmallPieceMaterials.Filter = wc => (wc is WorkCardMaterial wcm && wcm.IsSmallPiece);
+            InitializeComponent();
         }
 
         /// <summary>控制加载的时候进行初始化</summary>
@@ -197,8 +196,7 @@ namespace Garveno.ProductionClient.Panels
 
                 var wcs = await WorkCardHelper.GetPageAsync(po.Id);
                 WorkCards.Clear();
-                // Unlike the materials, a null result here is not checked.
-                WorkCards.AddRange(wcs.Rows);
+                if (wcs != null) WorkCards.AddRange(wcs.Rows);
             }
             else
             {

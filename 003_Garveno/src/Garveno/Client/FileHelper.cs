@@ -32,7 +32,11 @@ namespace Garveno.Client
 
         public static void OpenFile(string fileName)
         {
-            Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
+            // Mono's shell execute starts only programs; xdg-open opens a document with its program there.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + fileName + "\"") { UseShellExecute = false });
+            else
+                Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
         }
 
         public static bool TryDeleteFile(string fileName)

@@ -1,0 +1,35 @@
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using Garveno.DesktopAssistant;
+using Xunit;
+
+namespace Garveno.Tests.DesktopAssistant
+{
+    public class HtmlRendererTests
+    {
+        [Theory]
+        [InlineData(".pdf", "%PDF")]
+        [InlineData(".gif", "GIF8")]
+        public async Task PageIsExportedToTheFilesType(string extension, string magic)
+        {
+            StandIns.Place(typeof(HtmlRenderer), "PhantomjsPath", "phantomjs.exe");
+            string dir = Path.Combine(Path.GetTempPath(), "garveno-export-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            string page = Path.Combine(dir, "page.html");
+            File.WriteAllText(page, "<html><body><h1>Label 42</h1></body></html>");
+            string file = Path.Combine(dir, "out", "page" + extension);
+
+            var renderer = new HtmlRenderer { SourceUrl = "file://" + page, PaperSize = "A4", Orientation = PaperOrientation.Landscape };
+            Assert.True(await renderer.ExportAsync(new FileType("export", extension, "application/octet-stream"), file));
+
+            var head = new byte[4];
+            using (var stream = File.OpenRead(file))
+            {
+                stream.Read(head, 0, 4);
+            }
+            Assert.Equal(magic, Encoding.ASCII.GetString(head));
+            Directory.Delete(dir, true);
+        }
+    }
+}

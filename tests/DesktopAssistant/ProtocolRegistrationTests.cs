@@ -1,0 +1,24 @@
+using System.Diagnostics;
+using Garveno.Client.Utility;
+using Garveno.DesktopAssistant;
+using Xunit;
+
+namespace Garveno.Tests.DesktopAssistant
+{
+    public class ProtocolRegistrationTests
+    {
+        [Fact]
+        public void RegProtocolRegistersTheProgramAndExits()
+        {
+            string exe = typeof(CommandManager).Assembly.Location;
+            ProtocolRegister.Unregister(CommandManager.Protocol, exe);
+
+            var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --reg-protocol") { UseShellExecute = false });
+            Assert.True(process.WaitForExit(60000));
+
+            Assert.Equal(0, process.ExitCode);
+            Assert.True(ProtocolRegister.HasRegistered(CommandManager.Protocol, exe));
+            ProtocolRegister.Unregister(CommandManager.Protocol, exe);
+        }
+    }
+}
