@@ -33,4 +33,4 @@ echo "Desktop Assistant on DISPLAY=$DISPLAY"
 trayer --edge top --align right --widthtype request --height 24 --transparent false &
 pids+=($!)
 cd "$out"
-LANG=${LANG:-en_US.UTF-8} MONO_IOMAP=all mono GarvenoDesktopAssistant.exe
+MONO_IOMAP=all mono GarvenoDesktopAssistant.exe

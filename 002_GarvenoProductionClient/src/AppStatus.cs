@@ -120,6 +120,7 @@ namespace Garveno.ProductionClient
             LoginSession = result.Session;
             await BusinessContent.Default.InitializeAsync(result.ProductionLine);
             await PrintHelper.Default.InitializeAsync();
+            MessageHost.Default.ConfigureSignalR(rest, LoginSession.Token, CancellationToken.None).ContinueWith(t => Log.Default.Exception(t.Exception.GetBaseException(), "SignalR"), TaskContinuationOptions.OnlyOnFaulted);
             return true;
         }
 

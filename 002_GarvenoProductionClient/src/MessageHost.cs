@@ -161,12 +161,13 @@ namespace Garveno.ProductionClient
             // BeginInvoke on a multicast delegate throws ArgumentException when there is more than
             // one subscriber. Subscribers also run on a thread-pool thread.
             this.RemoteMessageReceived?.BeginInvoke(sender, e, null, null);
-            // Remote messages only set Body and are added straight to Messages. They skip the
-            // handlers and the group filter, so they are stored but never shown as a dialog, toast
-            // or voice message.
+            // Remote messages only set Body and the time and are added straight to Messages. They
+            // skip the handlers and the group filter, so they are stored but never shown as a
+            // dialog, toast or voice message.
             Message msg = new Message
             {
                 Body = e.Notification.Message,
+                CreateTime = DateTime.Now,
             };
             this.Messages.Add(msg);
         }

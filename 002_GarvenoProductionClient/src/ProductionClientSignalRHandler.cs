@@ -4,6 +4,7 @@
  * message carrying a list of ProductionWork is handed straight to BusinessContent.Default.
  */
 using Garveno.Client;
+using Microsoft.AspNetCore.SignalR.Client;
 using Garveno.Client.Dialogs;
 using Garveno.ProductionClient.Models;
 

@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text;
 using Fenbera.Utils;
+using Garveno.Client;
 
 namespace Garveno.ProductionClient.Utility.Barcode
 {
@@ -59,7 +60,7 @@ namespace Garveno.ProductionClient.Utility.Barcode
                 }
                 catch (Exception ex)
                 {
-                    Garveno.Client.Log.Default.Exception(ex, "KeyboardListener");
+                    Log.Default.Exception(ex, "KeyboardListener");
                 }
             }
             return CallNextHookEx(hookId, nCode, wParam, lParam);
