@@ -25,10 +25,10 @@ namespace Garveno.ProductionClient
 {
     public class BusinessContent : DependencyObject
     {
-        public const string EmployeeNumberCode = "EmployeeNumber";
-        public const string ProductTrackingNumberCode = "ProductTrackingNumber";
-        public const string MaterialTrackingNumberCode = "MaterialTrackingNumber";
-        public const string BoxTagCode = "BoxTag";
+        private const string EmployeeNumberCode = "EmployeeNumber";
+        private const string ProductTrackingNumberCode = "ProductTrackingNumber";
+        private const string MaterialTrackingNumberCode = "MaterialTrackingNumber";
+        private const string BoxTagCode = "BoxTag";
 
         public static readonly BusinessContent Default = new BusinessContent();
 
@@ -77,17 +77,14 @@ namespace Garveno.ProductionClient
 
         public Regex EmployeeNumberCodeRegex { get; private set; } = new Regex(@"^\S+$");
         public Regex ProductTrackingNumberCodeRegex { get; private set; } = new Regex(@"^\S+$");
-        public Regex MaterialTrackingNumberCodeRegex { get; private set; } = new Regex(@"^\S+$");
         public Regex BoxTagCodeRegex { get; private set; } = new Regex(@"^\S+$");
-
-        public bool IsInitialized { get; private set; }
 
         public event EventHandler InitializationFinished;
 
-        public EpiCollectionJob EpiCollectionJob { get; private set; }
+        private EpiCollectionJob EpiCollectionJob { get; set; }
 
         /// <summary>The line followed by its stations.</summary>
-        public IEnumerable<ProductionUnit> AllProductionUnits
+        private IEnumerable<ProductionUnit> AllProductionUnits
         {
             get { return ProductionLine == null ? ProductionStations : new[] { ProductionLine }.Concat(ProductionStations); }
         }
@@ -129,7 +126,6 @@ namespace Garveno.ProductionClient
             EpiCollectionJob = new EpiCollectionJob { IsEnabled = true };
             EpiCollectionJob.RefrehStatus();
 
-            IsInitialized = true;
             InitializationFinished?.Invoke(this, EventArgs.Empty);
         }
 
@@ -155,7 +151,6 @@ namespace Garveno.ProductionClient
                 .ToList();
             EmployeeNumberCodeRegex = FindCodeRegex(EmployeeNumberCode) ?? EmployeeNumberCodeRegex;
             ProductTrackingNumberCodeRegex = FindCodeRegex(ProductTrackingNumberCode) ?? ProductTrackingNumberCodeRegex;
-            MaterialTrackingNumberCodeRegex = FindCodeRegex(MaterialTrackingNumberCode) ?? MaterialTrackingNumberCodeRegex;
             BoxTagCodeRegex = FindCodeRegex(BoxTagCode) ?? BoxTagCodeRegex;
         }
 
@@ -355,14 +350,14 @@ namespace Garveno.ProductionClient
         }
 
         /// <summary>Reports one product, given by its tracking number, at the unit.</summary>
-        public async Task<bool> WorkReportByPieceAsync(ProductionUnit productionUnit, string productTrackingNumber)
+        private async Task<bool> WorkReportByPieceAsync(ProductionUnit productionUnit, string productTrackingNumber)
         {
             var works = await WorkReportHelper.ReportFinishByPieceAsync(productionUnit.Id, GetWorkShiftId(), productTrackingNumber, ProductQuality.Good, GetQCTag(productionUnit));
             return OnWorkReported(productionUnit, works);
         }
 
         /// <summary>Reports one piece of the unit's current order by a material tracking number.</summary>
-        public async Task<bool> WorkReportByJitAsync(ProductionUnit productionUnit, string materialTrackingNumber)
+        private async Task<bool> WorkReportByJitAsync(ProductionUnit productionUnit, string materialTrackingNumber)
         {
             var workCard = productionUnit.CurrentWorkCard ?? throw new InvalidOperationException("There is no work card in production.");
             var works = await WorkReportHelper.ReportFinishByJitAsync(productionUnit.Id, GetWorkShiftId(), workCard.ProductionOrderId, materialTrackingNumber, ProductQuality.Good, GetQCTag(productionUnit));

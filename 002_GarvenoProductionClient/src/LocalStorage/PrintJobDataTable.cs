@@ -146,8 +146,13 @@ namespace Garveno.ProductionClient.LocalStorage
                 }
             }
 
-            // No count query is run here, so TotalRecords on this page is not set.
-            return new DataPage<PrintJob>(rows, pageSize, pageIndex);
+            // No count query is run here: the total is estimated from this page, so the page bar
+            // offers a next page while this one is full.
+            return new DataPage<PrintJob>(rows, pageSize, pageIndex)
+            {
+                NoTotal = true,
+                TotalRecords = rows.Count < pageSize ? pageSize * pageIndex + rows.Count : pageSize * (pageIndex + 2)
+            };
         }
     }
 
