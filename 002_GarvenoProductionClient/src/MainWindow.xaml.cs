@@ -27,7 +27,7 @@ namespace Garveno.ProductionClient
                 new ViewTypeInfo { Name = nameof(MaterialsPanel), Title = "Materials", ViewType = typeof(MaterialsPanel) },
                 new ViewTypeInfo { Name = nameof(MaterialBoxingPanel), Title = "Material Boxing", ViewType = typeof(MaterialBoxingPanel) },
                 new ViewTypeInfo { Name = nameof(PackingAndHistoryPanel), Title = "Packing", ViewType = typeof(PackingAndHistoryPanel) },
-                new ViewTypeInfo { Name = nameof(InStockPanel), Title = "Stock In", ViewType = typeof(InStockPanel) },
+                new ViewTypeInfo { Name = nameof(ProductInStockPanel), Title = "Stock In", ViewType = typeof(ProductInStockPanel) },
                 new ViewTypeInfo { Name = nameof(RepairPanel), Title = "Repair", ViewType = typeof(RepairPanel) },
                 new ViewTypeInfo { Name = nameof(DisassemblePanel), Title = "Disassemble", ViewType = typeof(DisassemblePanel) },
                 new ViewTypeInfo { Name = nameof(NotificationsPanel), Title = "Notifications", ViewType = typeof(NotificationsPanel) },
