@@ -143,6 +143,9 @@ namespace Garveno.ProductionClient
             var popup = popups.FirstOrDefault(p => p.Child == view);
             if (popup == null)
             {
+                // The popup allows transparency for its placement; a view without a background gets the window's.
+                if (view is System.Windows.Controls.Control control && control.Background == null)
+                    control.Background = SystemColors.WindowBrush;
                 var target = Application.Current.MainWindow?.Content as UIElement;
                 popup = new Popup
                 {
