@@ -63,31 +63,42 @@ namespace Garveno.Client
 
         private void Listen()
         {
+            NamedPipeServerStream server = null;
             while (!this.stopping)
             {
                 try
                 {
-                    using (var server = new NamedPipeServerStream(this.PipeName, PipeDirection.In, 1))
+                    server = server ?? NewServerStream();
+                    server.WaitForConnection();
+                    if (this.stopping)
                     {
-                        server.WaitForConnection();
-                        if (this.stopping)
-                        {
-                            break;
-                        }
-                        string message;
-                        using (var reader = new StreamReader(server, Encoding.UTF8))
-                        {
-                            message = reader.ReadToEnd();
-                        }
-                        this.NewMessageReceived?.Invoke(this, new PipeMessageEventArgs(message));
+                        break;
                     }
+                    // The next instance listens before this one closes: where the last instance of a
+                    // name closes (Mono), connections waiting for the next one are dropped.
+                    var connected = server;
+                    server = NewServerStream();
+                    string message;
+                    using (var reader = new StreamReader(connected, Encoding.UTF8))
+                    {
+                        message = reader.ReadToEnd();
+                    }
+                    this.NewMessageReceived?.Invoke(this, new PipeMessageEventArgs(message));
                 }
                 catch (Exception ex)
                 {
                     Log.Default.Exception(ex, "Named pipe server " + this.PipeName);
+                    server?.Dispose();
+                    server = null;
                     Thread.Sleep(500);
                 }
             }
+            server?.Dispose();
+        }
+
+        private NamedPipeServerStream NewServerStream()
+        {
+            return new NamedPipeServerStream(this.PipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
         }
 
         /// <summary>
