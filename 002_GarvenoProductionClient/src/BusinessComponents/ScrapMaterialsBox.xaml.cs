@@ -307,8 +307,7 @@ namespace Garveno.ProductionClient.BusinessComponents
         {
             if (ScrappedItems.Any())
             {
-                // Every scrapped item starts out selected. Id is taken from the scrap item's Id,
-                // not from MaterialBoxId.
+                // Every scrapped item starts out selected.
                 var dlg = new SelectBoxesDialog
                 {
                     Owner = Window.GetWindow(this),
@@ -318,7 +317,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                     AllowMultiSelect = true,
                     MaterialBoxes = ScrappedItems.Select(sb => new MaterialBox
                     {
-                        Id = sb.Id,
+                        Id = sb.MaterialBoxId,
                         Code = sb.MaterialBoxCode,
                         MaterialCode = sb.MaterialCode,
                         MaterialName = sb.MaterialName,

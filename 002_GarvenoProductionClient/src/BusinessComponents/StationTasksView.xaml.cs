@@ -418,9 +418,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
                 if(pu != null)
                 {
-                    // Uses the first end-point card of that station, which may differ from the
-                    // card matched above if the station holds end points of several orders.
-                    BatchWorkReportBox box = new BatchWorkReportBox { ProductionUnit = pu, WorkCard = pu.WorkCards.FirstOrDefault(wc => wc.IsEndPoint) };
+                    BatchWorkReportBox box = new BatchWorkReportBox { ProductionUnit = pu, WorkCard = pu.WorkCards.FirstOrDefault(wc => wc.ProductionOrderId == productionOrder.Id && wc.IsEndPoint) };
                     AppStatus.Default.ShowPopup(box);
                 }
                 else
