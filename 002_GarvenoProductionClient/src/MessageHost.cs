@@ -264,6 +264,14 @@ namespace Garveno.ProductionClient
         /// </summary>
         public void AddMessage(Message message)
         {
+            // The active list backs a view, so a message from another thread (e.g. a print started
+            // on its own thread) is added on the UI thread.
+            var dispatcher = System.Windows.Application.Current?.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(() => this.AddMessage(message)));
+                return;
+            }
             // 先创建消息
             this.Messages.Add(message);
 

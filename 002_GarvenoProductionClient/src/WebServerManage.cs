@@ -53,6 +53,8 @@ namespace Garveno.ProductionClient
             // Load only appends, so clearing first keeps a reload from listing each host twice.
             this.Servers.Clear(); 
             this.Load(); 
+            // The list raises no change events; refreshing its view updates the lists bound to it.
+            System.Windows.Data.CollectionViewSource.GetDefaultView(this.Servers).Refresh();
         } 
 
         public void Load()

@@ -13,7 +13,9 @@ namespace Garveno.ProductionClient.Utility.Voice
         private static WaveStream LastStream;
         static WavePlayer()
         {
-            Output = new WaveOut(WaveCallbackInfo.FunctionCallback());
+            // Built without the UI thread's synchronization context, so that Stop raises
+            // PlaybackStopped at once and it disposes the stopped stream rather than the next one.
+            Output = Task.Run(() => new WaveOut(WaveCallbackInfo.FunctionCallback())).Result;
             Output.PlaybackStopped += Output_PlaybackStopped;
         }
         /// <summary>
@@ -28,7 +30,7 @@ namespace Garveno.ProductionClient.Utility.Voice
             }
         }
 
-        public static async void PlayAsnyc(int deviceId, WaveStream stream)
+        public static async Task PlayAsnyc(int deviceId, WaveStream stream)
         {
             // Stopping first is required before the output can be re-initialised with the new
             // stream.
