@@ -121,8 +121,9 @@ namespace Garveno.ProductionClient
             if (AllowCancel)
             {
                 // The same event args are raised again from this adorner, so handlers on the
-                // adorner see them too.
+                // adorner see them too; marked handled so the bubbling route does not run them twice.
                 RaiseEvent(e);
+                e.Handled = true;
             }
         }
 
