@@ -1,9 +1,8 @@
+using Garveno.Client;
 using Garveno.Client.Models;
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Linq;
 
 namespace Garveno.ProductionClient
 {
@@ -40,21 +39,11 @@ namespace Garveno.ProductionClient
         public void Assign(DataPage<T> page)
         {
             Clear();
-            AddRange(page.Rows ?? new T[0]);
+            this.AddRange(page.Rows);
             if (page.PageSize > 0) PageSize = page.PageSize;
             TotalRecords = page.TotalRecords;
             NoTotal = page.NoTotal;
             PageIndex = page.PageIndex;
-        }
-
-        public void AddRange(IEnumerable<T> items)
-        {
-            foreach (var item in items) Add(item);
-        }
-
-        public void RemoveIf(Func<T, bool> predicate)
-        {
-            foreach (var item in this.Where(predicate).ToList()) Remove(item);
         }
 
         private void SetField<TValue>(ref TValue field, TValue value, string name)
