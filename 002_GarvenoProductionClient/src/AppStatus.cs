@@ -162,7 +162,7 @@ namespace Garveno.ProductionClient
                     var v = PopupView.GetVerticalAlignment(view);
                     var x = h == HorizontalAlignment.Left ? margin.Left : h == HorizontalAlignment.Right ? targetSize.Width - popupSize.Width - margin.Right : (targetSize.Width - popupSize.Width) / 2;
                     var y = v == VerticalAlignment.Top ? margin.Top : v == VerticalAlignment.Bottom ? targetSize.Height - popupSize.Height - margin.Bottom : (targetSize.Height - popupSize.Height) / 2;
-                    return new[] { new CustomPopupPlacement(new Point(x, y), PopupPrimaryAxis.None) };
+                    return new[] { new CustomPopupPlacement(new Point(x + offset.X, y + offset.Y), PopupPrimaryAxis.None) };
                 };
                 popup.Closed += (s, e) =>
                 {

@@ -263,7 +263,9 @@ namespace Garveno.ProductionClient
                 : now >= ws.StartTimeSpan || now < ws.EndTimeSpan);
             if (shift == null && shifts.Any())
             {
-                var dialog = new SelectWorkShfitDialog { WorkShifts = shifts, SelectedWorkShift = shifts.First() };
+                // Owned by the active window (the Topmost login box at login), so it does not open behind it.
+                var dialog = new SelectWorkShfitDialog { WorkShifts = shifts, SelectedWorkShift = shifts.First(),
+                    Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) };
                 if (dialog.ShowDialog() == true)
                     shift = dialog.SelectedWorkShift;
             }
@@ -331,11 +333,11 @@ namespace Garveno.ProductionClient
             return OnWorkReported(productionUnit, works);
         }
 
-        /// <summary>Reports a finished quantity on the unit's batch work card.</summary>
-        public async Task<bool> WorkReportByBatchAsync(ProductionUnit productionUnit, double quantity)
+        /// <summary>Reports a finished quantity on the given batch work card, or on the unit's current (or first) one.</summary>
+        public async Task<bool> WorkReportByBatchAsync(ProductionUnit productionUnit, double quantity, WorkCard workCard = null)
         {
             var current = productionUnit.CurrentWorkCard;
-            var workCard = (current?.TrackAccuracy == MaterialTrackAccuracy.ByBatch ? current : null)
+            workCard ??= (current?.TrackAccuracy == MaterialTrackAccuracy.ByBatch ? current : null)
                 ?? productionUnit.WorkCards.FirstOrDefault(wc => wc.TrackAccuracy == MaterialTrackAccuracy.ByBatch)
                 ?? throw new InvalidOperationException("There is no work card in production.");
             var works = await WorkReportHelper.ReportFinishByBatchAsync(productionUnit.Id, GetWorkShiftId(), workCard.ProductionOrderId, quantity, ProductQuality.Good, GetQCTag(productionUnit));

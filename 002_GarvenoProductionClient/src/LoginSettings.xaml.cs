@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using Garveno.Client;
 
@@ -44,6 +45,8 @@ namespace Garveno.ProductionClient
 
         private void Save_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            // A cell still in edit is written to its server only when the row's edit ends.
+            ServerGrid.CommitEdit(DataGridEditingUnit.Row, true);
             if (Servers.Any(s => string.IsNullOrWhiteSpace(s.Name) || string.IsNullOrWhiteSpace(s.Url)))
             {
                 MessageDialog.Error(this, "Please enter the name and the address of each server.");

@@ -86,7 +86,9 @@ namespace Garveno.ProductionClient
     {
       if (serialPort != null)
       {
-        serialPort.BaseStream?.Dispose();
+        // BaseStream throws for a port that is closed or never opened.
+        if (serialPort.IsOpen)
+          serialPort.BaseStream.Dispose();
         serialPort.Dispose();
         serialPort = null;
       }
@@ -134,7 +136,8 @@ namespace Garveno.ProductionClient
     {
       if (serialPort != null)
       {
-        serialPort.BaseStream?.Close();
+        if (serialPort.IsOpen)
+          serialPort.BaseStream.Close();
         serialPort.Close();
       }
 

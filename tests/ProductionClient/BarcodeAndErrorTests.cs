@@ -23,6 +23,16 @@ namespace Garveno.Tests.ProductionClient
         }
 
         [Fact]
+        public void ScannerPortThatNeverOpenedClosesQuietly()
+        {
+            var input = new SerialInputBuffer("/dev/garveno-no-such-port");
+            Assert.ThrowsAny<System.Exception>(() => input.Open());
+            input.Close();
+            input.Dispose();
+            Assert.False(input.IsOpen);
+        }
+
+        [Fact]
         public void MaterialShortageIsFormattedAndShownAsWarning()
         {
             ApiResult.ErrorFormaters.Add(new NotEnoughMaterialsErrorFormater());

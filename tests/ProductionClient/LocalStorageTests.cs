@@ -20,6 +20,7 @@ namespace Garveno.Tests.ProductionClient
                 Title = "M" + i + new string('x', 60),
                 Level = i % 2 == 0 ? MessageLevel.Warning : MessageLevel.Error,
                 CreateTime = start.AddMinutes(i),
+                Behaviour = MessageBehaviour.Toast | MessageBehaviour.Voice,
             }).ToList();
             await MessagesDataTable.Default.SaveAsync(messages);
             Assert.All(messages, m => Assert.True(m.Id > 0));
@@ -33,6 +34,8 @@ namespace Garveno.Tests.ProductionClient
             Assert.Equal(new[] { messages[4].Id, messages[2].Id }, page.Rows.Select(m => m.Id));
             Assert.Equal(50, page.Rows[0].Title.Length);
             Assert.False(page.Rows[0].IsActive);
+            // a combination of behaviours reads back as stored
+            Assert.Equal(MessageBehaviour.Toast | MessageBehaviour.Voice, page.Rows[1].Behaviour);
             Assert.Single((await MessagesDataTable.Default.GetPageAsync(MessageLevel.Warning, 2, 1)).Rows);
 
             await MessagesDataTable.Default.ClearAsync();

@@ -135,7 +135,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                 IsSubmitting = true;
                 // The popup closes only on a true result; a false result leaves it open with the
                 // entered quantity kept.
-                if (await BusinessContent.Default.WorkReportByBatchAsync(station, qty))
+                if (await BusinessContent.Default.WorkReportByBatchAsync(station, qty, WorkCard))
                     AppStatus.Default.ClosePopup(this);
             }
             catch (System.Exception ex)

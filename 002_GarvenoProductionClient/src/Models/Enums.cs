@@ -146,6 +146,7 @@ namespace Garveno.ProductionClient.Models
     /// Voice = 6. Default is 0 and so cannot be tested as a flag. A new member needs the next free
     /// bit, 32.
     /// </summary>
+    [Flags]
     public enum MessageBehaviour
     {
         Default = 0,

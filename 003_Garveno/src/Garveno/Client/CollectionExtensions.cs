@@ -49,9 +49,13 @@ namespace Garveno.Client
             return record.IsDBNull(i) ? defaultValue : (Convert.ToString(record.GetValue(i)).GetEnumValue<T>() ?? defaultValue);
         }
 
+        /// <summary>
+        /// A stored enum number as the enum; a number that names no member gives the default,
+        /// unless the enum is [Flags], whose combinations are taken as they are.
+        /// </summary>
         public static T GetEnumValue<T>(this int value, T defaultValue) where T : struct
         {
-            return Enum.IsDefined(typeof(T), value) ? (T)Enum.ToObject(typeof(T), value) : defaultValue;
+            return Enum.IsDefined(typeof(T), value) || typeof(T).IsDefined(typeof(FlagsAttribute), false) ? (T)Enum.ToObject(typeof(T), value) : defaultValue;
         }
     }
 }
