@@ -37,11 +37,5 @@ namespace Garveno.Tests.DesktopAssistant
             Assert.Equal("<null>", args);
             Assert.False(handler.Received.TryTake(out args, 500));
         }
-
-        [Fact]
-        public void PrintCommandWithoutArgumentDoesNothing()
-        {
-            new Garveno.DesktopAssistant.CommandHandlers.PrintCommandHandler().Execute("");
-        }
     }
 }

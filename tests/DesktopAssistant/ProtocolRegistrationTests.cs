@@ -18,6 +18,7 @@ namespace Garveno.Tests.DesktopAssistant
 
             Assert.Equal(0, process.ExitCode);
             Assert.True(ProtocolRegister.HasRegistered(CommandManager.Protocol, exe));
+            Assert.False(ProtocolRegister.HasRegistered(CommandManager.Protocol, exe + "x"));
             ProtocolRegister.Unregister(CommandManager.Protocol, exe);
         }
     }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Garveno.Client;
@@ -11,6 +12,7 @@ namespace Garveno.Tests.Library
         public void LanguageKeptInSettingsIsLoadedAndLookedUp()
         {
             var old = Lang.Current;
+            var oldCulture = CultureInfo.CurrentUICulture;
             string oldSetting = Settings.Default.Get(Lang.SettingName);
             try
             {
@@ -30,14 +32,17 @@ namespace Garveno.Tests.Library
                 Assert.Equal("打包 4 个产品？", Lang.Current.Format("Pack {0} products?", 4));
                 Assert.Equal("Missing word", Lang.Current.GetText("Missing word"));
 
+                // an unknown setting falls back to the language of the user's culture
                 Settings.Default.Set(Lang.SettingName, "xx-XX");
+                CultureInfo.CurrentUICulture = new CultureInfo("en-GB");
                 Lang.Initialize();
-                Assert.NotNull(Lang.Current.Code); // an unknown setting falls back to a loaded language
+                Assert.Equal("en-US", Lang.Current.Code);
             }
             finally
             {
                 Lang.Languages.Clear();
                 Lang.Current = old;
+                CultureInfo.CurrentUICulture = oldCulture;
                 Settings.Default.Set(Lang.SettingName, oldSetting);
             }
         }
