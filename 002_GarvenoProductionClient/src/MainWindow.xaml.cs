@@ -10,7 +10,7 @@ namespace Garveno.ProductionClient
 {
     /// <summary>
     /// The program's window after login: the production line, the message band, the main menu and
-    /// the panels, switched by a ViewTypeInfo list; the chosen panel is kept in settings.
+    /// the panels, switched by a ViewTypeInfo list; it opens on the first panel.
     /// </summary>
     public partial class MainWindow : Window
     {
@@ -35,8 +35,7 @@ namespace Garveno.ProductionClient
             };
             InitializeComponent();
 
-            var name = Settings.Default.Get("MainWindowViewType");
-            SelectedViewType = ViewTypes.FirstOrDefault(vt => vt.Name == name) ?? ViewTypes.First();
+            SelectedViewType = ViewTypes.First();
         }
 
         public List<ViewTypeInfo> ViewTypes { get; }
@@ -45,15 +44,6 @@ namespace Garveno.ProductionClient
         {
             get => (ViewTypeInfo)GetValue(SelectedViewTypeProperty);
             set => SetValue(SelectedViewTypeProperty, value);
-        }
-
-        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
-        {
-            base.OnPropertyChanged(e);
-            if (e.Property == SelectedViewTypeProperty)
-            {
-                Settings.Default.Set("MainWindowViewType", SelectedViewType?.Name);
-            }
         }
 
         private void MainMenu_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -81,12 +81,6 @@ namespace Garveno.Client
             }
         }
 
-        public async Task StopAsync()
-        {
-            if (this.Connection != null)
-                await this.Connection.StopAsync();
-        }
-
         protected Task OnStateChanged()
         {
             this.StateChanged?.Invoke(this, EventArgs.Empty);

@@ -15,7 +15,7 @@ namespace Garveno.Client
         /// <summary>
         /// How long a notice stays open.
         /// </summary>
-        public TimeSpan Duration { get; set; } = TimeSpan.FromSeconds(5);
+        public TimeSpan Duration { get; } = TimeSpan.FromSeconds(5);
 
         public void Information(string text, string caption = null)
         {

@@ -11,9 +11,7 @@ namespace Garveno.Client
 {
     public enum LogLevel
     {
-        Debug,
         Information,
-        Warning,
         Error,
     }
 
@@ -59,11 +57,7 @@ namespace Garveno.Client
 
     public static class ILogExtensions
     {
-        public static void Debug(this ILog log, string message) => log.Write(LogLevel.Debug, message);
-
         public static void Information(this ILog log, string message) => log.Write(LogLevel.Information, message);
-
-        public static void Warning(this ILog log, string message) => log.Write(LogLevel.Warning, message);
 
         public static void Error(this ILog log, string message) => log.Write(LogLevel.Error, message);
 

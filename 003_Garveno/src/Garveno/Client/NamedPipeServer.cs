@@ -31,8 +31,6 @@ namespace Garveno.Client
 
         public string PipeName { get; private set; }
 
-        public bool IsRunning => this.thread != null;
-
         public void Start(string pipeName)
         {
             if (this.thread != null)
