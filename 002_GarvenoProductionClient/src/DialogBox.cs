@@ -4,17 +4,12 @@ using System.Windows.Controls;
 namespace Garveno.ProductionClient
 {
     /// <summary>
-    /// A box shown over the window's content while IsOpen is true; a PopupTitle inside closes it.
+    /// A box over the window's content that a PopupTitle inside closes by clearing IsOpen, where
+    /// no popup holds the title. Nothing in the program creates one.
     /// </summary>
     public class DialogBox : ContentControl
     {
-        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(nameof(IsOpen), typeof(bool), typeof(DialogBox),
-            new PropertyMetadata(false, (d, e) => ((DialogBox)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
-
-        public DialogBox()
-        {
-            Visibility = Visibility.Collapsed;
-        }
+        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(nameof(IsOpen), typeof(bool), typeof(DialogBox));
 
         public bool IsOpen
         {

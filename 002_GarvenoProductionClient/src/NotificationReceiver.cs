@@ -15,12 +15,9 @@ namespace Garveno.ProductionClient
         public NotificationReceiver(string hubUrl, string[] groups, string token)
             : base(hubUrl + (hubUrl.Contains("?") ? "&" : "?") + "groups=" + Uri.EscapeDataString(string.Join(",", groups)), token)
         {
-            Groups = groups;
         }
 
         public event NotificationEventHandler MessageReceived;
-
-        public string[] Groups { get; private set; }
 
         protected override void InitializeConnection(HubConnection connection)
         {

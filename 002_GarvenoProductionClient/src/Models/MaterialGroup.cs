@@ -4,8 +4,6 @@ namespace Garveno.ProductionClient.Models
 
     public class MaterialGroup : IEntity, IEntity<int>
     {
-        public int Id { get; set; }
-        public string Code { get; set; }
         public string Name { get; set; }
     }
 }

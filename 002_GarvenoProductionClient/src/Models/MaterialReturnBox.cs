@@ -7,8 +7,6 @@ namespace Garveno.ProductionClient.Models
     /// </summary>
     public class MaterialReturnBox : IEntity, IEntity<int>
     {
-        public int Id { get; set; }
-        public int MaterialReturnId { get; set; }
         public int MaterialBoxId { get; set; }
         public string MaterialBoxCode { get; set; }
         public string MaterialCode { get; set; }

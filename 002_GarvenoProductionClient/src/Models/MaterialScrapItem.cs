@@ -7,8 +7,6 @@ namespace Garveno.ProductionClient.Models
     /// </summary>
     public class MaterialScrapItem : IEntity, IEntity<int>
     {
-        public int Id { get; set; }
-
         public int TypeId { get; set; }
         public string TypeCode { get; set; }
         public string TypeName { get; set; }

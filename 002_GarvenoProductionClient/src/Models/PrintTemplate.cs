@@ -7,7 +7,6 @@ namespace Garveno.ProductionClient.Models
     /// </summary>
     public class PrintTemplate : IEntity, IEntity<int>
     {
-        public int Id { get; set; }
         public string Code { get; set; }
         public string Name { get; set; }
         public string Url { get; set; }

@@ -5,18 +5,14 @@ namespace Garveno.ProductionClient.Models
     using Garveno.Client.Models;
 
     /// <summary>
-    /// A time span of an order at a production unit, such as an abnormal stop. EndTime is null
-    /// while it is active. IsSelected is client-side only.
+    /// A time span of an order at a production unit, such as an abnormal stop. IsSelected is
+    /// client-side only.
     /// </summary>
     public class ProductionTime : IEntity, IEntity<int>, INotifyPropertyChanged
     {
         public int Id { get; set; }
-        public int ProductionOrderId { get; set; }
-        public int ProductionUnitId { get; set; }
-        public ProductionTimeType Type { get; set; }
         public string Reason { get; set; }
         public DateTime StartTime { get; set; }
-        public DateTime? EndTime { get; set; }
 
         private bool _IsSelected;
         public bool IsSelected

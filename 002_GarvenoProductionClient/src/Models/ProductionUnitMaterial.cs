@@ -8,7 +8,6 @@ namespace Garveno.ProductionClient.Models
     /// </summary>
     public class ProductionUnitMaterial : IEntity, IEntity<int>, INotifyPropertyChanged
     {
-        public int Id { get; set; }
         public int MaterialBoxId { get; set; }
         public string MaterialBoxCode { get; set; }
         public string MaterialCode { get; set; }

@@ -2,7 +2,5 @@ namespace Garveno.ProductionClient.Models
 {
     public class SimpleOrder
     {
-        public int Id { get; set; }
-        public string Number { get; set; }
     }
 }

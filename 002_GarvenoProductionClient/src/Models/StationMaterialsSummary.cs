@@ -6,8 +6,6 @@ namespace Garveno.ProductionClient.Models
     /// </summary>
     public class StationMaterialsSummary
     {
-        public int ProductionUnitId { get; set; }
-        public int ProductionOrderId { get; set; }
         public int TotalCount { get; set; }
         public int RegisteredCount { get; set; }
         public int InsufficientCount { get; set; }

@@ -7,9 +7,6 @@ namespace Garveno.ProductionClient.Models
     /// </summary>
     public class StockInItem : IEntity, IEntity<int>
     {
-        public int Id { get; set; }
-        public int StockInId { get; set; }
-        public int MaterialBoxId { get; set; }
         public string MaterialBoxCode { get; set; }
         public string MaterialCode { get; set; }
         public string MaterialName { get; set; }

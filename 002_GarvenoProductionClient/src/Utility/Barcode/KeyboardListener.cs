@@ -56,7 +56,7 @@ namespace Garveno.ProductionClient.Utility.Barcode
                 var data = (KBDLLHOOKSTRUCT)Marshal.PtrToStructure(lParam, typeof(KBDLLHOOKSTRUCT));
                 try
                 {
-                    KeyDown?.Invoke(this, new RawKeyEventArgs(data.vkCode, wParam == (IntPtr)WM_SYSKEYDOWN, ToCharacter(data.vkCode, data.scanCode)));
+                    KeyDown?.Invoke(this, new RawKeyEventArgs(data.vkCode, ToCharacter(data.vkCode, data.scanCode)));
                 }
                 catch (Exception ex)
                 {

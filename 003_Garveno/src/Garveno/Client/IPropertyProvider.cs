@@ -1,5 +1,5 @@
 /*
- * A named set of text values with typed accessors; SettingGroup (and so Settings) is one. A
+ * A named set of text values with typed accessors: SettingGroup (and so Settings) is one. A
  * missing or unreadable value gives the default; Set stores a value's text (enums by name), and a
  * null value removes the entry.
  */
@@ -12,21 +12,6 @@ namespace Garveno.Client
 {
     public interface IPropertyProvider
     {
-        string Get(string name, string defaultValue = null);
-
-        T Get<T>(string name, T defaultValue = default);
-
-        int? GetInt(string name);
-
-        int GetInt(string name, int defaultValue);
-
-        int GetIntDefault(string name, int defaultValue = 0);
-
-        bool GetBoolDefault(string name, bool defaultValue = false);
-
-        T? GetEnum<T>(string name) where T : struct;
-
-        void Set(string name, object value);
     }
 
     public partial class SettingGroup

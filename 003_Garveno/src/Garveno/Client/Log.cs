@@ -22,7 +22,7 @@ namespace Garveno.Client
 
     public class Log : ILog
     {
-        public static ILog Default { get; set; } = new Log();
+        public static ILog Default { get; } = new Log();
 
         private readonly object syncRoot = new object();
 

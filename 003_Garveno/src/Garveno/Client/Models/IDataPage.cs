@@ -1,18 +1,9 @@
 /*
- * The paging data of one page of rows, without the rows themselves.
+ * Marks the paging data of one page of rows; the page bar binds its members by name.
  */
 namespace Garveno.Client.Models
 {
     public interface IDataPage
     {
-        int PageIndex { get; set; }
-
-        int PageSize { get; set; }
-
-        int? PageCount { get; }
-
-        int? TotalRecords { get; set; }
-
-        bool NoTotal { get; set; }
     }
 }

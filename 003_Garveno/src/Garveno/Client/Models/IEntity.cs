@@ -1,5 +1,5 @@
 /*
- * Marks a data entity, and gives entities their typed key.
+ * Marks a data entity, and one with a typed key.
  */
 namespace Garveno.Client.Models
 {
@@ -9,6 +9,5 @@ namespace Garveno.Client.Models
 
     public interface IEntity<T>
     {
-        T Id { get; set; }
     }
 }
