@@ -1,4 +1,3 @@
-using Garveno.Client;
 using Garveno.ProductionClient.Panels;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@
  * null value removes the entry.
  */
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 
