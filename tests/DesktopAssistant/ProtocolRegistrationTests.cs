@@ -11,7 +11,9 @@ namespace Garveno.Tests.DesktopAssistant
         public void RegProtocolRegistersTheProgramAndExits()
         {
             string exe = typeof(CommandManager).Assembly.Location;
-            ProtocolRegister.Unregister(CommandManager.Protocol, exe);
+            // Start from no handler at all: Mono keeps a key it has read cached in this process, so a
+            // handler left by another program would hide what the child process writes.
+            Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(CommandManager.Protocol, false);
 
             var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --reg-protocol") { UseShellExecute = false });
             Assert.True(process.WaitForExit(60000));
