@@ -61,7 +61,11 @@ namespace Garveno.DesktopAssistant
                     handler.Execute(args);
                 });
                 thread.SetApartmentState(ApartmentState.STA);
-                Threads.Add(thread);
+                lock (Threads)
+                {
+                    Threads.RemoveAll(t => !t.IsAlive);
+                    Threads.Add(thread);
+                }
                 thread.Start();
             }
         }

@@ -146,10 +146,14 @@ namespace Garveno.DesktopAssistant
             bool success = await process.WaitForExitAsync(60 * 1000);
             if (success)
             {
-                return true;
+                using (process)
+                {
+                    return process.ExitCode == 0;
+                }
             }
 
             process.Kill();                   
+            process.Dispose();
             throw new Exception("Generate file time out.");
         }
 

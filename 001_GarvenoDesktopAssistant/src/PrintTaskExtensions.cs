@@ -28,31 +28,32 @@ namespace Garveno.DesktopAssistant
 			{
 				','
 			}, StringSplitOptions.RemoveEmptyEntries);
+			int left, right, top, bottom;
 			switch (array.Length)
 			{
 			case 0:
 				return null;
 			case 1:
-				UnitConverter.ToHundredthsOfInch(array[0]);
+				top = right = bottom = left = UnitConverter.ToHundredthsOfInch(array[0]);
 				break;
 			case 2:
-				UnitConverter.ToHundredthsOfInch(array[0]);
-				UnitConverter.ToHundredthsOfInch(array[1]);
+				top = bottom = UnitConverter.ToHundredthsOfInch(array[0]);
+				right = left = UnitConverter.ToHundredthsOfInch(array[1]);
 				break;
 			case 3:
-				UnitConverter.ToHundredthsOfInch(array[0]);
-				UnitConverter.ToHundredthsOfInch(array[1]);
-				UnitConverter.ToHundredthsOfInch(array[2]);
+				top = UnitConverter.ToHundredthsOfInch(array[0]);
+				right = left = UnitConverter.ToHundredthsOfInch(array[1]);
+				bottom = UnitConverter.ToHundredthsOfInch(array[2]);
 				break;
 			case 4:
 			default:
-				UnitConverter.ToHundredthsOfInch(array[0]);
-				UnitConverter.ToHundredthsOfInch(array[1]);
-				UnitConverter.ToHundredthsOfInch(array[2]);
-				UnitConverter.ToHundredthsOfInch(array[3]);
+				top = UnitConverter.ToHundredthsOfInch(array[0]);
+				right = UnitConverter.ToHundredthsOfInch(array[1]);
+				bottom = UnitConverter.ToHundredthsOfInch(array[2]);
+				left = UnitConverter.ToHundredthsOfInch(array[3]);
 				break;
 			}
-			return null;
+			return new Margins(left, right, top, bottom);
 		}
 	}
 }

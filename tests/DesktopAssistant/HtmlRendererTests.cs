@@ -29,5 +29,16 @@ namespace Garveno.Tests.DesktopAssistant
             Assert.Equal("%PDF", Encoding.ASCII.GetString(head));
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public async Task PageThatFailsToLoadGivesNoFile()
+        {
+            StandIns.Place(typeof(HtmlRenderer), "PhantomjsPath", "phantomjs.exe");
+            string dir = Path.Combine(Path.GetTempPath(), "garveno-export-" + Path.GetRandomFileName());
+            var renderer = new HtmlRenderer { SourceUrl = "file://" + Path.Combine(dir, "missing.html"), DefaultOutputDirectory = dir };
+            Assert.Null(await renderer.ExportAsync(new FileType("export", ".pdf", "application/pdf")));
+            Assert.Empty(Directory.GetFiles(dir));
+            Directory.Delete(dir, true);
+        }
     }
 }

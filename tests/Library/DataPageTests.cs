@@ -22,7 +22,10 @@ namespace Garveno.Tests.Library
             var full = DataPage.BuildNoCount(Enumerable.Range(1, 100), 20, 3);
             Assert.True(full.NoTotal);
             Assert.Equal((100, 5), (full.TotalRecords.Value, full.PageCount.Value));
-            Assert.Equal(60, DataPage.BuildNoCount(Enumerable.Range(1, 67), 20, 3).TotalRecords);
+            // a short page is the last one: its rows count
+            Assert.Equal(67, DataPage.BuildNoCount(Enumerable.Range(1, 67), 20, 3).TotalRecords);
+            var first = DataPage.BuildNoCount(Enumerable.Range(1, 5), 20, 0);
+            Assert.Equal((5, 1), (first.TotalRecords.Value, first.PageCount.Value));
         }
     }
 }

@@ -25,6 +25,7 @@ namespace Garveno.Tests.Library
                         Name = "sub", IsFolder = true,
                         Items = new[] { new VersionPackageItem { Name = "b.xml", Path = "sub\\b.xml", HashCode = "bb", UpdatePrinciple = FileUpdatePrinciple.IfNotExists } },
                     },
+                    new VersionPackageItem { Name = "empty", IsFolder = true },
                 },
             };
             string file = Path.GetTempFileName();
@@ -34,10 +35,16 @@ namespace Garveno.Tests.Library
             Assert.Equal("2.1", VersionFile.LoadVersion(file));
             Assert.Equal(7, loaded.Revision);
             Assert.Equal(package.ReleaseTime, loaded.ReleaseTime);
-            Assert.Equal(new[] { "sub", "a.dll" }, loaded.Items.Select(it => it.Name));
+            Assert.Equal(new[] { "sub", "empty", "a.dll" }, loaded.Items.Select(it => it.Name));
+            Assert.Null(loaded.Items[1].Items);
             var inner = loaded.Items[0].Items.Single();
             Assert.Equal(("sub\\b.xml", "bb", FileUpdatePrinciple.IfNotExists), (inner.Path, inner.HashCode, inner.UpdatePrinciple));
-            Assert.Equal(FileUpdatePrinciple.Default, loaded.Items[1].UpdatePrinciple);
+            Assert.Equal(FileUpdatePrinciple.Default, loaded.Items[2].UpdatePrinciple);
+
+            // a loaded folder without items, and a package without items, save again
+            VersionFile.Save(file, loaded);
+            VersionFile.Save(file, new VersionPackage { Version = "2.2" });
+            Assert.Empty(VersionFile.Load(file).Items);
             File.Delete(file);
         }
     }

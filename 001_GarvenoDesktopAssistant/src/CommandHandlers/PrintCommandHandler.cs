@@ -94,7 +94,9 @@ namespace Garveno.DesktopAssistant.CommandHandlers
                 });
 
                 dialog.ShowDialog();
+                dialog.Dispose();
             }
+            saveFileDlg.Dispose();
         }
 
         private void Print(PrintTask args)
@@ -114,6 +116,7 @@ namespace Garveno.DesktopAssistant.CommandHandlers
                 };
 
                 printDialog.ShowDialog();
+                printDialog.Dispose();
             }
             catch (Exception ex)
             {
@@ -169,18 +172,19 @@ namespace Garveno.DesktopAssistant.CommandHandlers
                                         FileHelper.TryDeleteFile(pdf);
                                     }
                                 }
-
-                                loadingDialog.TryClose();
                             }
                             catch (Exception ex)
                             {
                                 MessageDialog.Exception(ex);
                             }
                         }
+
+                        loadingDialog.TryClose();
                     });
                 };
 
             loadingDialog.ShowDialog(printDialog);
+            loadingDialog.Dispose();
             printDialog.TryClose();
         }
     }

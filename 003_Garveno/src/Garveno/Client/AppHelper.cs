@@ -61,7 +61,7 @@ namespace Garveno.Client
                     }
 
                     writer.WriteLine();
-                    writer.WriteLine("Del " + file);
+                    writer.WriteLine("Del \"" + file + "\"");
                 }
             }
 

@@ -156,6 +156,10 @@ namespace Garveno.Client
                         Console.Error.WriteLine("Check new version failed, try again");
                         await Task.Delay(RetryNetworkInterval);
                     }
+                    else
+                    {
+                        throw;
+                    }
                     continue;
                 }
             }
@@ -187,6 +191,10 @@ namespace Garveno.Client
                         await Task.Delay(RetryNetworkInterval);
                     }
                     Log.Default.Error(Status + "\n" + ex.Message);
+                    if (i == conntimes - 1)
+                    {
+                        throw;
+                    }
                     continue;
                 }
             }

@@ -17,8 +17,14 @@ namespace System.Diagnostics
             // through cancellation.
             process.EnableRaisingEvents = true;
             process.Exited += (sender, args) => tcs.TrySetResult(null);
+            // The process may have exited before the handler was attached.
+            if (process.HasExited)
+                tcs.TrySetResult(null);
             if (cancellationToken != default)
-                cancellationToken.Register(() => tcs.TrySetCanceled());
+            {
+                var registration = cancellationToken.Register(() => tcs.TrySetCanceled());
+                tcs.Task.ContinueWith(t => registration.Dispose());
+            }
 
             return tcs.Task;
         }
@@ -29,8 +35,13 @@ namespace System.Diagnostics
             var tcs = new TaskCompletionSource<object>();
             process.EnableRaisingEvents = true;
             process.Exited += (sender, args) => tcs.TrySetResult(null);
+            if (process.HasExited)
+                tcs.TrySetResult(null);
             if (cancellationToken != default)
-                cancellationToken.Register(() => tcs.TrySetCanceled());
+            {
+                var registration = cancellationToken.Register(() => tcs.TrySetCanceled());
+                tcs.Task.ContinueWith(t => registration.Dispose());
+            }
 
             // Returns false once the delay wins even though the process may still exit later; if
             // the token fires first, awaiting the cancelled task throws an

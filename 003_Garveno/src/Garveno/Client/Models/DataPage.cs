@@ -93,7 +93,7 @@ namespace Garveno.Client.Models
 
         /// <summary>
         /// Estimates the total without counting. A short page (fewer than pageSize rows) means it
-        /// is the last page, so size 20, index 3 and 7 rows give 60. A full page gives pageSize *
+        /// is the last page, so size 20, index 3 and 7 rows give 67. A full page gives pageSize *
         /// (pageIndex + 2), e.g. 100 for index 3, so PageCount shows one page beyond the current
         /// one.
         /// </summary>
@@ -109,7 +109,7 @@ namespace Garveno.Client.Models
             };
             if (dataPage.Rows.Length < pageSize)
             {
-                dataPage.TotalRecords = pageSize * pageIndex;
+                dataPage.TotalRecords = pageSize * pageIndex + dataPage.Rows.Length;
             }
             else
             {

@@ -210,6 +210,11 @@ namespace Garveno.Client.Models
         /// </summary>
         private static void Save(XmlDocument dom, XmlElement parentElement, IEnumerable<VersionPackageItem> items)
         {
+            if (items == null)
+            {
+                return;
+            }
+
             foreach (VersionPackageItem item in items.Where(it => it.IsFolder))
             {
                 XmlElement element = dom.CreateElement("folder");

@@ -115,19 +115,21 @@ namespace Garveno.Client.Utility
                 {
                     Registry.ClassesRoot.DeleteSubKeyTree(protocol);
                 }
+                subKey?.Close();
             }
+            ketKey?.Close();
         }
 
         /// <summary>
-        /// The executable path comes from ClientProgram, but the icon string uses only its file
-        /// name plus ",1". Returns true when the protocol is already registered or direct
+        /// The executable path comes from ClientProgram, and the icon string is that path plus
+        /// ",1". Returns true when the protocol is already registered or direct
         /// registration succeeds. When not elevated and outProcessIsNeed is true, the result is
         /// whether the registry matches after the elevated child exits or the wait runs out.
         /// </summary>
         public static bool TryRegisterProtocol(string protocol, bool outProcessIsNeed)
         {
             string executable = ClientProgram.ExecutablePath;
-            string icon = Path.GetFileName(ClientProgram.ExecutablePath) + ",1";
+            string icon = ClientProgram.ExecutablePath + ",1";
             if (!HasRegistered(protocol, executable))
             {
                 if (ClientProgram.Current.IsOsAdministrator)
@@ -156,10 +158,12 @@ namespace Garveno.Client.Utility
                             Arguments = "--reg-protocol",
                             Verb = "runas",
                         };
-                        var process = Process.Start(si);
-                        // Waits at most 5 * 60 * 1000 = 300000 ms, that is five minutes; after
-                        // that the registry is checked whether or not the child has finished.
-                        process.WaitForExit(5 * 60 * 1000);
+                        using (var process = Process.Start(si))
+                        {
+                            // Waits at most 5 * 60 * 1000 = 300000 ms, that is five minutes; after
+                            // that the registry is checked whether or not the child has finished.
+                            process.WaitForExit(5 * 60 * 1000);
+                        }
                         return HasRegistered(protocol, executable);
                     }
                     else
