@@ -30,6 +30,8 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         public PageCollection<MaterialReturnBox> Boxes { get; } = new PageCollection<MaterialReturnBox>(10);
 
+        private int refreshBoxesVersion;
+
         public MaterialReturnsView()
         {
             this.InitializeComponent();
@@ -128,13 +130,8 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         private async Task RefreshItemsAsync(int pageIndex)
         {
-            // A second request while boxes are loading is ignored, including one started by a new
-            // selection.
-            if (this.IsRefreshingBoxes)
-            {
-                return;
-            }
-
+            // A newer request, e.g. from a new selection, supersedes one still loading.
+            var version = ++this.refreshBoxesVersion;
             try
             {
                 IsRefreshingBoxes = true;
@@ -148,6 +145,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                     // Uses the page size of MaterialReturns; both are 10, so changing either one
                     // alters this request.
                     var page = await MaterialReturnHelper.GetBoxesPageAsync(mr.Id, this.MaterialReturns.PageSize, pageIndex);
+                    if (version != this.refreshBoxesVersion) return;
                     if (page != null)
                     {
                         this.Boxes.Assign(page);
@@ -160,7 +158,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
             finally
             {
-                IsRefreshingBoxes = false;
+                if (version == this.refreshBoxesVersion) IsRefreshingBoxes = false;
             }
         }
 

@@ -30,6 +30,8 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         public PageCollection<MaterialScrapItem> Items { get; } = new PageCollection<MaterialScrapItem>(10);
 
+        private int refreshItemsVersion;
+
         public MaterialScrapsView()
         {
             InitializeComponent();
@@ -156,12 +158,12 @@ namespace Garveno.ProductionClient.BusinessComponents
         }
 
         /// <summary>
-        /// A selection change that arrives while items are loading is skipped, so the items shown
-        /// can belong to the previously selected record.
+        /// A selection change that arrives while items are loading supersedes that load, so the
+        /// items shown always belong to the selected record.
         /// </summary>
         private async Task RefreshItemsAsync(int pageIndex)
         {
-            if (this.IsRefreshingItems) return;
+            var version = ++this.refreshItemsVersion;
 
             try
             {
@@ -174,6 +176,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                     // The items page size comes from the records collection, not from Items. Both
                     // are 10 here, so changing one size alone splits them.
                     var data = await MaterialScrapHelper.GetItemsAsync(materialScrap.Id, this.MaterialScraps.PageSize, pageIndex);
+                    if (version != this.refreshItemsVersion) return;
                     if (data != null)
                     {
                         this.Items.Assign(data);
@@ -186,7 +189,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
             finally
             {
-                this.IsRefreshingItems = false;
+                if (version == this.refreshItemsVersion) this.IsRefreshingItems = false;
             }
         }
 
