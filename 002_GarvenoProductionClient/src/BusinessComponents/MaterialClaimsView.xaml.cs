@@ -25,6 +25,9 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         public PageCollection<MaterialClaimJobGroup> MaterialClaimJobs { get; } = new PageCollection<MaterialClaimJobGroup>(20);
 
+        private int refreshBoxesVersion;
+        private int refreshJobsVersion;
+
         public MaterialClaimsView()
         {
             this.InitializeComponent();
@@ -144,15 +147,12 @@ namespace Garveno.ProductionClient.BusinessComponents
         }
 
         /// <summary>
-        /// Boxes and jobs share IsRefreshingDetails, so only one detail fetch runs at a time and
-        /// overlapping requests are skipped.
+        /// Boxes and jobs share IsRefreshingDetails as their busy flag. A newer request for the same
+        /// list, e.g. from a new selection, supersedes one still loading.
         /// </summary>
         private async Task RefreshJobsAsync(int pageIndex)
         {
-            if (this.IsRefreshingDetails)
-            {
-                return;
-            }
+            var version = ++this.refreshJobsVersion;
 
             try
             {
@@ -163,6 +163,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                 if (mc != null)
                 {
                     var page = await MaterialClaimHelper.GetMaterialClaimJobGroupsAsync(mc.Id, this.MaterialClaimJobs.PageSize, pageIndex);
+                    if (version != this.refreshJobsVersion) return;
                     if (page != null)
                     {
                         this.MaterialClaimJobs.Assign(page);
@@ -175,16 +176,13 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
             finally
             {
-                IsRefreshingDetails = false;
+                if (version == this.refreshJobsVersion) IsRefreshingDetails = false;
             }
         }
 
         private async Task RefreshBoxesAsync(int pageIndex)
         {
-            if (IsRefreshingDetails)
-            {
-                return;
-            }
+            var version = ++this.refreshBoxesVersion;
 
             try
             {
@@ -194,6 +192,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                 if (mc != null)
                 {
                     var page = await MaterialClaimHelper.GetMaterialBoxesAsync(mc.Id, this.MaterialBoxes.PageSize, pageIndex);
+                    if (version != this.refreshBoxesVersion) return;
                     if (page != null)
                     {
                         this.MaterialBoxes.Assign(page);
@@ -206,13 +205,12 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
             finally
             {
-                IsRefreshingDetails = false;
+                if (version == this.refreshBoxesVersion) IsRefreshingDetails = false;
             }
         }
 
         /// <summary>
-        /// Run in sequence because the shared busy flag would make the jobs fetch return early if
-        /// started while boxes were loading.
+        /// Boxes are loaded first, then jobs.
         /// </summary>
         private async void RefreshDetails(int pageIndex)
         {

@@ -23,14 +23,15 @@ namespace Garveno.ProductionClient.BusinessComponents {
 			typeof(ProductionOrderCompletionsView));
 
 		/// <summary>
-		/// Shares the busy flag of WaitingBox so a binding can show the busy indicator; it also
-		/// guards against overlapping loads.
+		/// Shares the busy flag of WaitingBox so a binding can show the busy indicator.
 		/// </summary>
 		public static readonly DependencyProperty IsWaitingProperty = WaitingBox.IsWaitingProperty.AddOwner(typeof(ProductionOrderCompletionsView));
 		public static readonly DependencyProperty FinishedCountProperty = DependencyProperty.Register("FinishedCount", typeof(int),
 			typeof(ProductionOrderCompletionsView));
 
 		public ObservableCollection<Product> Products { get; private set; } = new ObservableCollection<Product>();
+
+		private int waitingVersion;
 
 		readonly OptionItem AllProducts = new OptionItem("All", "All");
 		readonly OptionItem FinishedProducts = new OptionItem("Finished", "Finished");
@@ -107,13 +108,14 @@ namespace Garveno.ProductionClient.BusinessComponents {
 		}
 
 		private async void LoadProducts() {
-			// A change that arrives while a load is running is dropped, not queued.
-			if (this.IsWaiting) return;
+			// A change that arrives while a load is running supersedes it; the older result is discarded.
+			var version = ++this.waitingVersion;
 			try {
 				this.IsWaiting = true;
 
 				if(this.ProductionOrder is ProductionOrder order) {
 					var products = await ProductionOrderHelper.GetProductStatusAsync(order.Id);
+					if (version != this.waitingVersion) return;
 					// A null result keeps the current list and count as they are.
 					if(products is not null) {
 						this.Products.Clear();
@@ -128,7 +130,7 @@ namespace Garveno.ProductionClient.BusinessComponents {
 			} catch (Exception ex) {
 				MessageDialog.Exception(this, ex, null);
 			} finally {
-				this.IsWaiting = false;
+				if (version == this.waitingVersion) this.IsWaiting = false;
 			}
 		}
 

@@ -16,6 +16,8 @@ namespace Garveno.ProductionClient.BusinessComponents {
 
 		public ObservableCollection<Product> Products { get; private set; } = new ObservableCollection<Product>();
 
+		private int waitingVersion;
+
 		public ProductsInBoxView() {
 			this.InitializeComponent();
 		}
@@ -41,12 +43,13 @@ namespace Garveno.ProductionClient.BusinessComponents {
 		}
 
 		private async void LoadProducts(MaterialBox box) {
-			// Switching boxes during a load is ignored, so the list can still show the previous
-			// box.
-			if(this.IsWaiting) return;
+			// Switching boxes during a load supersedes it, so the list never shows the previous
+			// box's result.
+			var version = ++this.waitingVersion;
 			try {
 				this.IsWaiting = true;
 				var products = await MaterialBoxHelper.GetProductsInBoxAsync(box.Id);
+				if (version != this.waitingVersion) return;
 				// A null result keeps the old list rather than clearing it.
 				if (products is not null) {
 					this.Products.Clear();
@@ -55,7 +58,7 @@ namespace Garveno.ProductionClient.BusinessComponents {
 			} catch (System.Exception ex) {
 				MessageDialog.Exception(ex);
 			} finally {
-				this.IsWaiting = false;
+				if (version == this.waitingVersion) this.IsWaiting = false;
 			}
 		}
 	}

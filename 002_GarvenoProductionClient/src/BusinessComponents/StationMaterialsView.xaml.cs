@@ -19,6 +19,7 @@ namespace Garveno.ProductionClient.BusinessComponents
         /// Loaded can fire more than once; the first load does the fetch and reads the setting.
         /// </summary>
         private bool IsInited = false;
+        private int waitingVersion;
         public ObservableCollection<WorkCardMaterial> Materials { get; } = new ObservableCollection<WorkCardMaterial>();
 
 
@@ -93,12 +94,9 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         private async void RefreshData()
         {
-            // A request made while a load is running is dropped, including one from a filter
-            // change, so the list can briefly show results for the old filter.
-            if(IsWaiting)
-            {
-                return;
-            }
+            // A request made while a load is running, including one from a filter change,
+            // supersedes it, so the list never shows results for the old filter.
+            var version = ++this.waitingVersion;
 
             try
             {
@@ -123,6 +121,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                     // The filter flags are read here, so a change to either one affects the next
                     // fetch.
                     var cards = await WorkCardMaterialHelper.GetCurrentMaterialsAsync(wcIds, this.OnlyOnlineBoxes, this.OnlyInsufficientMaterials, false, this.WithPublicMaterialClaims);
+                    if (version != this.waitingVersion) return;
 
                     // Cleared after the await so the old rows stay until new data arrives; a null
                     // result leaves the list empty.
@@ -154,7 +153,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
             finally
             {
-                IsWaiting = false;
+                if (version == this.waitingVersion) IsWaiting = false;
             }
         }
 
@@ -180,7 +179,7 @@ namespace Garveno.ProductionClient.BusinessComponents
         }
 
         /// <summary>
-        /// Disables Refresh while a load runs, matching the guard in RefreshData.
+        /// Disables Refresh while a load runs.
         /// </summary>
         private void Refresh_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {

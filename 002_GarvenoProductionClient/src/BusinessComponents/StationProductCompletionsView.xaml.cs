@@ -24,6 +24,8 @@ namespace Garveno.ProductionClient.BusinessComponents
         public static readonly DependencyProperty IsWaitingProperty = WaitingBox.IsWaitingProperty.AddOwner(typeof(StationProductCompletionsView));
         public static readonly DependencyProperty FinishedCountProperty = DependencyProperty.Register("FinishedCount", typeof(int), typeof(StationProductCompletionsView));
 
+        private int waitingVersion;
+
         /// <summary>
         /// The filter compares these instances by reference, so SelectedStatus must be one of these
         /// three objects; an equal OptionItem made elsewhere shows every product.
@@ -135,15 +137,12 @@ namespace Garveno.ProductionClient.BusinessComponents
         }
 
         /// <summary>
-        /// Only one load runs at a time: a call made while IsWaiting is true is dropped, not
-        /// queued, so a work card changed mid-load is not fetched until the next refresh.
+        /// A call made while a load runs supersedes it, so a work card changed mid-load is
+        /// fetched at once and the older result is discarded.
         /// </summary>
         private async void LoadProducts()
         {
-            if (this.IsWaiting)
-            {
-                return;
-            }
+            var version = ++this.waitingVersion;
 
             try
             {
@@ -151,6 +150,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                 if (this.WorkCard is WorkCard workCard)
                 {
                     var products = await ProductionOrderHelper.GetProductProcedureStatusAsync(workCard.ProductionOrderId, workCard.ProcedureId);
+                    if (version != this.waitingVersion) return;
                     // A null result leaves the previous list and count untouched instead of
                     // clearing them.
                     if (products != null)
@@ -171,7 +171,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
             finally
             {
-                this.IsWaiting = false;
+                if (version == this.waitingVersion) this.IsWaiting = false;
             }
         }
 
@@ -182,7 +182,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         private void Refresh_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            // Blocked while loading, matching the guard in LoadProducts.
+            // Blocked while loading.
             e.CanExecute = this.IsLoaded && !this.IsWaiting;
         }
     }
