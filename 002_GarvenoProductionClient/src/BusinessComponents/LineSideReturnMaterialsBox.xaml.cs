@@ -206,6 +206,8 @@ namespace Garveno.ProductionClient.BusinessComponents
 				MessageDialog.ConfirmToDo("Are you sure to remove this box?", () =>
 					{
 						box.IsSelected = false;
+						// The page may show this box as a newer, also checked instance.
+						foreach (var unit in this.Materials.Where(m => m.MaterialBoxId == box.MaterialBoxId)) unit.IsSelected = false;
 					}
 				);
 			}
@@ -251,7 +253,15 @@ namespace Garveno.ProductionClient.BusinessComponents
 			{
 				// A box that is not on the current page is looked up on the server. With no unit
 				// selected, the production line is used.
-				box = await ProductionUnitMaterialHelper.FindBoxAsync((this.SelectedProductionUnit ?? BusinessContent.Default.ProductionLine).Id, boxCode);
+				try
+				{
+					box = await ProductionUnitMaterialHelper.FindBoxAsync((this.SelectedProductionUnit ?? BusinessContent.Default.ProductionLine).Id, boxCode);
+				}
+				catch (Exception ex)
+				{
+					MessageDialog.Exception(this, ex);
+					return;
+				}
 				if (box == null)
 				{
 					Toast.Default.Error("This box does not exist in this production unit.", boxCode);

@@ -207,6 +207,8 @@ namespace Garveno.ProductionClient.BusinessComponents
                 MessageDialog.ConfirmToDo("Are you sure to remove this box?", () =>
                 {
                     box.IsSelected = false;
+                    // The page may show this box as a newer, also ticked instance.
+                    foreach (var row in this.MaterialBoxes.Where(mb => mb.Id == box.Id)) row.IsSelected = false;
                 });
             }
         }
@@ -253,7 +255,16 @@ namespace Garveno.ProductionClient.BusinessComponents
 
             var productionLine = this.SelectedProductionUnit ?? BusinessContent.Default.ProductionLine;
 
-            var b = await MaterialBoxHelper.GetAsync(boxCode);
+            MaterialBox b;
+            try
+            {
+                b = await MaterialBoxHelper.GetAsync(boxCode);
+            }
+            catch (Exception ex)
+            {
+                MessageDialog.Exception(this, ex, null);
+                return;
+            }
             if (b == null)
             {
                 Toast.Default.Error("Invalid Material Box Code.", boxCode);
