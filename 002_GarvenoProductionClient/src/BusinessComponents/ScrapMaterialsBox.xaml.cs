@@ -242,9 +242,11 @@ namespace Garveno.ProductionClient.BusinessComponents
                     Quantity = unitMaterial.Quantity,
 
                 };
-                // This path does not check ScrappedItems for the same box, so a box shown on the
-                // page can be added more than once.
-                ScrapMaterial(materialBox);
+                // As with the server lookup below, a box already in ScrappedItems is skipped.
+                if (!ScrappedItems.Any(sb => sb.MaterialBoxId == materialBox.Id))
+                {
+                    ScrapMaterial(materialBox);
+                }
                 return;
             }
 
