@@ -126,9 +126,8 @@ namespace Garveno.ProductionClient.BusinessComponents
                         this.IsWaiting = false;
                     }
 
-                    // Selecting after the finally has cleared IsWaiting matters: the resulting
-                    // LoadMaterials call would otherwise return at its IsWaiting guard without
-                    // loading anything.
+                    // Selected after the finally, so the resulting LoadMaterials call keeps IsWaiting
+                    // set until the materials have loaded.
                     this.SelectedProductionOrder = this.ProductionOrders?.FirstOrDefault();
                 }
             }
@@ -187,17 +186,16 @@ namespace Garveno.ProductionClient.BusinessComponents
         /// </summary>
         public ObservableCollection<WorkCardMaterial> Materials { get; private set; } = new ObservableCollection<WorkCardMaterial>();
 
+        private int waitingVersion;
+
         /// <summary>
         /// 加载物料
         /// </summary>
         private async void LoadMaterials()
         {
-            // A selection change that arrives while a load is running returns here without
-            // loading.
-            if (this.IsWaiting)
-            {
-                return;
-            }
+            // A selection change that arrives while a load is running supersedes it, and the
+            // older result is discarded.
+            var version = ++this.waitingVersion;
 
             try
             {
@@ -206,6 +204,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                 if (productionOrder != null)
                 {
                     var page = await WorkCardMaterialHelper.GetPageAsync(productionOrder.Id, false, 50, 0);
+                    if (version != this.waitingVersion) return;
                     if (page != null)
                     {
                         // Rows are cleared only once a page has arrived, so a failed call or a
@@ -219,6 +218,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                             material.PropertyChanged += this.Material_PropertyChanged;
                             this.Materials.Add(material);
                         }
+                        this.RefreshSelectionSummary();
                     }
                 }
             }
@@ -228,7 +228,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
             finally
             {
-                this.IsWaiting = false;
+                if (version == this.waitingVersion) this.IsWaiting = false;
             }
         }
 
