@@ -28,6 +28,8 @@ namespace Garveno.ProductionClient.Panels
 
         const string DisassembleFlag = "CL";
 
+        private int waitingVersion;
+
         public ObservableCollection<ProductionOrderOutput> Materials { get; } = new ObservableCollection<ProductionOrderOutput>();
         public DisassemblePanel()
         {
@@ -91,14 +93,12 @@ namespace Garveno.ProductionClient.Panels
         }
 
         /// <summary>
-        /// Reloads the bill of materials whenever WorkCard changes. A second change that arrives
-        /// while a load is still running is dropped, so the list can end up showing the parts of
-        /// the earlier card.
+        /// Reloads the bill of materials whenever WorkCard changes. A change that arrives while a
+        /// load is still running starts a new load, and the earlier one drops its result.
         /// </summary>
         private async void LoadMaterials()
         {
-            if (IsWaiting)
-                return;
+            var version = ++this.waitingVersion;
 
             // Clears before the null check so that a null WorkCard leaves an empty list rather
             // than the previous card's parts.
@@ -113,10 +113,11 @@ namespace Garveno.ProductionClient.Panels
 
                     // get material data
                     var materials = await BomHelper.GetMaterialsAsync(workCard.MaterialId);
+                    if (version != this.waitingVersion)
+                        return;
                     if (materials != null)
                     {
-                        // Cleared again after the await because the collection may have been
-                        // filled while the call was in flight.
+                        // Cleared again after the await, just before this card's rows are added.
                         Materials.Clear();
                         // Small pieces are left out, so they never get a row and are never
                         // reported as recovered quantities.
@@ -142,8 +143,14 @@ namespace Garveno.ProductionClient.Panels
                 }
                 finally
                 {
-                    IsWaiting = false;
+                    if (version == this.waitingVersion)
+                        IsWaiting = false;
                 }
+            }
+            else
+            {
+                // A load for an earlier card may still run; it leaves IsWaiting to the newest call.
+                IsWaiting = false;
             }
         }
 
