@@ -167,10 +167,9 @@ namespace Garveno.ProductionClient.Panels
         // 完成
         private void Finish_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // Only the unit's CurrentWorkCard can be reported here, not this.WorkCard.
-            // Finish_CanExecute checks this.WorkCard, so the command can be enabled while this
-            // returns without doing anything.
-            if (this.ProductionUnit?.CurrentWorkCard is WorkCard workCard && workCard.Status == WorkCardStatus.InProduction)
+            // Reports the panel's repair card, the one Finish_CanExecute checks and the scanned
+            // products and listed materials belong to.
+            if (this.WorkCard is WorkCard workCard && workCard.Status == WorkCardStatus.InProduction)
             {
                 // Only scanned products with a positive Id count. The repair report needs at least
                 // one, so confirming with an empty list is refused here.
