@@ -22,6 +22,8 @@ namespace Garveno.ProductionClient.Panels
         // 流程参数
         private const string RepairFlag = "WX";
 
+        private int waitingVersion;
+
         #region
         // 等待标志
         public static readonly DependencyProperty IsWaitingProperty =
@@ -291,11 +293,8 @@ namespace Garveno.ProductionClient.Panels
         // 加载物料
         private async void LoadMaterials()
         {
-            // A load already in flight makes this call return without doing anything. The
-            // materials shown then belong to the previous work card until something triggers a
-            // reload.
-            if (this.IsWaiting)
-                return;
+            // A load or stock refresh still in flight drops its result once this call starts.
+            var version = ++this.waitingVersion;
 
             this.Materials.Clear();
             var workCard = this.WorkCard;
@@ -311,6 +310,8 @@ namespace Garveno.ProductionClient.Panels
                     this.SelectedMaterial = null;
 
                     var material = await MaterialHelper.GetAsync(workCard.MaterialId);
+                    if (version != this.waitingVersion)
+                        return;
                     // The first row is always the work card's own material. The BOM rows follow
                     // it.
                     this.Materials.Add(new LineSideMaterialQuantity
@@ -326,6 +327,8 @@ namespace Garveno.ProductionClient.Panels
                     });
 
                     var materials = await BomHelper.GetMaterialsAsync(workCard.MaterialId);
+                    if (version != this.waitingVersion)
+                        return;
                     if (materials != null)
                     {
                         // Small-piece BOM items are left out of this list, matching the
@@ -352,8 +355,14 @@ namespace Garveno.ProductionClient.Panels
                 }
                 finally
                 {
-                    this.IsWaiting = false;
+                    if (version == this.waitingVersion)
+                        this.IsWaiting = false;
                 }
+            }
+            else
+            {
+                // A load for an earlier card may still run; it leaves IsWaiting to the newest call.
+                this.IsWaiting = false;
             }
         }
 
@@ -368,10 +377,14 @@ namespace Garveno.ProductionClient.Panels
             if (workCard == null)
                 return;
 
+            var version = this.waitingVersion;
             var materialIds = this.Materials.Select(m => m.MaterialId).ToList();
             // Only stock with Loaded status for this unit and this work card's production order is
             // counted.
             var summaries = await ProductionUnitMaterialHelper.GetMaterialSummaryAsync(productionUnit.Id, workCard.ProductionOrderId, materialIds, ProductionMaterialStatus.Loaded, false);
+            // A material load started meanwhile has replaced the rows; their stock is its to fetch.
+            if (version != this.waitingVersion)
+                return;
             if (summaries != null)
             {
                 foreach (var material in this.Materials)
