@@ -52,8 +52,6 @@ namespace Garveno.ProductionClient.Panels
 
             this.Loaded += RepairPanel_Loaded;
             this.Unloaded += RepairPanel_Unloaded;
-
-            BusinessContent.Default.InitializationFinished += BusinessContent_InitializationFinished;
         }
 
         // 等待标志
@@ -131,6 +129,7 @@ namespace Garveno.ProductionClient.Panels
 
             BarcodeHelper.RegisterBarcodeMonitor(this.OnBarcodeInput, false);
             BusinessContent.Default.ActiveWorkCards.CollectionChanged += ActiveWorkCards_CollectionChanged;
+            BusinessContent.Default.InitializationFinished += BusinessContent_InitializationFinished;
         }
 
         // 面板卸载
@@ -138,6 +137,7 @@ namespace Garveno.ProductionClient.Panels
         {
             BarcodeHelper.UnregisterBarcodeMonitor(this.OnBarcodeInput);
             BusinessContent.Default.ActiveWorkCards.CollectionChanged -= ActiveWorkCards_CollectionChanged;
+            BusinessContent.Default.InitializationFinished -= BusinessContent_InitializationFinished;
         }
 
         // 内容初始化完成
