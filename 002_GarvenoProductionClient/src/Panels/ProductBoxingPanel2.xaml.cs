@@ -61,6 +61,8 @@ namespace Garveno.ProductionClient.Panels
         public static readonly DependencyProperty IsPackingProperty = DependencyProperty.Register(nameof(IsPacking), typeof(bool), typeof(ProductBoxingPanel));
         #endregion
 
+        private int loadingProductsVersion;
+
         /// <summary>
         /// Gets or sets the ProductionOrders.
         /// </summary>
@@ -296,8 +298,8 @@ namespace Garveno.ProductionClient.Panels
                 }
 
                 // Falls back to the first order when nothing was selected before or the previous
-                // order is no longer listed. If the list is empty this sets null, and the product
-                // list keeps its old contents because LoadUnboxingProducts skips a null order.
+                // order is no longer listed. If the list is empty this sets null, which empties the
+                // product list and material.
                 this.SelectedProductionOrder = this.ProductionOrders.FirstOrDefault();
 
             }
@@ -314,12 +316,9 @@ namespace Garveno.ProductionClient.Panels
 
         private async void LoadUnboxingProducts()
         {
-            // A change of order that arrives while a load is still running is dropped, not queued.
-            // The product list can then show the previous order's products until the next refresh.
-            if (this.IsLoadingProducts)
-            {
-                return;
-            }
+            // A change of order that arrives while a load is still running starts a new load, and
+            // the earlier one drops its result.
+            var version = ++this.loadingProductsVersion;
 
             try
             {
@@ -328,8 +327,19 @@ namespace Garveno.ProductionClient.Panels
                 var productionOrder = this.SelectedProductionOrder;
                 if (productionOrder is not null)
                 {
-                    this.Material = await MaterialHelper.GetAsync(productionOrder.MaterialId);
+                    var material = await MaterialHelper.GetAsync(productionOrder.MaterialId);
+                    if (version != this.loadingProductsVersion)
+                    {
+                        return;
+                    }
+
+                    this.Material = material;
                     var products = await ProductionOrderHelper.GetUnboxedProductsAsync(productionOrder.Id);
+                    if (version != this.loadingProductsVersion)
+                    {
+                        return;
+                    }
+
                     if (products is not null)
                     {
                         Products.Clear();
@@ -349,6 +359,12 @@ namespace Garveno.ProductionClient.Panels
                         this.RefreshSelectedProductCount();
                     }
                 }
+                else
+                {
+                    this.Material = null;
+                    this.Products.Clear();
+                    this.RefreshSelectedProductCount();
+                }
             }
             catch (Exception ex)
             {
@@ -356,7 +372,10 @@ namespace Garveno.ProductionClient.Panels
             }
             finally
             {
-                this.IsLoadingProducts = false;
+                if (version == this.loadingProductsVersion)
+                {
+                    this.IsLoadingProducts = false;
+                }
             }
         }
 
@@ -434,7 +453,6 @@ namespace Garveno.ProductionClient.Panels
                     var str = StringHelper.JoinArray(boxes.Select(bx => bx.Code));
                     PrintHelper.Default.Print("BoxTag", str, boxIds);
                     // Reloading drops the packed products from the list and recomputes the counts.
-                    // It is skipped if a product load is already running.
                     this.LoadUnboxingProducts();
                     MessageHost.Default.AddMessage(MessageLevel.Information, "The new boxes have been created.", StringHelper.JoinArray(boxes.Select(bx => bx.Code)), MessageBehaviour.Toast);
                 }
