@@ -25,6 +25,8 @@ namespace Garveno.ProductionClient.Panels
 
         public ObservableCollection<MaterialBox> PalletBoxes { get; private set; } = new ObservableCollection<MaterialBox>();
 
+        private int loadingBoxesVersion;
+
         public PackingHistoryPanel()
         {
             InitializeComponent();
@@ -127,14 +129,18 @@ namespace Garveno.ProductionClient.Panels
 
         private async void LoadBoxes(Pallet pallet)
         {
-            if (pallet == null || IsLoadingBoxes)
+            if (pallet == null)
                 return;
+
+            var version = ++loadingBoxesVersion;
 
             try
             {
                 this.IsLoadingBoxes = true;
 
                 var boxes = await ProductionUnitHelper.GetPalletBoxesAsync(pallet.Id);
+                if (version != loadingBoxesVersion)
+                    return;
                 PalletBoxes.Clear();
                 PalletBoxes.AddRange(boxes);
             }
@@ -144,7 +150,8 @@ namespace Garveno.ProductionClient.Panels
             }
             finally
             {
-                IsLoadingBoxes = false;
+                if (version == loadingBoxesVersion)
+                    IsLoadingBoxes = false;
             }
         }
     }
