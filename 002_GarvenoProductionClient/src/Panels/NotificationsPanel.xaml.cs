@@ -24,6 +24,8 @@ namespace Garveno.ProductionClient.Panels
         public static readonly DependencyProperty SelectedMessageProperty = DependencyProperty.Register(nameof(SelectedMessage), typeof(Message), typeof(NotificationsPanel));
         public static readonly DependencyProperty IsWaitingProperty = WaitingBox.IsWaitingProperty.AddOwner(typeof(NotificationsPanel));
 
+        private int waitingVersion;
+
         public Message SelectedMessage
         {
             get { return (Message)GetValue(SelectedMessageProperty); }
@@ -91,14 +93,12 @@ namespace Garveno.ProductionClient.Panels
         }
 
         /// <summary>
-        /// Only one load runs at a time. A call while IsWaiting is true is dropped, including a
-        /// page change or filter change made mid-load. The filter then shows its new value without
-        /// that load having run.
+        /// A page change or filter change made mid-load starts a new load, and the earlier one
+        /// drops its result.
         /// </summary>
         private async void LoadData(int pageIndex)
         {
-            if (IsWaiting)
-                return;
+            var version = ++this.waitingVersion;
 
             try
             {
@@ -111,6 +111,8 @@ namespace Garveno.ProductionClient.Panels
                     selectedLevel = (MessageLevel)this.SelectedLevel?.Value;
                 }
                 var data = await MessagesDataTable.Default.GetPageAsync(selectedLevel, this.Messages.PageSize, pageIndex);
+                if (version != this.waitingVersion)
+                    return;
 
                 if (data != null)
                 {
@@ -125,7 +127,8 @@ namespace Garveno.ProductionClient.Panels
             }
             finally
             {
-                this.IsWaiting = false;
+                if (version == this.waitingVersion)
+                    this.IsWaiting = false;
             }
         }
 
@@ -168,8 +171,7 @@ namespace Garveno.ProductionClient.Panels
         }
 
         /// <summary>
-        /// Reloads page 0 after clearing, since the previous page no longer exists. If a load is
-        /// still running, that reload is skipped.
+        /// Reloads page 0 after clearing, since the previous page no longer exists.
         /// </summary>
         private async void ClearAll()
         {
