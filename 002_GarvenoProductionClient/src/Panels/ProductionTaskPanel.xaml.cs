@@ -24,6 +24,9 @@ namespace Garveno.ProductionClient.Panels
         public static readonly DependencyProperty SelectedProductionOrderProperty = DependencyProperty.Register(nameof(SelectedProductionOrder), typeof(ProductionOrder), typeof(ProductionTaskPanel));
         public static readonly DependencyProperty SelectedProductionOrdersProperty = DependencyProperty.Register(nameof(SelectedProductionOrders), typeof(List<ProductionOrder>), typeof(ProductionTaskPanel));
 
+        private int loadingProductionOrdersVersion;
+        private int loadingMaterialsVersion;
+
         /// <summary>页面集合显示类型</summary>
         public List<ViewTypeInfo> ViewTypes { get; }
         /// <summary>当前选定的工单集合显示类型</summary>
@@ -116,9 +119,9 @@ namespace Garveno.ProductionClient.Panels
         /// <summary>刷新工单集合</summary>
         private async void RefreshProductionOrders(int pageIndex = 0)
         {
-            // A request made while a load is running is dropped rather than queued, so a quick
-            // view or page change can be lost.
-            if (IsLoadingProductionOrders) return;
+            // A request made while a load is running starts a new load, and the earlier one drops
+            // its result.
+            var version = ++loadingProductionOrdersVersion;
             try
             {
                 IsLoadingProductionOrders = true;
@@ -129,13 +132,14 @@ namespace Garveno.ProductionClient.Panels
             catch (Exception ex) { MessageDialog.Exception(this, ex); }
             finally
             {
-                IsLoadingProductionOrders = false;
+                if (version == loadingProductionOrdersVersion) IsLoadingProductionOrders = false;
             }
         }
         /// <summary>异步刷新工单</summary>
         private async Task RefreshProductionOrdersAsync(int pageIndex = 0)
         {
             if (SelectedViewType == null) return;
+            var version = loadingProductionOrdersVersion;
 
             var tags = SelectedViewType.Tag as ProductionOrderStatus[];//视图类型的标签指的是需要查询的状态
             // An empty or missing tag means every listed status is queried.
@@ -144,6 +148,7 @@ namespace Garveno.ProductionClient.Panels
             // The page size comes from the collection (10), so the server page and the local page
             // match.
             var data = await ProductionOrderHelper.GetAsync(BusinessContent.Default.ProductionLine.Id, tags, pageSize: ProductionOrders.PageSize, pageIndex: pageIndex);
+            if (version != loadingProductionOrdersVersion) return;
             if (data != null)
             {
                 //先取消选定的集合
@@ -168,9 +173,9 @@ namespace Garveno.ProductionClient.Panels
         /// <summary>刷新物料集合</summary>
         private async void RefreshMaterials()
         {
-            // A selection change made during a load is ignored, so the materials shown may belong
-            // to the previously selected order.
-            if (IsLoadingMaterials) return;
+            // A selection change made during a load starts a new load, and the earlier one drops
+            // its result.
+            var version = ++loadingMaterialsVersion;
             try
             {
                 IsLoadingMaterials = true;
@@ -179,22 +184,25 @@ namespace Garveno.ProductionClient.Panels
             catch (Exception ex) { MessageDialog.Exception(this, ex); }
             finally
             {
-                IsLoadingMaterials = false;
+                if (version == loadingMaterialsVersion) IsLoadingMaterials = false;
             }
         }
         /// <summary>异步刷新物料</summary>
         private async Task RefreshMaterialsAsync()
         {
             var po = this.SelectedProductionOrder;
+            var version = loadingMaterialsVersion;
             if (po != null)
             {
                 // Materials are loaded before work cards; if the second request fails, the
                 // materials stay updated but the work cards are old.
                 var data = await WorkCardMaterialHelper.GetPageAsync(po.Id);
+                if (version != loadingMaterialsVersion) return;
                 WorkCardMaterials.Clear();
                 if (data != null) WorkCardMaterials.AddRange(data.Rows);
 
                 var wcs = await WorkCardHelper.GetPageAsync(po.Id);
+                if (version != loadingMaterialsVersion) return;
                 WorkCards.Clear();
                 if (wcs != null) WorkCards.AddRange(wcs.Rows);
             }
