@@ -15,6 +15,8 @@ namespace Garveno.ProductionClient
 	{
 		public ObservableCollection<StockTransfer> StockTransfers { get; } = new ObservableCollection<StockTransfer>();
 
+		private int loadingBoxesVersion;
+
 		public ReceiveMaterialDialog()
 		{
 			InitializeComponent();
@@ -123,16 +125,18 @@ namespace Garveno.ProductionClient
 		// 选中项更改事件：加载对应的物料箱
 		private async void OnSelectedStockTransferChanged()
 		{
-			// Captured before awaiting; a quick reselect can let an older request overwrite
-			// MaterialBoxes later.
+			// Captured before awaiting; a quick reselect makes the older request drop its result.
+			var version = ++loadingBoxesVersion;
 			var newItem = SelectedStockTransfer;
-			// Clearing the selection leaves the previous transfer's boxes shown.
 			if (newItem != null)
 			{
 				try
 				{
 					IsLoadingBoxes = true;
-					MaterialBoxes = await ProductionUnitHelper.GetStockTransferBoxesAsync(newItem.Id);
+					var boxes = await ProductionUnitHelper.GetStockTransferBoxesAsync(newItem.Id);
+					if (version != loadingBoxesVersion)
+						return;
+					MaterialBoxes = boxes;
 				}
 				catch (Exception ex)
 				{
@@ -140,8 +144,15 @@ namespace Garveno.ProductionClient
 				}
 				finally
 				{
-					IsLoadingBoxes = false;
+					if (version == loadingBoxesVersion)
+						IsLoadingBoxes = false;
 				}
+			}
+			else
+			{
+				// Clearing the selection also clears the previous transfer's boxes.
+				MaterialBoxes = null;
+				IsLoadingBoxes = false;
 			}
 		}
 
