@@ -82,8 +82,9 @@ namespace Garveno.ProductionClient.Dialogs
             base.OnPropertyChanged(e);
             if (e.Property == ValueProperty)
             {
-                // The general format drops trailing zeros, so 12.5 shows as "12.5" and 3.0 as "3".
-                ValueText = Value.ToString("G29");
+                // The general format drops trailing zeros, so 12.5 shows as "12.5" and 3.0 as "3";
+                // 15 digits keep binary noise out, so 0.1 shows as "0.1".
+                ValueText = Value.ToString("G15");
             }
         }
 
