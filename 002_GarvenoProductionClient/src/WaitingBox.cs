@@ -72,11 +72,14 @@ namespace Garveno.ProductionClient
 
         private void WaitingControl_Cancel(object sender, RoutedEventArgs e)
         {
-            if (AllowCancel)
+            // An event whose source is already this box, such as the one raised again below,
+            // reaches the handlers on this box as it is, so it is not raised once more.
+            if (AllowCancel && e.Source != this)
             {
                 // Raised again from this box so handlers added through its Cancel event receive
-                // it.
+                // it; marked handled so the bubbling route does not run them twice.
                 RaiseEvent(e);
+                e.Handled = true;
             }
         }
     }
