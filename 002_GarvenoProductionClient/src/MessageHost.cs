@@ -65,7 +65,7 @@ namespace Garveno.ProductionClient
 
         /// <summary>
         /// This is async void. Messages are saved after being added, and the active list is updated
-        /// only after that save has finished.
+        /// only after that save has finished or failed.
         /// </summary>
         private async void Messages_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
@@ -87,7 +87,15 @@ namespace Garveno.ProductionClient
                 if (e.NewItems != null)
                 {
                     // 保存消息入库
-                    await MessagesDataTable.Default.SaveAsync(e.NewItems.OfType<Message>().ToList());
+                    // A failed save is logged, and the messages still reach the active list.
+                    try
+                    {
+                        await MessagesDataTable.Default.SaveAsync(e.NewItems.OfType<Message>().ToList());
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Default.Exception(ex, "MessageHost");
+                    }
 
                     // 检查
                     foreach (Message newMsg in e.NewItems.OfType<Message>().Where((msg) => msg.IsActive).Except(this.activeMessages).ToList())
@@ -158,9 +166,9 @@ namespace Garveno.ProductionClient
 
         private void Receiver_MessageReceived(object sender, NotificationEventArgs e)
         {
-            // BeginInvoke on a multicast delegate throws ArgumentException when there is more than
-            // one subscriber. Subscribers also run on a thread-pool thread.
-            this.RemoteMessageReceived?.BeginInvoke(sender, e, null, null);
+            // Subscribers run in a thread-pool task, so the message is stored without waiting for
+            // them.
+            Task.Run(() => this.RemoteMessageReceived?.Invoke(sender, e));
             // Remote messages only set Body and the time and are added straight to Messages. They
             // skip the handlers and the group filter, so they are stored but never shown as a
             // dialog, toast or voice message.

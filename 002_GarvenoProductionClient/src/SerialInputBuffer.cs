@@ -3,8 +3,8 @@
  * complete line found between break characters, and holds any trailing partial line for the next
  * read. Open creates the port once, at 9600 baud and 8 data bits, and hooks its data and error
  * events. Close and Dispose tear the port down, and Reopen runs all three in turn. Port errors are
- * reported through ErrorOccured and then trigger Reopen, and every event is raised through
- * BeginInvoke, so handlers run off the port's thread.
+ * reported through ErrorOccured and then trigger Reopen, and every event is raised in a
+ * thread-pool task, so handlers run off the port's thread.
  */
 using System;
 using System.Collections.Generic;
@@ -12,6 +12,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Garveno.ProductionClient
 {
@@ -77,7 +78,7 @@ namespace Garveno.ProductionClient
         if (_IsOpen != value)
         {
           _IsOpen = value;
-          StatusChanged?.BeginInvoke(this, EventArgs.Empty, null, null);
+          Task.Run(() => StatusChanged?.Invoke(this, EventArgs.Empty));
         }
       }
     }
@@ -168,7 +169,7 @@ namespace Garveno.ProductionClient
       }
       catch (Exception ex)
       {
-        ErrorOccured?.BeginInvoke(this, new InputErrorEventArgs(ex), null, null);
+        Task.Run(() => ErrorOccured?.Invoke(this, new InputErrorEventArgs(ex)));
       }
     }
 
@@ -206,7 +207,7 @@ namespace Garveno.ProductionClient
       {
         var thread = new Thread(() =>
         {
-          LinesReceived?.BeginInvoke(this, new InputBufferEventArgs(batches.ToArray()), null, null);
+          Task.Run(() => LinesReceived?.Invoke(this, new InputBufferEventArgs(batches.ToArray())));
         });
         thread.Start();
       }
@@ -214,7 +215,7 @@ namespace Garveno.ProductionClient
 
     private void SerialPort_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
     {
-      ErrorOccured?.BeginInvoke(this, new InputErrorEventArgs(e.EventType), null, null);
+      Task.Run(() => ErrorOccured?.Invoke(this, new InputErrorEventArgs(e.EventType)));
       // The port is recreated after every reported error.
       Reopen();
     }

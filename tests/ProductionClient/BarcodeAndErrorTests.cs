@@ -33,6 +33,19 @@ namespace Garveno.Tests.ProductionClient
         }
 
         [Fact]
+        public void ScannerStatusReachesEveryHandler()
+        {
+            var input = new SerialInputBuffer("/dev/garveno-no-such-port");
+            using (var reached = new System.Threading.CountdownEvent(2))
+            {
+                input.StatusChanged += (s, e) => reached.Signal();
+                input.StatusChanged += (s, e) => reached.Signal();
+                input.IsOpen = true;
+                Assert.True(reached.Wait(5000));
+            }
+        }
+
+        [Fact]
         public void MaterialShortageIsFormattedAndShownAsWarning()
         {
             ApiResult.ErrorFormaters.Add(new NotEnoughMaterialsErrorFormater());
