@@ -33,11 +33,12 @@ namespace Garveno.ProductionClient
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Returns the stored setting, falling back to the edited value, and stores nothing.
+            // Stores the edited value under the setting name and returns the stored setting.
             string settingName = parameter as string;
             if ((settingName != null) && (value is int))
             {
                 int intValue = (int)value;
+                Settings.Default.Set(settingName, intValue);
                 return Settings.Default.GetInt(settingName, intValue);
             }
 
