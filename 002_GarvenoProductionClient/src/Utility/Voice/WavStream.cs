@@ -57,12 +57,12 @@ namespace Garveno.ProductionClient.Utility.Voice
 
                 var buffer = new byte[1];
                 // Each sample is read, then the position steps back so the scaled value overwrites
-                // it.
+                // it. 8 bit samples are unsigned with silence at 128, so they are scaled around 128.
                 for (var samplePos = 0; samplePos < this.SamplesCount; samplePos++)
                 {
                     if (this.InternalStream.Read(buffer, 0, 1) < 1)
                         break;
-                    buffer[0] = (byte)(buffer[0] * multiplier);
+                    buffer[0] = (byte)((buffer[0] - 128) * multiplier + 128);
                     this.InternalStream.Seek(-1, SeekOrigin.Current);
                     this.InternalStream.WriteByte(buffer[0]);
                 }
@@ -121,10 +121,11 @@ namespace Garveno.ProductionClient.Utility.Voice
             if (!BitConverter.IsLittleEndian)
                 Array.Reverse(tmpInt);
             this.DataSizeBytes = BitConverter.ToInt32(tmpInt, 0);
-            // The declared size is replaced by the file length minus a 36 byte header, e.g. 1036
-            // bytes gives 1000.
-            var len = (int)this.InternalStream.Length - 36;
-            if (this.DataSizeBytes != len)
+            // The declared size is kept unless it runs past the end of the stream, where the bytes
+            // after the data chunk header are taken, e.g. 1044 bytes with a 16 byte fmt chunk give
+            // at most 1000.
+            var len = (int)(this.InternalStream.Length - this.InternalStream.Position);
+            if (this.DataSizeBytes < 0 || this.DataSizeBytes > len)
                 this.DataSizeBytes = len;
             // 16 bit audio gives 1000 / 2 = 500 samples; channels are not counted separately.
             this.SamplesCount = this.DataSizeBytes / (this.BitsPerSample / 8);
@@ -140,6 +141,7 @@ namespace Garveno.ProductionClient.Utility.Voice
                 case 22050:
                 case 32000:
                 case 37800:
+                case 44100:
                 case 48000:
                     return true;
                 default:
