@@ -1,8 +1,9 @@
 /*
  * Holds one shared, in-memory list of server entries that is read from and written to XML. Load
- * first reads the file found in the working directory or else the program folder, then appends
- * entries from a copy in the user data folder, so both sources add to one list. Each root child
- * named host becomes one entry through GetHost, and Save writes the same attributes and text back.
+ * first reads the file found in the working directory or else the program folder; a copy in the
+ * user data folder, which Save writes from the whole list, then replaces those entries. Each root
+ * child named host becomes one entry through GetHost, and Save writes the same attributes and text
+ * back.
  */
 using System;
 using System.Collections.Generic;
@@ -74,6 +75,8 @@ namespace Garveno.ProductionClient
 
             var localFileName = Path.Combine(ClientProgram.Current.AppDataDirectory, this.FileName);
             if (File.Exists(localFileName)) {
+                // The copy was saved from the whole list, so it already holds the entries read above.
+                this.Servers.Clear();
                 this.Load(localFileName); 
             }
         }
