@@ -130,22 +130,35 @@ namespace Garveno.ProductionClient
 					else
 						this.PhotoSource = null;
 
-					HttpResponseStream remoteStream = await AppStatus.Default.Rest.GetStreamAsync($"api/Employees/Photos/{employeeId}?timestamp={photoId}", false);
-					// After the await the box may have been given another employee; the download
-					// is only applied if the photo id still matches, so a slow response never
-					// replaces a newer photo.
-					if (this.Employee?.Photo == photoId || this.PhotoId == photoId)
+					HttpResponseStream remoteStream = null;
+					try
 					{
-						if (remoteStream != null)
+						remoteStream = await AppStatus.Default.Rest.GetStreamAsync($"api/Employees/Photos/{employeeId}?timestamp={photoId}", false);
+						// After the await the box may have been given another employee; the download
+						// is only applied if the photo id still matches, so a slow response never
+						// replaces a newer photo.
+						if (this.Employee?.Photo == photoId || this.PhotoId == photoId)
 						{
-							// When the save fails the default picture stays and the file is
-							// fetched again on the next build.
-							if (await this.SaveImageToLocalAsync(remoteStream.Stream, localPath))
+							if (remoteStream != null)
 							{
-								this.PhotoSource = this.ImageFromLocal(localPath);
-								remoteStream.Dispose();
+								// When the save fails the default picture stays and the file is
+								// fetched again on the next build.
+								if (await this.SaveImageToLocalAsync(remoteStream.Stream, localPath))
+								{
+									this.PhotoSource = this.ImageFromLocal(localPath);
+									remoteStream.Dispose();
+								}
 							}
 						}
+					}
+					catch (Exception)
+					{
+						// A failed request or save also leaves the default picture up.
+					}
+					finally
+					{
+						// The response is released on every path, not only after a saved photo.
+						remoteStream?.Dispose();
 					}
 				}
 			}
