@@ -1,5 +1,6 @@
 using Garveno.Client;
 using Garveno.ProductionClient.Models;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -48,9 +49,9 @@ namespace Garveno.ProductionClient
 
 		public MessageBand()
 		{
-			// The handler is attached to the shared message host for the lifetime of the host.
-			MessageHost.Default.ActiveMessages.CollectionChanged += 
-				(ActiveMessages_CollectionChanged);
+			// The handler is attached weakly, so the shared message host does not keep a closed
+			// band alive.
+			CollectionChangedEventManager.AddHandler(MessageHost.Default.ActiveMessages, ActiveMessages_CollectionChanged);
 			this.CommandBindings.Add(new CommandBinding(
 					ApplicationCommands.Close,
 					Close_Executed,

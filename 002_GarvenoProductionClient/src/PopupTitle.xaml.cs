@@ -76,7 +76,9 @@ namespace Garveno.ProductionClient
             if (popup != null)
             {
                 // A drag can end outside the title and miss OnMouseUp; clearing the flag on reopen
-                // stops a stale drag from moving the popup.
+                // stops a stale drag from moving the popup. Loaded runs on each reopen, so the
+                // handler is removed first to keep only one.
+                popup.Opened -= new EventHandler(Popup_Opened);
                 popup.Opened += new EventHandler(Popup_Opened);
             }
         }

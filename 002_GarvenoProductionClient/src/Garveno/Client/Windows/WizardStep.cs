@@ -37,8 +37,9 @@ namespace Garveno.Client.Windows
             // The step's data object becomes the wizard's, which also passes it down to every
             // step.
             ParentWizardWindow.DataContext = DataContext;
-            // A handler is added on each call and never removed, so repeated calls stack up
-            // handlers on the parent.
+            // The handler of an earlier call is removed first, so repeated calls keep one handler
+            // on the parent.
+            ParentWizardWindow.DataContextChanged -= Parent_DataContextChanged;
             ParentWizardWindow.DataContextChanged += Parent_DataContextChanged;
             return ParentWizardWindow.ShowDialog();
         }
