@@ -324,10 +324,10 @@ namespace Garveno.ProductionClient
             }
             if (!string.IsNullOrEmpty(job.Url))
             {
-                LocalPrintServer printServer = new LocalPrintServer();
+                using LocalPrintServer printServer = new LocalPrintServer();
                 // GetPrintQueue normally throws for an unknown name rather than returning null.
                 // Either way the exception reaches AddPrintJob.
-                PrintQueue printQueueToWriteTo = printServer.GetPrintQueue(job.PrinterName);
+                using PrintQueue printQueueToWriteTo = printServer.GetPrintQueue(job.PrinterName);
                 if (printQueueToWriteTo == null)
                 {
                     throw new Exception("Invalid Printer Name.");
