@@ -3,8 +3,8 @@
  * TextBox property. Character keys run the KeyPress command. KeyPress_Executed then inserts either
  * the command parameter or, when none is set, the character looked up for the source button in
  * ShiftButtons. ShiftButtons is filled from named template parts in OnApplyTemplate, and every
- * ShiftStatus change relabels those buttons through OnShiftStatusChanged, so the template must be
- * applied before ShiftStatus changes. The shift, backspace, cursor, enter and reset buttons are
+ * ShiftStatus change relabels those buttons through OnShiftStatusChanged; a change before the
+ * template is applied relabels nothing. The shift, backspace, cursor, enter and reset buttons are
  * wired up there as well, and each edits the text box directly, doing nothing while TextBox is
  * null.
  */
@@ -429,14 +429,17 @@ namespace Garveno.ProductionClient
         {
             // Runs on every ShiftStatus change, including the return to Normal after a one-shot
             // shift, and relabels every shift-enabled key. It reads ShiftButtons, which is filled
-            // only when OnApplyTemplate has run with a template.
+            // only when OnApplyTemplate has run with a template; a key part missing from the
+            // template is skipped.
             FullKeyboard kbd = sender as FullKeyboard;
-            if(kbd != null)
+            if(kbd?.ShiftButtons != null)
             {
                 for(int i = 0; i < kbd.ShiftButtons.Length; i ++)
                 {
                     var keyVal = kbd.ShiftStatus == KeyboardShiftStatus.Normal ? kbd.ShiftButtons[i].Character : kbd.ShiftButtons[i].ShiftCharacter;
                     var button = kbd.ShiftButtons[i].Button;
+                    if (button == null)
+                        continue;
                     // Parameter and label are set from the same value, so the character shown on a
                     // key is the one KeyPress_Executed inserts for it.
                     button.CommandParameter = keyVal;

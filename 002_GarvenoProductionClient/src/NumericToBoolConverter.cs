@@ -33,8 +33,8 @@ namespace Garveno.ProductionClient
                 string stringLeftVal = parameter as string;
                 if (stringLeftVal != null)
                 {
-                    // Parsing uses the current thread culture, not the culture argument.
-                    double.TryParse(stringLeftVal, out leftVal);
+                    // The parameter is written in XAML, so it is parsed with the invariant culture.
+                    double.TryParse(stringLeftVal, NumberStyles.Float, CultureInfo.InvariantCulture, out leftVal);
                 }
             }
 
