@@ -179,6 +179,9 @@ namespace Garveno.ProductionClient.Utility
                 return;
 
             var inspectionType = await ProductionHelper.GetNextEpiTypeAsync(workCard.ProductionOrderId);
+            // Another call may have opened the dialog while this one awaited the query.
+            if (Status == JobStatus.Collecting)
+                return;
             if (!inspectionType.HasValue)
             {
                 Stop();
