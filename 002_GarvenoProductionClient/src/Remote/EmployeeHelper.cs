@@ -38,7 +38,7 @@ namespace Garveno.ProductionClient.Remote
         {
             // Same request as the overload below, but sent through the given client and
             // cancellable.
-            string method = "api/Employees/EntitySummary?number=" + employeeNumber;
+            string method = "api/Employees/EntitySummary?number=" + System.Uri.EscapeDataString(employeeNumber);
 
             ApiResult<Employee> result = await restClient.GetAsync<ApiResult<Employee>>(method, cancellationToken, traceEnabled: true);
 
@@ -48,7 +48,7 @@ namespace Garveno.ProductionClient.Remote
 
         public static async Task<Employee> GetEmployeeAsync(string employeeNumber)
         {
-            string method = "api/Employees/EntitySummary?number=" + employeeNumber;
+            string method = "api/Employees/EntitySummary?number=" + System.Uri.EscapeDataString(employeeNumber);
 
             ApiResult<Employee> result = await AppStatus.Default.Rest.GetAsync<ApiResult<Employee>>(method, traceEnabled: true);
 
