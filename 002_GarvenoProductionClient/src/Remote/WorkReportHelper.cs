@@ -29,9 +29,7 @@ namespace Garveno.ProductionClient.Remote
 
             var url = "api/WorkReports/ReportByPiece";
             var result = await AppStatus.Default.Rest.PostAsync<ApiResult<List<ProductionWork>>>(url, req);
-            // With a null result the null-conditional yields a null Task, and awaiting it throws
-            // NullReferenceException rather than returning null.
-            await result?.ThrowIfErrorAsync();
+            if (result != null) await result.ThrowIfErrorAsync();
 
             return result?.Value;
         }
@@ -58,7 +56,7 @@ namespace Garveno.ProductionClient.Remote
             var result = await AppStatus.Default.Rest.PostAsync<ApiResult<List<ProductionWork>>>(url, req);
             // The returned list can hold several records, one per piece of the order's quantity
             // for the full inspection this report makes.
-            await result?.ThrowIfErrorAsync();
+            if (result != null) await result.ThrowIfErrorAsync();
 
             return result?.Value;
         }
@@ -85,7 +83,7 @@ namespace Garveno.ProductionClient.Remote
 
             var url = "api/WorkReports/ReportByBatch";
             var result = await AppStatus.Default.Rest.PostAsync<ApiResult<List<ProductionWork>>>(url, req);
-            await result?.ThrowIfErrorAsync();
+            if (result != null) await result.ThrowIfErrorAsync();
 
             return result?.Value;
         }
@@ -112,7 +110,7 @@ namespace Garveno.ProductionClient.Remote
 
             var url = "api/WorkReports/ReportByJit";
             var result = await AppStatus.Default.Rest.PostAsync<ApiResult<List<ProductionWork>>>(url, req);
-            await result?.ThrowIfErrorAsync();
+            if (result != null) await result.ThrowIfErrorAsync();
 
             return result?.Value;
         }
@@ -168,7 +166,7 @@ namespace Garveno.ProductionClient.Remote
 
             var url = "api/WorkReports/ReportRepair";
             var result = await AppStatus.Default.Rest.PostAsync<ApiResult<List<ProductionWork>>>(url, req);
-            await result?.ThrowIfErrorAsync();
+            if (result != null) await result.ThrowIfErrorAsync();
 
             return result?.Value;
         }
