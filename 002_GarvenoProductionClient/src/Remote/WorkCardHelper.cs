@@ -30,6 +30,7 @@ namespace Garveno.ProductionClient.Remote
             if (productionOrderId <= 0) throw new Exception("Invalid Production Order Id.");
             var url = $"api/WorkCards/ByProductionOrder?productionOrderId={productionOrderId}&pageSize={pageSize}&pageIndex={pageIndex}";
             var result = await AppStatus.Default.Rest.GetAsync<ApiResult<DataPage<WorkCard>>>(url);
+            result?.ThrowIfError();
 
             // A null response yields null, not an empty page, so callers must check for null.
             return result?.Value;
@@ -54,6 +55,7 @@ namespace Garveno.ProductionClient.Remote
             // negative id is sent as is.
             var url = $"api/WorkCards/ByProductionUnit?productionUnitId={productionUnitId}&statuses={stss}&withSubUnits={withSubUnits}&pageSize={pageSize}&pageIndex={pageIndex}";
             var result = await AppStatus.Default.Rest.GetAsync<ApiResult<DataPage<WorkCard>>>(url);
+            result?.ThrowIfError();
 
             return result?.Value;
         }
@@ -102,9 +104,8 @@ namespace Garveno.ProductionClient.Remote
                 return new List<WorkCard>();
 
             var url = "api/WorkCards/Completions?ids=" + workCardIds.JoinArray();
-            // This path does not call ThrowIfError, so an error result comes back as its Value
-            // instead of throwing.
             var result = await AppStatus.Default.Rest.GetAsync<ApiResult<List<WorkCard>>>(url);
+            result?.ThrowIfError();
 
             return result?.Value;
         }
