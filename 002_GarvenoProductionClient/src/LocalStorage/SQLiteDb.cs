@@ -131,9 +131,10 @@ namespace Garveno.ProductionClient.LocalStorage
                 throw new ArgumentException();
             }
 
-            var cmd = new SQLiteCommand(commandText, Connection);
-
-            return cmd.ExecuteNonQuery();
+            using (var cmd = new SQLiteCommand(commandText, Connection))
+            {
+                return cmd.ExecuteNonQuery();
+            }
         }
 
         public async Task<int> ExecuteNonQueryAsync(string commandText)
@@ -143,9 +144,10 @@ namespace Garveno.ProductionClient.LocalStorage
                 throw new ArgumentException();
             }
 
-            var cmd = new SQLiteCommand(commandText, Connection);
-
-            return await cmd.ExecuteNonQueryAsync();
+            using (var cmd = new SQLiteCommand(commandText, Connection))
+            {
+                return await cmd.ExecuteNonQueryAsync();
+            }
         }
 
         public DbDataReader ExecuteReader(string commandText)
@@ -155,21 +157,25 @@ namespace Garveno.ProductionClient.LocalStorage
                 throw new ArgumentException();
             }
 
-            var cmd = new SQLiteCommand(commandText, Connection);
-
-            return cmd.ExecuteReader();
+            // A command disposed while its reader is open is disposed by the reader when the
+            // caller closes it.
+            using (var cmd = new SQLiteCommand(commandText, Connection))
+            {
+                return cmd.ExecuteReader();
+            }
         }
 
-        public Task<DbDataReader> ExecuteReaderAsync(string commandText)
+        public async Task<DbDataReader> ExecuteReaderAsync(string commandText)
         {
             if (string.IsNullOrEmpty(commandText))
             {
                 throw new ArgumentException();
             }
 
-            var cmd = new SQLiteCommand(commandText, Connection);
-
-            return cmd.ExecuteReaderAsync();
+            using (var cmd = new SQLiteCommand(commandText, Connection))
+            {
+                return await cmd.ExecuteReaderAsync();
+            }
         }
 
         public object ExecuteScalar(string commandText)
