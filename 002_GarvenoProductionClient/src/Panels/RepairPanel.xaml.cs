@@ -22,6 +22,8 @@ namespace Garveno.ProductionClient.Panels
         // 流程参数
         private const string RepairFlag = "WX";
 
+        private int waitingVersion;
+
         #region
         // 等待标志
         public static readonly DependencyProperty IsWaitingProperty =
@@ -50,8 +52,6 @@ namespace Garveno.ProductionClient.Panels
 
             this.Loaded += RepairPanel_Loaded;
             this.Unloaded += RepairPanel_Unloaded;
-
-            BusinessContent.Default.InitializationFinished += BusinessContent_InitializationFinished;
         }
 
         // 等待标志
@@ -129,6 +129,7 @@ namespace Garveno.ProductionClient.Panels
 
             BarcodeHelper.RegisterBarcodeMonitor(this.OnBarcodeInput, false);
             BusinessContent.Default.ActiveWorkCards.CollectionChanged += ActiveWorkCards_CollectionChanged;
+            BusinessContent.Default.InitializationFinished += BusinessContent_InitializationFinished;
         }
 
         // 面板卸载
@@ -136,6 +137,7 @@ namespace Garveno.ProductionClient.Panels
         {
             BarcodeHelper.UnregisterBarcodeMonitor(this.OnBarcodeInput);
             BusinessContent.Default.ActiveWorkCards.CollectionChanged -= ActiveWorkCards_CollectionChanged;
+            BusinessContent.Default.InitializationFinished -= BusinessContent_InitializationFinished;
         }
 
         // 内容初始化完成
@@ -167,10 +169,9 @@ namespace Garveno.ProductionClient.Panels
         // 完成
         private void Finish_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // Only the unit's CurrentWorkCard can be reported here, not this.WorkCard.
-            // Finish_CanExecute checks this.WorkCard, so the command can be enabled while this
-            // returns without doing anything.
-            if (this.ProductionUnit?.CurrentWorkCard is WorkCard workCard && workCard.Status == WorkCardStatus.InProduction)
+            // Reports the panel's repair card, the one Finish_CanExecute checks and the scanned
+            // products and listed materials belong to.
+            if (this.WorkCard is WorkCard workCard && workCard.Status == WorkCardStatus.InProduction)
             {
                 // Only scanned products with a positive Id count. The repair report needs at least
                 // one, so confirming with an empty list is refused here.
@@ -292,11 +293,8 @@ namespace Garveno.ProductionClient.Panels
         // 加载物料
         private async void LoadMaterials()
         {
-            // A load already in flight makes this call return without doing anything. The
-            // materials shown then belong to the previous work card until something triggers a
-            // reload.
-            if (this.IsWaiting)
-                return;
+            // A load or stock refresh still in flight drops its result once this call starts.
+            var version = ++this.waitingVersion;
 
             this.Materials.Clear();
             var workCard = this.WorkCard;
@@ -312,6 +310,8 @@ namespace Garveno.ProductionClient.Panels
                     this.SelectedMaterial = null;
 
                     var material = await MaterialHelper.GetAsync(workCard.MaterialId);
+                    if (version != this.waitingVersion)
+                        return;
                     // The first row is always the work card's own material. The BOM rows follow
                     // it.
                     this.Materials.Add(new LineSideMaterialQuantity
@@ -327,6 +327,8 @@ namespace Garveno.ProductionClient.Panels
                     });
 
                     var materials = await BomHelper.GetMaterialsAsync(workCard.MaterialId);
+                    if (version != this.waitingVersion)
+                        return;
                     if (materials != null)
                     {
                         // Small-piece BOM items are left out of this list, matching the
@@ -353,8 +355,14 @@ namespace Garveno.ProductionClient.Panels
                 }
                 finally
                 {
-                    this.IsWaiting = false;
+                    if (version == this.waitingVersion)
+                        this.IsWaiting = false;
                 }
+            }
+            else
+            {
+                // A load for an earlier card may still run; it leaves IsWaiting to the newest call.
+                this.IsWaiting = false;
             }
         }
 
@@ -369,10 +377,14 @@ namespace Garveno.ProductionClient.Panels
             if (workCard == null)
                 return;
 
+            var version = this.waitingVersion;
             var materialIds = this.Materials.Select(m => m.MaterialId).ToList();
             // Only stock with Loaded status for this unit and this work card's production order is
             // counted.
             var summaries = await ProductionUnitMaterialHelper.GetMaterialSummaryAsync(productionUnit.Id, workCard.ProductionOrderId, materialIds, ProductionMaterialStatus.Loaded, false);
+            // A material load started meanwhile has replaced the rows; their stock is its to fetch.
+            if (version != this.waitingVersion)
+                return;
             if (summaries != null)
             {
                 foreach (var material in this.Materials)
