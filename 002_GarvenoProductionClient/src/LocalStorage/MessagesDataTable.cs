@@ -71,55 +71,53 @@ namespace Garveno.ProductionClient.LocalStorage
                     // was first stored.
                     if (msg.Id > 0)
                     {
-                        using (var cmd = db.NewCommand("UPDATE " + TableName +
-                                                       " Set Title=@Title, Summary=@Summary, Body=@Body, Icon=@Icon," +
-                                                       " ProductionUnitCode=@ProductionUnitCode, Level=@Level, Behaviour=@Behaviour," +
-                                                       " Source=@Source, GroupName=@GroupName, IsActive=@IsActive Where Id=@Id"))
-                        {
-                            cmd.Parameters.AddWithValue("@Id", msg.Id);
-                            // Text is cut to 50 characters to fit the VARCHAR(50) columns; Body is a
-                            // TEXT column and is not cut.
-                            cmd.Parameters.AddWithValue("@Title", msg.Title.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@Summary", msg.Summary.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@Body", msg.Body);
-                            cmd.Parameters.AddWithValue("@Icon", msg.Icon.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@ProductionUnitCode", msg.ProductionUnitCode.LimitStringLength(50));
-                            // Enums are stored as their integer values, so renumbering a member
-                            // changes the meaning of stored rows.
-                            cmd.Parameters.AddWithValue("@Level", (int) msg.Level);
-                            cmd.Parameters.AddWithValue("@Behaviour", (int) msg.Behaviour);
-                            cmd.Parameters.AddWithValue("@Source", msg.Source.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@GroupName", msg.GroupName.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@IsActive", (msg.IsActive ? 1 : 0));
+                        var cmd = db.NewCommand("UPDATE " + TableName +
+                                                " Set Title=@Title, Summary=@Summary, Body=@Body, Icon=@Icon," +
+                                                " ProductionUnitCode=@ProductionUnitCode, Level=@Level, Behaviour=@Behaviour," +
+                                                " Source=@Source, GroupName=@GroupName, IsActive=@IsActive Where Id=@Id");
+                        cmd.Parameters.AddWithValue("@Id", msg.Id);
+                        // Text is cut to 50 characters to fit the VARCHAR(50) columns; Body is a
+                        // TEXT column and is not cut.
+                        cmd.Parameters.AddWithValue("@Title", msg.Title.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@Summary", msg.Summary.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@Body", msg.Body);
+                        cmd.Parameters.AddWithValue("@Icon", msg.Icon.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@ProductionUnitCode", msg.ProductionUnitCode.LimitStringLength(50));
+                        // Enums are stored as their integer values, so renumbering a member
+                        // changes the meaning of stored rows.
+                        cmd.Parameters.AddWithValue("@Level", (int) msg.Level);
+                        cmd.Parameters.AddWithValue("@Behaviour", (int) msg.Behaviour);
+                        cmd.Parameters.AddWithValue("@Source", msg.Source.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@GroupName", msg.GroupName.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@IsActive", (msg.IsActive ? 1 : 0));
 
-                            await cmd.ExecuteNonQueryAsync();
-                        }
+                        await cmd.ExecuteNonQueryAsync();
+                        cmd.Dispose();
                     }
                     else
                     {
-                        using (var cmd = db.NewCommand("INSERT INTO " + TableName +
-                                                       "(Title, Summary, Body, Icon, ProductionUnitCode, Level, Behaviour, Source, GroupName, IsActive, CreateTime)" +
-                                                       " VALUES(@Title, @Summary, @Body, @Icon, @ProductionUnitCode, @Level, @Behaviour, @Source, @GroupName, @IsActive, @CreateTime)"))
-                        {
-                            cmd.Parameters.AddWithValue("@Title", msg.Title.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@Summary", msg.Summary.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@Body", msg.Body);
-                            cmd.Parameters.AddWithValue("@Icon", msg.Icon.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@ProductionUnitCode", msg.ProductionUnitCode.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@Level", (int)msg.Level);
-                            cmd.Parameters.AddWithValue("@Behaviour", (int)msg.Behaviour);
-                            cmd.Parameters.AddWithValue("@Source", msg.Source.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@GroupName", msg.GroupName.LimitStringLength(50));
-                            cmd.Parameters.AddWithValue("@IsActive", (msg.IsActive ? 1 : 0));
-                            cmd.Parameters.AddWithValue("@CreateTime", msg.CreateTime.Ticks);
+                        var cmd = db.NewCommand("INSERT INTO " + TableName +
+                                                "(Title, Summary, Body, Icon, ProductionUnitCode, Level, Behaviour, Source, GroupName, IsActive, CreateTime)" +
+                                                " VALUES(@Title, @Summary, @Body, @Icon, @ProductionUnitCode, @Level, @Behaviour, @Source, @GroupName, @IsActive, @CreateTime)");
+                        cmd.Parameters.AddWithValue("@Title", msg.Title.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@Summary", msg.Summary.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@Body", msg.Body);
+                        cmd.Parameters.AddWithValue("@Icon", msg.Icon.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@ProductionUnitCode", msg.ProductionUnitCode.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@Level", (int)msg.Level);
+                        cmd.Parameters.AddWithValue("@Behaviour", (int)msg.Behaviour);
+                        cmd.Parameters.AddWithValue("@Source", msg.Source.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@GroupName", msg.GroupName.LimitStringLength(50));
+                        cmd.Parameters.AddWithValue("@IsActive", (msg.IsActive ? 1 : 0));
+                        cmd.Parameters.AddWithValue("@CreateTime", msg.CreateTime.Ticks);
 
-                            // Only a successful single-row insert writes the new row id back to the
-                            // message, so a later save becomes an update.
-                            if (await cmd.ExecuteNonQueryAsync() == 1)
-                            {
-                                msg.Id = db.LastInsertRowId;
-                            }
+                        // Only a successful single-row insert writes the new row id back to the
+                        // message, so a later save becomes an update.
+                        if (await cmd.ExecuteNonQueryAsync() == 1)
+                        {
+                            msg.Id = db.LastInsertRowId;
                         }
+                        cmd.Dispose();
                     }
                 }
             }
@@ -149,28 +147,27 @@ namespace Garveno.ProductionClient.LocalStorage
                          string.Format("Limit {0} ", pageSize) +
                          string.Format("Offset {0};", pageIndex * pageSize);
 
-                using (var reader = db.ExecuteReader(sbsql))
+                var reader = db.ExecuteReader(sbsql);
+                while (await reader.ReadAsync())
                 {
-                    while (await reader.ReadAsync())
+                    var msg = new Message
                     {
-                        var msg = new Message
-                        {
-                            Id = reader.GetInt64(0),
-                            Title = reader.GetStringOrDefault(1),
-                            Summary = reader.GetStringOrDefault(2),
-                            Body = reader.GetStringOrDefault(3),
-                            Icon = reader.GetStringOrDefault(4),
-                            ProductionUnitCode = reader.GetStringOrDefault(5),
-                            Level = reader.GetInt32(6).GetEnumValue(MessageLevel.Information),
-                            Behaviour = reader.GetInt32(7).GetEnumValue(MessageBehaviour.Default),
-                            Source = reader.GetStringOrDefault(8),
-                            GroupName = reader.GetStringOrDefault(9),
-                            IsActive = reader.GetBoolean(10),
-                            CreateTime = new DateTime(reader.GetInt64(11))
-                        };
-                        rows.Add(msg);
-                    }
+                        Id = reader.GetInt64(0),
+                        Title = reader.GetStringOrDefault(1),
+                        Summary = reader.GetStringOrDefault(2),
+                        Body = reader.GetStringOrDefault(3),
+                        Icon = reader.GetStringOrDefault(4),
+                        ProductionUnitCode = reader.GetStringOrDefault(5),
+                        Level = reader.GetInt32(6).GetEnumValue(MessageLevel.Information),
+                        Behaviour = reader.GetInt32(7).GetEnumValue(MessageBehaviour.Default),
+                        Source = reader.GetStringOrDefault(8),
+                        GroupName = reader.GetStringOrDefault(9),
+                        IsActive = reader.GetBoolean(10),
+                        CreateTime = new DateTime(reader.GetInt64(11))
+                    };
+                    rows.Add(msg);
                 }
+                reader.Dispose();
 
                 // The count uses the same level filter as the page query, so the total matches the
                 // filtered list.

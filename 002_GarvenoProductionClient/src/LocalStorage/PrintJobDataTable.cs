@@ -64,48 +64,46 @@ namespace Garveno.ProductionClient.LocalStorage
                 // Updating leaves CreateTime as it was first stored.
                 if (job.Id > 0)
                 {
-                    using (var cmd = db.NewCommand("UPDATE " + TableName +
-                                                   " Set DocumentType=@DocumentType, Subject=@Subject, Status=@Status, Url=@Url, PrinterName=@PrinterName," +
-                                                   " LocalFileName=@LocalFileName, ErrorMessage=@ErrorMessage Where Id=@Id"))
-                    {
-                        cmd.Parameters.AddWithValue("@Id", job.Id);
-                        // DocumentType is written as given, without the length limit applied to the
-                        // other text columns.
-                        cmd.Parameters.AddWithValue("@DocumentType", job.DocumentType);
-                        // Lengths are cut to the declared sizes: 100 for Subject and PrinterName, 256
-                        // for Url, LocalFileName and ErrorMessage.
-                        cmd.Parameters.AddWithValue("@Subject", job.Subject.LimitStringLength(100));
-                        cmd.Parameters.AddWithValue("@Status", (int) job.Status);
-                        cmd.Parameters.AddWithValue("@Url", job.Url.LimitStringLength(256));
-                        cmd.Parameters.AddWithValue("@PrinterName", job.PrinterName.LimitStringLength(100));
-                        cmd.Parameters.AddWithValue("@LocalFileName", job.LocalFileName.LimitStringLength(256));
-                        cmd.Parameters.AddWithValue("@ErrorMessage", job.ErrorMessage.LimitStringLength(256));
+                    var cmd = db.NewCommand("UPDATE " + TableName +
+                                            " Set DocumentType=@DocumentType, Subject=@Subject, Status=@Status, Url=@Url, PrinterName=@PrinterName," +
+                                            " LocalFileName=@LocalFileName, ErrorMessage=@ErrorMessage Where Id=@Id");
+                    cmd.Parameters.AddWithValue("@Id", job.Id);
+                    // DocumentType is written as given, without the length limit applied to the
+                    // other text columns.
+                    cmd.Parameters.AddWithValue("@DocumentType", job.DocumentType);
+                    // Lengths are cut to the declared sizes: 100 for Subject and PrinterName, 256
+                    // for Url, LocalFileName and ErrorMessage.
+                    cmd.Parameters.AddWithValue("@Subject", job.Subject.LimitStringLength(100));
+                    cmd.Parameters.AddWithValue("@Status", (int) job.Status);
+                    cmd.Parameters.AddWithValue("@Url", job.Url.LimitStringLength(256));
+                    cmd.Parameters.AddWithValue("@PrinterName", job.PrinterName.LimitStringLength(100));
+                    cmd.Parameters.AddWithValue("@LocalFileName", job.LocalFileName.LimitStringLength(256));
+                    cmd.Parameters.AddWithValue("@ErrorMessage", job.ErrorMessage.LimitStringLength(256));
 
-                        await cmd.ExecuteNonQueryAsync();
-                    }
+                    await cmd.ExecuteNonQueryAsync();
+                    cmd.Dispose();
                 }
                 else
                 {
-                    using (var cmd = db.NewCommand("INSERT INTO " + TableName +
-                                                   "(DocumentType, Subject, Status, Url, PrinterName, LocalFileName, ErrorMessage, CreateTime)" +
-                                                   " VALUES(@DocumentType, @Subject, @Status, @Url, @PrinterName, @LocalFileName, @ErrorMessage, @CreateTime)"))
-                    {
-                        cmd.Parameters.AddWithValue("@DocumentType", job.DocumentType);
-                        cmd.Parameters.AddWithValue("@Subject", job.Subject.LimitStringLength(100));
-                        cmd.Parameters.AddWithValue("@Status", (int)job.Status);
-                        cmd.Parameters.AddWithValue("@Url", job.Url.LimitStringLength(256));
-                        cmd.Parameters.AddWithValue("@PrinterName", job.PrinterName.LimitStringLength(100));
-                        cmd.Parameters.AddWithValue("@LocalFileName", job.LocalFileName.LimitStringLength(256));
-                        cmd.Parameters.AddWithValue("@ErrorMessage", job.ErrorMessage.LimitStringLength(256));
-                        cmd.Parameters.AddWithValue("@CreateTime", job.CreateTime.Ticks);
+                    var cmd = db.NewCommand("INSERT INTO " + TableName +
+                                            "(DocumentType, Subject, Status, Url, PrinterName, LocalFileName, ErrorMessage, CreateTime)" +
+                                            " VALUES(@DocumentType, @Subject, @Status, @Url, @PrinterName, @LocalFileName, @ErrorMessage, @CreateTime)");
+                    cmd.Parameters.AddWithValue("@DocumentType", job.DocumentType);
+                    cmd.Parameters.AddWithValue("@Subject", job.Subject.LimitStringLength(100));
+                    cmd.Parameters.AddWithValue("@Status", (int)job.Status);
+                    cmd.Parameters.AddWithValue("@Url", job.Url.LimitStringLength(256));
+                    cmd.Parameters.AddWithValue("@PrinterName", job.PrinterName.LimitStringLength(100));
+                    cmd.Parameters.AddWithValue("@LocalFileName", job.LocalFileName.LimitStringLength(256));
+                    cmd.Parameters.AddWithValue("@ErrorMessage", job.ErrorMessage.LimitStringLength(256));
+                    cmd.Parameters.AddWithValue("@CreateTime", job.CreateTime.Ticks);
                     
-                        // Only a successful single-row insert writes the new row id back to the job,
-                        // so later saves update that row.
-                        if (await cmd.ExecuteNonQueryAsync() == 1)
-                        {
-                            job.Id = db.LastInsertRowId;
-                        }
+                    // Only a successful single-row insert writes the new row id back to the job,
+                    // so later saves update that row.
+                    if (await cmd.ExecuteNonQueryAsync() == 1)
+                    {
+                        job.Id = db.LastInsertRowId;
                     }
+                    cmd.Dispose();
                 }
             }
         }
@@ -131,25 +129,24 @@ namespace Garveno.ProductionClient.LocalStorage
                          string.Format("Limit {0} ", pageSize) +
                          string.Format("Offset {0};", pageIndex * pageSize);
 
-                using (var reader = db.ExecuteReader(sbsql))
+                var reader = db.ExecuteReader(sbsql);
+                while (await reader.ReadAsync())
                 {
-                    while (await reader.ReadAsync())
+                    var msg = new PrintJob
                     {
-                        var msg = new PrintJob
-                        {
-                            Id = reader.GetInt64(0),
-                            DocumentType = reader.GetStringOrDefault(1),
-                            Subject = reader.GetStringOrDefault(2),
-                            Status = reader.GetEnumValue(3 , PrintJobStatus.Standby),
-                            Url = reader.GetStringOrDefault(4),
-                            PrinterName = reader.GetStringOrDefault(5),
-                            LocalFileName = reader.GetStringOrDefault(6),
-                            ErrorMessage = reader.GetStringOrDefault(7),
-                            CreateTime = new DateTime(reader.GetInt64(8))
-                        };
-                        rows.Add(msg);
-                    }
+                        Id = reader.GetInt64(0),
+                        DocumentType = reader.GetStringOrDefault(1),
+                        Subject = reader.GetStringOrDefault(2),
+                        Status = reader.GetEnumValue(3 , PrintJobStatus.Standby),
+                        Url = reader.GetStringOrDefault(4),
+                        PrinterName = reader.GetStringOrDefault(5),
+                        LocalFileName = reader.GetStringOrDefault(6),
+                        ErrorMessage = reader.GetStringOrDefault(7),
+                        CreateTime = new DateTime(reader.GetInt64(8))
+                    };
+                    rows.Add(msg);
                 }
+                reader.Dispose();
             }
 
             // No count query is run here: the total is estimated from this page, so the page bar
