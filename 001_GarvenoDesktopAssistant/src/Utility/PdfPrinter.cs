@@ -93,9 +93,13 @@ namespace Garveno.DesktopAssistant.Utility
             Log.Default.Information("Ghostscript > " + sb.ToString());
             process.Start();
             if (await process.WaitForExitAsync(60000))
+            {
+                process.Dispose();
                 return true;
+            }
 
             process.Kill();
+            process.Dispose();
             throw new Exception("Print to printer time out.");
         }
 
