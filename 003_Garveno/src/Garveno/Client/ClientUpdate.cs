@@ -156,7 +156,7 @@ namespace Garveno.Client
                         Console.Error.WriteLine("Check new version failed, try again");
                         await Task.Delay(RetryNetworkInterval);
                     }
-                    else
+                    if (i == conntimes - 1)
                     {
                         throw;
                     }

@@ -32,23 +32,14 @@ namespace System.Diagnostics
         public static async Task<bool> WaitForExitAsync(
             this Process process, int milliseconds, CancellationToken cancellationToken = default)
         {
-            var tcs = new TaskCompletionSource<object>();
-            process.EnableRaisingEvents = true;
-            process.Exited += (sender, args) => tcs.TrySetResult(null);
-            if (process.HasExited)
-                tcs.TrySetResult(null);
-            if (cancellationToken != default)
-            {
-                var registration = cancellationToken.Register(() => tcs.TrySetCanceled());
-                tcs.Task.ContinueWith(t => registration.Dispose());
-            }
+            var exited = process.WaitForExitAsync(cancellationToken);
 
             // Returns false once the delay wins even though the process may still exit later; if
             // the token fires first, awaiting the cancelled task throws an
             // OperationCanceledException.
-            if (await Task.WhenAny(tcs.Task, Task.Delay(milliseconds)) == tcs.Task)
+            if (await Task.WhenAny(exited, Task.Delay(milliseconds)) == exited)
             {
-                await tcs.Task;
+                await exited;
                 return true;
             }
             else
