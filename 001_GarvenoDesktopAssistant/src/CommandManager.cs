@@ -41,16 +41,16 @@ namespace Garveno.DesktopAssistant
             string args = null;
 
             command = WebUtility.HtmlDecode(command.Trim());
-            string text = command.Substring(Prefix.Length, command.Length - Prefix.Length);
-            int num = text.IndexOf('/');
-            if (num > -1)
+            string actionAndArgs = command.Substring(Prefix.Length, command.Length - Prefix.Length);
+            int slashIndex = actionAndArgs.IndexOf('/');
+            if (slashIndex > -1)
             {
-                action = text.Substring(0, num);
-                args = text.Substring(num + 1, text.Length - num - 1);
+                action = actionAndArgs.Substring(0, slashIndex);
+                args = actionAndArgs.Substring(slashIndex + 1, actionAndArgs.Length - slashIndex - 1);
             }
             else
             {
-                action = text;
+                action = actionAndArgs;
             }
 
             var handlers = CommandHandlers.Where(ch => string.Equals(ch.Name, action, StringComparison.OrdinalIgnoreCase)).ToArray();

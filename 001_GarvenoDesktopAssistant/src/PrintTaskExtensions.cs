@@ -24,33 +24,33 @@ namespace Garveno.DesktopAssistant
 			{
 				return null;
 			}
-			string[] array = margin.Split(new char[]
+			string[] lengths = margin.Split(new char[]
 			{
 				','
 			}, StringSplitOptions.RemoveEmptyEntries);
 			int left, right, top, bottom;
-			switch (array.Length)
+			switch (lengths.Length)
 			{
 			case 0:
 				return null;
 			case 1:
-				top = right = bottom = left = UnitConverter.ToHundredthsOfInch(array[0]);
+				top = right = bottom = left = UnitConverter.ToHundredthsOfInch(lengths[0]);
 				break;
 			case 2:
-				top = bottom = UnitConverter.ToHundredthsOfInch(array[0]);
-				right = left = UnitConverter.ToHundredthsOfInch(array[1]);
+				top = bottom = UnitConverter.ToHundredthsOfInch(lengths[0]);
+				right = left = UnitConverter.ToHundredthsOfInch(lengths[1]);
 				break;
 			case 3:
-				top = UnitConverter.ToHundredthsOfInch(array[0]);
-				right = left = UnitConverter.ToHundredthsOfInch(array[1]);
-				bottom = UnitConverter.ToHundredthsOfInch(array[2]);
+				top = UnitConverter.ToHundredthsOfInch(lengths[0]);
+				right = left = UnitConverter.ToHundredthsOfInch(lengths[1]);
+				bottom = UnitConverter.ToHundredthsOfInch(lengths[2]);
 				break;
 			case 4:
 			default:
-				top = UnitConverter.ToHundredthsOfInch(array[0]);
-				right = UnitConverter.ToHundredthsOfInch(array[1]);
-				bottom = UnitConverter.ToHundredthsOfInch(array[2]);
-				left = UnitConverter.ToHundredthsOfInch(array[3]);
+				top = UnitConverter.ToHundredthsOfInch(lengths[0]);
+				right = UnitConverter.ToHundredthsOfInch(lengths[1]);
+				bottom = UnitConverter.ToHundredthsOfInch(lengths[2]);
+				left = UnitConverter.ToHundredthsOfInch(lengths[3]);
 				break;
 			}
 			return new Margins(left, right, top, bottom);
