@@ -23,27 +23,27 @@ namespace Garveno.DesktopAssistant
 			this.notifyIcon.Visible = true;
 			this.notifyIcon.DoubleClick += this.NotifyIcon_DoubleClick;
 			this.notifyIcon.MouseClick += this.NotifyIcon_MouseClick;
-			ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem();
-			toolStripMenuItem.Text = Lang.Current.GetTextWithEllipsis("About");
-			toolStripMenuItem.Click += this.MenuAbout_Click;
-			ToolStripMenuItem toolStripMenuItem2 = new ToolStripMenuItem();
-			toolStripMenuItem2.Text = Lang.Current.GetTextWithEllipsis("Settings");
-			toolStripMenuItem2.Image = Properties.Resources.setting;
-			toolStripMenuItem2.Click += this.MenuSetting_Click;
+			ToolStripMenuItem aboutItem = new ToolStripMenuItem();
+			aboutItem.Text = Lang.Current.GetTextWithEllipsis("About");
+			aboutItem.Click += this.MenuAbout_Click;
+			ToolStripMenuItem settingsItem = new ToolStripMenuItem();
+			settingsItem.Text = Lang.Current.GetTextWithEllipsis("Settings");
+			settingsItem.Image = Properties.Resources.setting;
+			settingsItem.Click += this.MenuSetting_Click;
 
-			ToolStripMenuItem toolStripMenuItem3 = new ToolStripMenuItem();
-			toolStripMenuItem3.Text = Lang.Current.GetTextWithEllipsis("Check Update");
-			toolStripMenuItem3.Click += this.MenuCheckUpdate_Click;
+			ToolStripMenuItem checkUpdateItem = new ToolStripMenuItem();
+			checkUpdateItem.Text = Lang.Current.GetTextWithEllipsis("Check Update");
+			checkUpdateItem.Click += this.MenuCheckUpdate_Click;
 
-			ToolStripMenuItem toolStripMenuItem4 = new ToolStripMenuItem();
-			toolStripMenuItem4.Text = Lang.Current.GetText("Exit");
-			toolStripMenuItem4.Click += this.MenuExit_Click;
+			ToolStripMenuItem exitItem = new ToolStripMenuItem();
+			exitItem.Text = Lang.Current.GetText("Exit");
+			exitItem.Click += this.MenuExit_Click;
 
-			this.notifyIcon.ContextMenuStrip.Items.Add(toolStripMenuItem);
-			this.notifyIcon.ContextMenuStrip.Items.Add(toolStripMenuItem2);
-			this.notifyIcon.ContextMenuStrip.Items.Add(toolStripMenuItem3);
+			this.notifyIcon.ContextMenuStrip.Items.Add(aboutItem);
+			this.notifyIcon.ContextMenuStrip.Items.Add(settingsItem);
+			this.notifyIcon.ContextMenuStrip.Items.Add(checkUpdateItem);
 			this.notifyIcon.ContextMenuStrip.Items.Add(new ToolStripSeparator());
-			this.notifyIcon.ContextMenuStrip.Items.Add(toolStripMenuItem4);
+			this.notifyIcon.ContextMenuStrip.Items.Add(exitItem);
 		}
 
 		private void MenuAbout_Click(object sender, EventArgs e)
