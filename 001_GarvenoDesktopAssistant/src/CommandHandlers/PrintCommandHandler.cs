@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using RC = Garveno.Client;
 
 namespace Garveno.DesktopAssistant.CommandHandlers
 {
@@ -31,8 +30,8 @@ namespace Garveno.DesktopAssistant.CommandHandlers
             PrintTask printTask = null;
             try
             {
-                var p = RC.StringHelper.DecodeBase64(args);
-                printTask = Newtonsoft.Json.JsonConvert.DeserializeObject<PrintTask>(p);
+                var json = StringHelper.DecodeBase64(args);
+                printTask = Newtonsoft.Json.JsonConvert.DeserializeObject<PrintTask>(json);
                 if (printTask != null)
                 {
                     if (!string.IsNullOrEmpty(printTask.OutputType))
@@ -156,7 +155,7 @@ namespace Garveno.DesktopAssistant.CommandHandlers
                                 loadingDialog.Message = Lang.Current.GetText("Printing");
                                 loadingDialog.Activate();
 
-                                var pdfPriner = new PdfPrinter
+                                var pdfPrinter = new PdfPrinter
                                 {
                                     PaperSize = args.PaperSize,
                                     PrinterName = args.PrinterName,
@@ -164,7 +163,7 @@ namespace Garveno.DesktopAssistant.CommandHandlers
                                     ColorType = args.ColorType
                                 };
 
-                                if (await pdfPriner.PrintAsync(pdf))
+                                if (await pdfPrinter.PrintAsync(pdf))
                                 {
                                     loadingDialog.Message = Lang.Current.GetText("Print Completed");
                                     if (!htmlRenderer.InCache)
