@@ -13,12 +13,12 @@ namespace Garveno.DesktopAssistant
             this.MimeType = mimeType;
         }
 
-        public FileType(string name, string extensions, string mimeType)
+        public FileType(string name, string extension, string mimeType)
         {
             this.Name = name;
-            if (extensions != null)
+            if (extension != null)
             {
-                this.Extensions = new string[] { extensions };
+                this.Extensions = new string[] { extension };
 
             }
             this.MimeType = mimeType;

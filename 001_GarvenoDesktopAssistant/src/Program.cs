@@ -50,8 +50,8 @@ namespace Garveno.DesktopAssistant
             {
                 return;
             }
-            string text = args[0].ToLower();
-            if (text == "--reg-protocol")
+            string operation = args[0].ToLower();
+            if (operation == "--reg-protocol")
             {
                 try
                 {

@@ -58,9 +58,9 @@ namespace Garveno.DesktopAssistant.Utility
                 bool paperSizeApplied = false;
                 if (PaperSize.Contains(","))
                 {
-                    var n = PaperSize.Split(',').Select(s => s.Trim()).ToArray();
-                    if (n.Length == 2 && UnitConverter.TryParseGhostscriptLength(n[0], 720, out string width)
-                        && UnitConverter.TryParseGhostscriptLength(n[1], 720, out string height))
+                    var lengths = PaperSize.Split(',').Select(s => s.Trim()).ToArray();
+                    if (lengths.Length == 2 && UnitConverter.TryParseGhostscriptLength(lengths[0], 720, out string width)
+                        && UnitConverter.TryParseGhostscriptLength(lengths[1], 720, out string height))
                     {
                         sb.Append(" -r720");
                         sb.AppendFormat(" -g{0}x{1}", width, height);

@@ -11,8 +11,8 @@ namespace Garveno.DesktopAssistant.Utility
 
         public static int ToHundredthsOfInch(string length)
         {
-            var n = ToInch(length) ?? 0;
-            return (int)(n * 100);
+            var inches = ToInch(length) ?? 0;
+            return (int)(inches * 100);
         }
 
         public static float ToInch(string length, float defaultValue)
