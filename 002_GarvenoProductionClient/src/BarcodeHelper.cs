@@ -54,7 +54,7 @@ namespace Garveno.ProductionClient
             {
                 var input = new SerialInputBuffer(portName);
                 input.LinesReceived += (s, e) => Array.ForEach(e.Lines, OnBarcodeInput);
-                input.ErrorOccured += (s, e) => Log.Default.Error($"Scanner {portName}: {(object)e.SerialError ?? e.ErrorMessage}");
+                input.ErrorOccurred += (s, e) => Log.Default.Error($"Scanner {portName}: {(object)e.SerialError ?? e.ErrorMessage}");
                 serialInputs.Add(input);
                 try
                 {

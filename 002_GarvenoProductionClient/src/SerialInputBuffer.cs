@@ -3,7 +3,7 @@
  * complete line found between break characters, and holds any trailing partial line for the next
  * read. Open creates the port once, at 9600 baud and 8 data bits, and hooks its data and error
  * events. Close and Dispose tear the port down, and Reopen runs all three in turn. Port errors are
- * reported through ErrorOccured and then trigger Reopen, and every event is raised in a
+ * reported through ErrorOccurred and then trigger Reopen, and every event is raised in a
  * thread-pool task, so handlers run off the port's thread.
  */
 using System;
@@ -54,7 +54,7 @@ namespace Garveno.ProductionClient
     private bool _IsOpen;
 
     public event InputBufferEventHandler LinesReceived;
-    public event InputErrorEventHandler ErrorOccured;
+    public event InputErrorEventHandler ErrorOccurred;
     public event EventHandler StatusChanged;
 
     public SerialInputBuffer(string portName, char[] lineBreakers = null)
@@ -169,13 +169,13 @@ namespace Garveno.ProductionClient
       }
       catch (Exception ex)
       {
-        Task.Run(() => ErrorOccured?.Invoke(this, new InputErrorEventArgs(ex)));
+        Task.Run(() => ErrorOccurred?.Invoke(this, new InputErrorEventArgs(ex)));
       }
     }
 
     private void OnDataReceived()
     {
-      var batches = new List<string>();
+      var lines = new List<string>();
       var start = 0;
 
       // For a buffer of "AB\r\nC": at i=2 "AB" is emitted and start becomes 3. At i=3, i equals
@@ -189,7 +189,7 @@ namespace Garveno.ProductionClient
           {
             var chars = new char[i - start];
             Buffer.CopyTo(start, chars, 0, chars.Length);
-            batches.Add(new string(chars));
+            lines.Add(new string(chars));
           }
 
           start = i + 1;
@@ -203,11 +203,11 @@ namespace Garveno.ProductionClient
         Buffer.Remove(0, start);
       }
 
-      if (batches.Any())
+      if (lines.Any())
       {
         var thread = new Thread(() =>
         {
-          Task.Run(() => LinesReceived?.Invoke(this, new InputBufferEventArgs(batches.ToArray())));
+          Task.Run(() => LinesReceived?.Invoke(this, new InputBufferEventArgs(lines.ToArray())));
         });
         thread.Start();
       }
@@ -215,7 +215,7 @@ namespace Garveno.ProductionClient
 
     private void SerialPort_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
     {
-      Task.Run(() => ErrorOccured?.Invoke(this, new InputErrorEventArgs(e.EventType)));
+      Task.Run(() => ErrorOccurred?.Invoke(this, new InputErrorEventArgs(e.EventType)));
       // The port is recreated after every reported error.
       Reopen();
     }
