@@ -213,7 +213,7 @@ namespace Garveno.ProductionClient
 
             Button btnRightCursor = GetTemplateChild("PART_KeyRight") as Button;
             if (btnRightCursor != null)
-                btnRightCursor.Click += MouseRight_Click;
+                btnRightCursor.Click += MoveRight_Click;
 
             #endregion
 
@@ -368,7 +368,7 @@ namespace Garveno.ProductionClient
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
-        private void MouseRight_Click(object sender, RoutedEventArgs e)
+        private void MoveRight_Click(object sender, RoutedEventArgs e)
         {
             // Stops at Text.Length, the position just after the last character.
             if (TextBox != null)

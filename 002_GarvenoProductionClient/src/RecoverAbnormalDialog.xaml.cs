@@ -26,7 +26,7 @@ namespace Garveno.ProductionClient
         public RecoverAbnormalDialog()
         {
             InitializeComponent();
-            this.Loaded += ReportAbnormalDialog_Loaded;
+            this.Loaded += RecoverAbnormalDialog_Loaded;
         }
 
         public string ErrorMessage
@@ -35,12 +35,12 @@ namespace Garveno.ProductionClient
             set { this.SetValue(ErrorMessageProperty, value); }
         }
 
-        private void ReportAbnormalDialog_Loaded(object sender, RoutedEventArgs e)
+        private void RecoverAbnormalDialog_Loaded(object sender, RoutedEventArgs e)
         {
-            LoadAbnormalTypes();
+            LoadAbnormals();
         }
 
-        private async void LoadAbnormalTypes()
+        private async void LoadAbnormals()
         {
             int? productionLineId = BusinessContent.Default.ProductionLine?.Id;
             int? productionOrderId = BusinessContent.Default.CurrentWorkCard?.ProductionOrderId;
@@ -104,8 +104,7 @@ namespace Garveno.ProductionClient
                 Title = "Recover Abnormal"
             };
 
-            bool? dr = authDialog.ShowDialog();
-            if (dr == true)
+            if (authDialog.ShowDialog() == true)
             {
                 RecoverAbnormals(productionOrderId.Value, productionLineId.Value, ids);
             }

@@ -88,14 +88,13 @@ namespace Garveno.ProductionClient
                 Title = "Report Abnormal"
             };
 
-            bool? dr = authDialog.ShowDialog();
-            if (dr == true)
+            if (authDialog.ShowDialog() == true)
             {
-                RepportAbnormals(productionOrderId.Value, productionLineId.Value, reasons); 
+                ReportAbnormals(productionOrderId.Value, productionLineId.Value, reasons); 
             }
         }
 
-        private async void RepportAbnormals(int productionOrderId, int productionUnitId, IEnumerable<string> abnormalReasons)
+        private async void ReportAbnormals(int productionOrderId, int productionUnitId, IEnumerable<string> abnormalReasons)
         {
             var args = new ProductionHelper.StartAbnormalTimeArgs
             {
