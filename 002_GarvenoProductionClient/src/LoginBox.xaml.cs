@@ -123,32 +123,32 @@ namespace Garveno.ProductionClient
 
 
                 var cts = new CancellationTokenSource();
-                var waitting = UIHelper.ShowWaiting(this, Lang.Current.GetTextWithEllipsis("Check Update"), "LoginWaiting", (_sender, _e) =>
+                var waiting = UIHelper.ShowWaiting(this, Lang.Current.GetTextWithEllipsis("Check Update"), "LoginWaiting", (_sender, _e) =>
                 {
                     CancelLogin(cts);
                 });
 
                 // Passing --disable-auto-update in any letter case skips the update check and goes
                 // straight to login.
-                var dAutoUpdate = Environment.GetCommandLineArgs().Any(ag => string.Equals(ag, "--disable-auto-update", StringComparison.OrdinalIgnoreCase));
-                if (!dAutoUpdate)
+                var disableAutoUpdate = Environment.GetCommandLineArgs().Any(ag => string.Equals(ag, "--disable-auto-update", StringComparison.OrdinalIgnoreCase));
+                if (!disableAutoUpdate)
                 {
                     var apiUrl = Path.Combine(serverUrl, "api/core/");
-                    var res = await AppStatus.Default.TryCheckUpdateAsync(apiUrl, status =>
+                    var upToDate = await AppStatus.Default.TryCheckUpdateAsync(apiUrl, status =>
                      {
-                         waitting.SetMessage(status);
+                         waiting.SetMessage(status);
                      }, cts.Token);
 
                     // Throwing here sends a false result through the catch block, so its message
                     // appears in ErrorMessage like any other failure.
-                    if (!res)
+                    if (!upToDate)
                     {
                         throw new Exception("There is a new version that needs to be updated.");
                     }
 
                 }
 
-                waitting.Message = Lang.Current.GetTextWithEllipsis("Is Logging");
+                waiting.Message = Lang.Current.GetTextWithEllipsis("Is Logging");
 
                 var isOk = await AppStatus.Default.ProductionLineLoginAsync(serverUrl, this.UserName, cts.Token);
                 // A false result leaves the window open with no message set here; only exceptions
@@ -196,8 +196,8 @@ namespace Garveno.ProductionClient
         {
             if (!Dispatcher.CheckAccess())
             {
-                var dRes = Dispatcher.Invoke(new Func<string, bool>(BarcodeInput), System.Windows.Threading.DispatcherPriority.Background, barcode);
-                if (dRes is bool) return (bool)dRes;
+                var result = Dispatcher.Invoke(new Func<string, bool>(BarcodeInput), System.Windows.Threading.DispatcherPriority.Background, barcode);
+                if (result is bool) return (bool)result;
             }
             else
             {
@@ -225,15 +225,15 @@ namespace Garveno.ProductionClient
 
         void Settings_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var dSetWindow = new LoginSettings();
-            dSetWindow.Owner = this;
-            dSetWindow.ShowInTaskbar = false;
-            dSetWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            var settingsWindow = new LoginSettings();
+            settingsWindow.Owner = this;
+            settingsWindow.ShowInTaskbar = false;
+            settingsWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             // The URL is captured before the dialog because Refresh rebuilds the server list
             // afterwards; if no refreshed server matches it, SelectedServer becomes null.
             var url = this.SelectedServer?.Url ?? Settings.Default.Get<string>("ServerUrl");
-            dSetWindow.ShowDialog();
+            settingsWindow.ShowDialog();
             WebServerManage.Default.Refresh();
             this.SelectedServer = WebServerManage.Default.Servers.FirstOrDefault(sv => string.Equals(sv.Url, url, StringComparison.OrdinalIgnoreCase));
         }

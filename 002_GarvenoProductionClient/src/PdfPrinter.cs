@@ -53,8 +53,8 @@ namespace Garveno.ProductionClient
 
             if (!string.IsNullOrWhiteSpace(PaperSize))
             {
-                var n = PaperSize.Split(',');
-                if (n.Length == 2 && TryParseLength(n[0], 720, out int width) && TryParseLength(n[1], 720, out int height))
+                var dimensions = PaperSize.Split(',');
+                if (dimensions.Length == 2 && TryParseLength(dimensions[0], 720, out int width) && TryParseLength(dimensions[1], 720, out int height))
                     sb.AppendFormat(" -r720 -g{0}x{1}", width, height);
                 else
                     sb.Append(" -sPAPERSIZE=\"" + StripQuotes(PaperSize.Trim().ToLower()) + "\"");

@@ -215,8 +215,8 @@ namespace Garveno.ProductionClient
             {
                 // Takes the ids of all the unit's work cards, not just the current one.
                 var ids = pu.WorkCards.Select(wc => wc.Id).ToList();
-                var viwer = new KeyMaterialsView { WorkCardIds = ids };
-                AppStatus.Default.ShowPopup(viwer);
+                var viewer = new KeyMaterialsView { WorkCardIds = ids };
+                AppStatus.Default.ShowPopup(viewer);
             }
         }
 
@@ -316,13 +316,13 @@ namespace Garveno.ProductionClient
         {
             // A modal dialog owned by the hosting window and centred on it; ShowDialog blocks
             // until the dialog closes.
-            var review = new ReceiveMaterialDialog
+            var dialog = new ReceiveMaterialDialog
             {
                 Owner = Window.GetWindow(this),
                 ShowInTaskbar = false,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
             };
-            review.ShowDialog();
+            dialog.ShowDialog();
         }
     }
 }

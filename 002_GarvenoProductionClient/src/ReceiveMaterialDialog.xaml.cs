@@ -97,17 +97,17 @@ namespace Garveno.ProductionClient
 				var unit = BusinessContent.Default.ProductionLine;
 				if (unit != null)
 				{
-					var res = await ProductionUnitHelper.GetUnfinishedStockTransfersAsync(unit.Id);
-					if (res != null)
+					var stockTransfers = await ProductionUnitHelper.GetUnfinishedStockTransfersAsync(unit.Id);
+					if (stockTransfers != null)
 					{
 						StockTransfers.Clear();
-						StockTransfers.AddRange(res);
+						StockTransfers.AddRange(stockTransfers);
 						// 刷新选中的项
 						if (SelectedStockTransfer != null)
 						{
 							// Reselects by Id because the reloaded list holds new objects; becomes
 							// null when the transfer is no longer unfinished.
-							SelectedStockTransfer = res.FirstOrDefault(st => st.Id == SelectedStockTransfer.Id);
+							SelectedStockTransfer = stockTransfers.FirstOrDefault(st => st.Id == SelectedStockTransfer.Id);
 						}
 					}
 				}
@@ -195,8 +195,8 @@ namespace Garveno.ProductionClient
 			try
 			{
 				IsSubmitting = true;
-				var res = await ProductionUnitHelper.ConfirmReceiveStockTransferAsync(stockTransfer.Id);
-				if (res)
+				var received = await ProductionUnitHelper.ConfirmReceiveStockTransferAsync(stockTransfer.Id);
+				if (received)
 				{
 					Toast.Default.Information("Materials has been received.", stockTransfer.Number);
 

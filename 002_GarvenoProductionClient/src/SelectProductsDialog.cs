@@ -31,11 +31,11 @@ namespace Garveno.ProductionClient
 		private void DialogOK_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
 			// Products are picked by their own IsSelected flag, not by list selection.
-			var selectedMaterialBoxes = Products.Where(mb => mb.IsSelected).ToList();
+			var selectedProducts = Products.Where(p => p.IsSelected).ToList();
 			// With nothing selected the dialog stays open and SelectedProducts stays null.
-			if (selectedMaterialBoxes.Any())
+			if (selectedProducts.Any())
 			{
-				SelectedProducts = selectedMaterialBoxes;
+				SelectedProducts = selectedProducts;
 				DialogResult = true;
 				Close();
 			}
