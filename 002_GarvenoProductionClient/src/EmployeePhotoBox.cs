@@ -199,7 +199,7 @@ namespace Garveno.ProductionClient
 		/// </summary>
 		private ImageSource ImageFromLocal(String path)
         {
-			var localfileStream = (FileStream)null;
+			FileStream localfileStream = null;
 			try
 			{
 

@@ -16,38 +16,34 @@ namespace Garveno.ProductionClient
         {
             // The threshold comes from the parameter: an int, a double or a parsed string. When it
             // is missing or cannot be parsed it stays 0.
-            double leftVal = 0.0;
+            double threshold = 0.0;
 
             if (parameter is int)
             {
-                int intLeftVal = (int)parameter;
-                leftVal = intLeftVal;
+                threshold = (int)parameter;
             }
             else if (parameter is double)
             {
-                double douleLeftVal = (double)parameter;
-                leftVal = douleLeftVal;
+                threshold = (double)parameter;
             }
             else
             {
-                string stringLeftVal = parameter as string;
-                if (stringLeftVal != null)
+                string thresholdText = parameter as string;
+                if (thresholdText != null)
                 {
                     // The parameter is written in XAML, so it is parsed with the invariant culture.
-                    double.TryParse(stringLeftVal, NumberStyles.Float, CultureInfo.InvariantCulture, out leftVal);
+                    double.TryParse(thresholdText, NumberStyles.Float, CultureInfo.InvariantCulture, out threshold);
                 }
             }
 
-            double rightVal;
+            double number;
             if (value is double)
             {
-                double doubleVal = (double)value;
-                rightVal = doubleVal;
+                number = (double)value;
             }
             else if (value is int)
             {
-                int intVal = (int)value;
-                rightVal = intVal;
+                number = (int)value;
             }
             else
             {
@@ -60,9 +56,9 @@ namespace Garveno.ProductionClient
             // example, with threshold 5, 5 gives false in both modes.
             if (IsReverse)
             {
-                return rightVal < leftVal;
+                return number < threshold;
             }
-            return rightVal > leftVal;
+            return number > threshold;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

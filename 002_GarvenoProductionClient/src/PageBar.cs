@@ -218,23 +218,18 @@ namespace Garveno.ProductionClient
 
 		private void GoToPage_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			var pageIndex = 0;
-
-			var param = e.Parameter;
 			// An int parameter is already a zero-based index; otherwise a TextBox that raised the
 			// command is read as a one-based page number.
-			if (param is int intParam)
+			if (e.Parameter is int pageIndex)
 			{
-				pageIndex = intParam;
 				this.TryGoToPage(pageIndex);
 				return;
 			}
 			else if (e.OriginalSource is TextBox txt)
 			{
-				var txtText = txt.Text;
-				if (txtText != null && Int32.TryParse(txtText, out int txtValue) && txtValue > 0)
+				if (txt.Text != null && Int32.TryParse(txt.Text, out int pageNumber) && pageNumber > 0)
 				{
-					this.TryGoToPage(txtValue - 1);
+					this.TryGoToPage(pageNumber - 1);
 				}
 			}
 		}
