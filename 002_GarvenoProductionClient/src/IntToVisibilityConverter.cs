@@ -39,8 +39,8 @@ namespace Garveno.ProductionClient
             // long are not recognised.
             if (parameter is int)
             {
-                int val1 = (int)parameter;
-                if (val1 > 0)
+                int val = (int)parameter;
+                if (val > 0)
                 {
                     return IsReversal ? InvisibleBehavior : Visibility.Visible;
                 }

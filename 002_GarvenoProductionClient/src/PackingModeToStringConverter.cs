@@ -12,13 +12,13 @@ namespace Garveno.ProductionClient
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is PackingMode mode1)
+            if (value is PackingMode mode)
             {
-                return ToString(mode1);
+                return ToString(mode);
             }
-            else if (parameter is PackingMode mode2)
+            else if (parameter is PackingMode parameterMode)
             {
-                return ToString(mode2);
+                return ToString(parameterMode);
             }
             else
             {

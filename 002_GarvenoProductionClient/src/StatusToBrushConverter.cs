@@ -51,16 +51,16 @@ namespace Garveno.ProductionClient
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
 			string statusName;
-			string colorParam;
+			string colorCode;
 
 			// The binding value wins; the converter parameter is used only when the value is null,
 			// not when the value is an unknown status.
 			if (value != null)
 			{
 				statusName = value.ToString();
-				if (StatusBackgroundColors.TryGetValue(statusName, out colorParam))
+				if (StatusBackgroundColors.TryGetValue(statusName, out colorCode))
 				{
-					var color = ColorHelper.ParseColor(colorParam, true);
+					var color = ColorHelper.ParseColor(colorCode, true);
 					if (color != null)
 					{
 						// The foreground brush is derived from the background colour's RGB, not
@@ -77,9 +77,9 @@ namespace Garveno.ProductionClient
 			else if (parameter != null)
 			{
 				statusName = parameter.ToString();
-				if (StatusBackgroundColors.TryGetValue(statusName, out colorParam))
+				if (StatusBackgroundColors.TryGetValue(statusName, out colorCode))
 				{
-					var color = ColorHelper.ParseColor(colorParam, true);
+					var color = ColorHelper.ParseColor(colorCode, true);
 					if (color != null)
 					{
 						if (IsForeground)

@@ -25,25 +25,25 @@ namespace Garveno.ProductionClient
 		{
 			// A non-string value, including null, falls through to the parameter and then to
 			// InvisibleBehavior.
-			var rs = value as string;
-			if (rs != null)
+			var text = value as string;
+			if (text != null)
 			{
 				// Reversed mode shows the element only when the string is empty.
 				if (IsReversal)
 				{
-					return string.IsNullOrEmpty(rs) ? Visibility.Visible : InvisibleBehavior;
+					return string.IsNullOrEmpty(text) ? Visibility.Visible : InvisibleBehavior;
 				}
-				return string.IsNullOrEmpty(rs) ? InvisibleBehavior : Visibility.Visible;
+				return string.IsNullOrEmpty(text) ? InvisibleBehavior : Visibility.Visible;
 			}
 
-			var str = parameter as string;
-			if (str != null)
+			var parameterText = parameter as string;
+			if (parameterText != null)
 			{
 				if (IsReversal)
 				{
-					return string.IsNullOrEmpty(str) ? Visibility.Visible : InvisibleBehavior;
+					return string.IsNullOrEmpty(parameterText) ? Visibility.Visible : InvisibleBehavior;
 				}
-				return string.IsNullOrEmpty(str) ? InvisibleBehavior : Visibility.Visible;
+				return string.IsNullOrEmpty(parameterText) ? InvisibleBehavior : Visibility.Visible;
 			}
 
 			// Neither value nor parameter is a string, so hidden regardless of IsReversal.

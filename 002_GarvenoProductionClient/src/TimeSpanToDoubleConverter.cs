@@ -28,18 +28,18 @@ namespace Garveno.ProductionClient
 		{
 			if (value is double)
 			{
-				double msc = (double)value;
-				if (!Double.IsNaN(msc))
+				double milliseconds = (double)value;
+				if (!Double.IsNaN(milliseconds))
 				{
-					return TimeSpan.FromMilliseconds(msc);
+					return TimeSpan.FromMilliseconds(milliseconds);
 				}
 			}
 			else if (parameter is double)
 			{
-				double msc = (double)parameter;
-				if (!Double.IsNaN(msc))
+				double milliseconds = (double)parameter;
+				if (!Double.IsNaN(milliseconds))
 				{
-					return TimeSpan.FromMilliseconds(msc);
+					return TimeSpan.FromMilliseconds(milliseconds);
 				}
 			}
 			// Also returned for a NaN value; a NaN value does not fall back to the parameter.
