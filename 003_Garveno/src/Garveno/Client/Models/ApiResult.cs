@@ -26,10 +26,10 @@ namespace Garveno.Client.Models
             this.IsSuccess = true;
         }
 
-        public ApiResult(bool isSuccess, string errorMesssage = null)
+        public ApiResult(bool isSuccess, string errorMessage = null)
         {
             this.IsSuccess = isSuccess;
-            this.ErrorMessage = errorMesssage;
+            this.ErrorMessage = errorMessage;
         }
 
         public bool IsSuccess { get; set; }
