@@ -138,8 +138,8 @@ namespace Garveno.Client
 
         private async Task<string> GetNewVersionAsync()
         {
-            int conntimes = Math.Max(1, RetryNetworkTimes);
-            for (int i = 0; i < conntimes; i++)
+            int attempts = Math.Max(1, RetryNetworkTimes);
+            for (int i = 0; i < attempts; i++)
             {
                 try
                 {
@@ -151,12 +151,12 @@ namespace Garveno.Client
                 }
                 catch (HttpRequestException)  // 断网、连接超时
                 {
-                    if (i < conntimes - 1)
+                    if (i < attempts - 1)
                     {
                         Console.Error.WriteLine("Check new version failed, try again");
                         await Task.Delay(RetryNetworkInterval);
                     }
-                    if (i == conntimes - 1)
+                    if (i == attempts - 1)
                     {
                         throw;
                     }
@@ -172,8 +172,8 @@ namespace Garveno.Client
         /// <returns></returns>
         private async Task<string> GetNewVersionAsync(CancellationToken cancellationToken)
         {
-            int conntimes = Math.Max(1, RetryNetworkTimes);
-            for (int i = 0; i < conntimes; i++)
+            int attempts = Math.Max(1, RetryNetworkTimes);
+            for (int i = 0; i < attempts; i++)
             {
                 try
                 {
@@ -185,13 +185,13 @@ namespace Garveno.Client
                 }
                 catch (HttpRequestException ex)  // 断网、连接超时
                 {
-                    if (i < conntimes - 1)
+                    if (i < attempts - 1)
                     {
                         Console.Error.WriteLine("Check new version failed, try again");
                         await Task.Delay(RetryNetworkInterval);
                     }
                     Log.Default.Error(Status + "\n" + ex.Message);
-                    if (i == conntimes - 1)
+                    if (i == attempts - 1)
                     {
                         throw;
                     }
@@ -370,12 +370,12 @@ namespace Garveno.Client
         /// 检查并下载文件
         /// </summary>
         /// <returns></returns>
-        private async Task<bool> CheckAndDownloadFilesAsync(string sourcePath, string targetPath,
+        private async Task<bool> CheckAndDownloadFilesAsync(string programPath, string downloadPath,
             IEnumerable<VersionPackageItem> items, int parentId, List<FileUpdateInfo> changes, CancellationToken cancellationToken)
         {
             foreach (var folder in items.Where(it => it.ParentId == parentId && it.IsFolder).ToList())
             {
-                if (!await CheckAndDownloadFilesAsync(CombineWithin(sourcePath, folder.Name), CombineWithin(targetPath, folder.Name),
+                if (!await CheckAndDownloadFilesAsync(CombineWithin(programPath, folder.Name), CombineWithin(downloadPath, folder.Name),
                     folder.Items ?? items, folder.Id, changes, cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -387,20 +387,20 @@ namespace Garveno.Client
             foreach (var file in items.Where(it => it.ParentId == parentId && !it.IsFolder).ToList())
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                string sourceFilePath = CombineWithin(sourcePath, file.Name);
-                if (!File.Exists(sourceFilePath) || !FileHelper.TestFileHash(sourceFilePath, file.HashCode))
+                string programFilePath = CombineWithin(programPath, file.Name);
+                if (!File.Exists(programFilePath) || !FileHelper.TestFileHash(programFilePath, file.HashCode))
                 {
-                    string targetFileFilePath = CombineWithin(targetPath, file.Name);
+                    string downloadFilePath = CombineWithin(downloadPath, file.Name);
                     changes.Add(new FileUpdateInfo()
                     {
-                        TargetPath = sourceFilePath,
-                        SourcePath = targetFileFilePath,
+                        TargetPath = programFilePath,
+                        SourcePath = downloadFilePath,
                     });
 
-                    if (!File.Exists(sourceFilePath) || !FileHelper.TestFileHash(sourceFilePath, file.HashCode))
+                    if (!File.Exists(programFilePath) || !FileHelper.TestFileHash(programFilePath, file.HashCode))
                     {
                         Status = Lang.Current.GetTextWithEllipsis("Downloading") + file.Name;
-                        if (!await DownloadFileAsync(file.Id, file.HashCode, targetFileFilePath))
+                        if (!await DownloadFileAsync(file.Id, file.HashCode, downloadFilePath))
                         {
                             cancellationToken.ThrowIfCancellationRequested();
                             return false;
@@ -513,8 +513,7 @@ namespace Garveno.Client
                 }
                 else
                 {
-                    string[] args = Environment.GetCommandLineArgs();
-                    foreach (string arg in args)
+                    foreach (string arg in Environment.GetCommandLineArgs())
                     {
                         if (arg.Contains(" "))
                         {
@@ -540,7 +539,7 @@ namespace Garveno.Client
             string installerFile = Path.Combine(DownloadDirectory, "UploadInstaller.exe");
             if (File.Exists(installerFile))
             {
-                var process = new ProcessStartInfo
+                var startInfo = new ProcessStartInfo
                 {
                     FileName = installerFile,
                     WorkingDirectory = DownloadDirectory,
@@ -548,18 +547,18 @@ namespace Garveno.Client
                 };
                 if (needsElevation)
                 {
-                    process.Verb = "runas";
+                    startInfo.Verb = "runas";
                 }
-                Process.Start(process);
+                Process.Start(startInfo);
             }
             else if (File.Exists(UpdateBatchFileName))
             {
-                var process = new ProcessStartInfo(UpdateBatchFileName);
+                var startInfo = new ProcessStartInfo(UpdateBatchFileName);
                 if (needsElevation)
                 {
-                    process.Verb = "runas";
+                    startInfo.Verb = "runas";
                 }
-                Process.Start(process);
+                Process.Start(startInfo);
             }
             else
             {
