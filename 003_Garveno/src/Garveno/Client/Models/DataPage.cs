@@ -47,9 +47,9 @@ namespace Garveno.Client.Models
             {
                 if (this.TotalRecords == null || this.PageSize <= 0)
                     return this.TotalRecords;
-                int? r = this.TotalRecords / this.PageSize;
-                if (this.TotalRecords % this.PageSize > 0) r++;
-                return r;
+                int? pageCount = this.TotalRecords / this.PageSize;
+                if (this.TotalRecords % this.PageSize > 0) pageCount++;
+                return pageCount;
             }
         }
 

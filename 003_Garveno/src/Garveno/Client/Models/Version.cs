@@ -98,9 +98,9 @@ namespace Garveno.Client.Models
             // releaseTime is parsed with the current culture; a missing or unparsable value leaves
             // ReleaseTime at DateTime.MinValue.
             if (dom.DocumentElement.HasAttribute("releaseTime")
-                && DateTime.TryParse(dom.DocumentElement.GetAttribute("releaseTime"), out DateTime y))
+                && DateTime.TryParse(dom.DocumentElement.GetAttribute("releaseTime"), out DateTime releaseTime))
             {
-                package.ReleaseTime = y;
+                package.ReleaseTime = releaseTime;
             }
 
             // Without an "items" element, Items stays null.
@@ -140,22 +140,22 @@ namespace Garveno.Client.Models
                 // Unknown or missing updatePrinciple text falls back to
                 // FileUpdatePrinciple.Default; Enum.TryParse here is case-sensitive and also
                 // accepts numeric text.
-                VersionPackageItem itemx = new VersionPackageItem()
+                VersionPackageItem item = new VersionPackageItem()
                 {
                     Name = ele.GetAttribute("name"),
                     Path = ele.GetAttribute("path"),
                     UpdatePrinciple = GetEnumValue(ele.GetAttribute("updatePrinciple"), FileUpdatePrinciple.Default),
                     HashCode = ele.GetAttribute("hash")
                 };
-                items.Add(itemx);
+                items.Add(item);
             }
 
             return items.ToArray();
         }
         private static T GetEnumValue<T>(string text, T defaultValue) where T : struct
         {
-            if (Enum.TryParse(text, out T r))
-                return r;
+            if (Enum.TryParse(text, out T value))
+                return value;
             else
                 return defaultValue;
         }
