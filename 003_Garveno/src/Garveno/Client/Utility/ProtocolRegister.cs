@@ -107,17 +107,17 @@ namespace Garveno.Client.Utility
             if (!ClientProgram.Current.IsOsAdministrator)
                 throw new Exception("This operation requires administrator privileges.");
 
-            RegistryKey ketKey = Registry.ClassesRoot.OpenSubKey(protocol, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            if (ketKey != null && string.Equals(ketKey.GetValue("") as string, "URL:" + protocol + " Protocol", StringComparison.OrdinalIgnoreCase))
+            RegistryKey protocolKey = Registry.ClassesRoot.OpenSubKey(protocol, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            if (protocolKey != null && string.Equals(protocolKey.GetValue("") as string, "URL:" + protocol + " Protocol", StringComparison.OrdinalIgnoreCase))
             {
-                RegistryKey subKey = ketKey.OpenSubKey(@"shell\open\command", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                RegistryKey subKey = protocolKey.OpenSubKey(@"shell\open\command", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (subKey != null && string.Equals(subKey.GetValue("") as string, "\"" + executable + "\" \"%1\""))
                 {
                     Registry.ClassesRoot.DeleteSubKeyTree(protocol);
                 }
                 subKey?.Close();
             }
-            ketKey?.Close();
+            protocolKey?.Close();
         }
 
         /// <summary>
@@ -151,14 +151,14 @@ namespace Garveno.Client.Utility
                     {
                         // The "runas" verb makes Windows ask for elevation before the same
                         // executable starts with the "--reg-protocol" argument.
-                        ProcessStartInfo si = new ProcessStartInfo()
+                        ProcessStartInfo startInfo = new ProcessStartInfo()
                         {
                             FileName = ClientProgram.ExecutablePath,
                             WorkingDirectory = ClientProgram.StartupPath,
                             Arguments = "--reg-protocol",
                             Verb = "runas",
                         };
-                        using (var process = Process.Start(si))
+                        using (var process = Process.Start(startInfo))
                         {
                             // Waits at most 5 * 60 * 1000 = 300000 ms, that is five minutes; after
                             // that the registry is checked whether or not the child has finished.
