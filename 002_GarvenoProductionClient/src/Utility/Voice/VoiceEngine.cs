@@ -36,7 +36,7 @@ namespace Garveno.ProductionClient.Utility.Voice
         {
             try
             {
-                this.PlayVoiceProc(text, VoiceOptions.Paste(options));
+                this.PlayVoiceProc(text, VoiceOptions.Parse(options));
             }
             catch (Exception ex)
             {
@@ -76,7 +76,7 @@ namespace Garveno.ProductionClient.Utility.Voice
                 if (options.Volume > 0 && options.Volume != 100)
                     volume = volume * options.Volume / 100;
                 var stream = new WaveStreamReader(textvoice) { Volume = volume };
-                WavePlayer.PlayAsnyc(this.SoundDeviceId, stream);
+                WavePlayer.PlayAsync(this.SoundDeviceId, stream);
             }
         }
         /// <summary>
@@ -86,23 +86,23 @@ namespace Garveno.ProductionClient.Utility.Voice
         {
             // Not closable yet so disposing the WaveFileWriter below leaves the stream readable.
             var stream = new ClosableStream(false);
-            using (var muStream = new MemoryStream())
+            using (var speechStream = new MemoryStream())
             using (var voice = new SpeechSynthesizer())
             {
                 try
                 {
-                    voice.SetOutputToWaveStream(muStream);
+                    voice.SetOutputToWaveStream(speechStream);
                     voice.Rate = Settings.Default.GetIntDefault("SpeakingRate");
                     voice.Speak(text);
                 }
                 catch (Exception)
                 {
-                    muStream.Dispose();
+                    speechStream.Dispose();
                     throw;
                 }
                 // Rewind the synthesized audio before NAudio parses its header.
-                muStream.Position = 0;
-                using (var reader = new WaveFileReader(muStream))
+                speechStream.Position = 0;
+                using (var reader = new WaveFileReader(speechStream))
                 using (var writer = new WaveFileWriter(stream, reader.WaveFormat))
                 {
                     var buffer = new byte[1024];

@@ -11,13 +11,13 @@ namespace Garveno.ProductionClient.Utility.Voice
         /// Unknown keys and unparsable values are skipped, leaving defaults: one repeat, volume
         /// 100, chime on.
         /// </summary>
-        public static VoiceOptions Paste(string expression)
+        public static VoiceOptions Parse(string expression)
         {
             var options = new VoiceOptions();
             if (!string.IsNullOrEmpty(expression))
             {
-                var mc = ExpressionRegex.Matches(expression);
-                foreach (Match m in mc)
+                var matches = ExpressionRegex.Matches(expression);
+                foreach (Match m in matches)
                 {
                     var key = m.Groups[1].Value;
                     var val = m.Groups[2].Value;

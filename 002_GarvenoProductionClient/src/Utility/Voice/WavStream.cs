@@ -90,37 +90,37 @@ namespace Garveno.ProductionClient.Utility.Voice
         private void PickInformation()
         {
             this.InternalStream.Position = 0;
-            var tmpInt = new byte[4];
-            this.InternalStream.Read(tmpInt, 0, 4);
-            if (Encoding.ASCII.GetString(tmpInt) != "RIFF")
+            var buffer = new byte[4];
+            this.InternalStream.Read(buffer, 0, 4);
+            if (Encoding.ASCII.GetString(buffer) != "RIFF")
                 throw new Exception("Invalid WAVEForm file");
             // Skips "WAVE" and "fmt " plus the chunk tag to land on the fmt chunk size at offset
             // 16.
             this.InternalStream.Seek(12, SeekOrigin.Current);
-            this.InternalStream.Read(tmpInt, 0, 4);
+            this.InternalStream.Read(buffer, 0, 4);
             if (!BitConverter.IsLittleEndian)
-                Array.Reverse(tmpInt);
-            var chunk1Size = BitConverter.ToInt32(tmpInt, 0);
+                Array.Reverse(buffer);
+            var chunk1Size = BitConverter.ToInt32(buffer, 0);
             this.InternalStream.Seek(4, SeekOrigin.Current);
-            this.InternalStream.Read(tmpInt, 0, 4);
+            this.InternalStream.Read(buffer, 0, 4);
             if (!BitConverter.IsLittleEndian)
-                Array.Reverse(tmpInt);
-            this.SampleRateHz = BitConverter.ToInt32(tmpInt, 0);
+                Array.Reverse(buffer);
+            this.SampleRateHz = BitConverter.ToInt32(buffer, 0);
             // Skips byte rate and block align to reach bits per sample, read into the upper half
             // of the buffer.
             this.InternalStream.Seek(6, SeekOrigin.Current);
-            this.InternalStream.Read(tmpInt, 2, 2);
+            this.InternalStream.Read(buffer, 2, 2);
             if (!BitConverter.IsLittleEndian)
-                Array.Reverse(tmpInt, 2, 2);
-            this.BitsPerSample = BitConverter.ToInt16(tmpInt, 2);
+                Array.Reverse(buffer, 2, 2);
+            this.BitsPerSample = BitConverter.ToInt16(buffer, 2);
             // Data chunk header starts right after the fmt chunk; first read is its tag, second
             // its size.
             this.InternalStream.Seek(20 + chunk1Size, SeekOrigin.Begin);
-            this.InternalStream.Read(tmpInt, 0, 4);
-            this.InternalStream.Read(tmpInt, 0, 4);
+            this.InternalStream.Read(buffer, 0, 4);
+            this.InternalStream.Read(buffer, 0, 4);
             if (!BitConverter.IsLittleEndian)
-                Array.Reverse(tmpInt);
-            this.DataSizeBytes = BitConverter.ToInt32(tmpInt, 0);
+                Array.Reverse(buffer);
+            this.DataSizeBytes = BitConverter.ToInt32(buffer, 0);
             // The declared size is kept unless it runs past the end of the stream, where the bytes
             // after the data chunk header are taken, e.g. 1044 bytes with a 16 byte fmt chunk give
             // at most 1000.

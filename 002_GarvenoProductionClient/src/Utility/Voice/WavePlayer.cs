@@ -30,7 +30,7 @@ namespace Garveno.ProductionClient.Utility.Voice
             }
         }
 
-        public static async Task PlayAsnyc(int deviceId, WaveStream stream)
+        public static async Task PlayAsync(int deviceId, WaveStream stream)
         {
             // Stopping first is required before the output can be re-initialised with the new
             // stream.
