@@ -124,7 +124,7 @@ namespace Garveno.ProductionClient
 
             BarcodeHelper.RegisterBarcodeMonitor(OnBarcodeInput);
             EpiCollectionJob = new EpiCollectionJob { IsEnabled = true };
-            EpiCollectionJob.RefrehStatus();
+            EpiCollectionJob.RefreshStatus();
 
             InitializationFinished?.Invoke(this, EventArgs.Empty);
         }
@@ -216,7 +216,7 @@ namespace Garveno.ProductionClient
             CurrentWorkCard = ProductionLine?.CurrentWorkCard;
             if (units.Contains(ProductionLine))
                 RefreshInAbnormalState();
-            EpiCollectionJob?.RefrehStatus();
+            EpiCollectionJob?.RefreshStatus();
         }
 
         public Task RefreshWorkersAsync(int productionUnitId)

@@ -1,9 +1,9 @@
 /*
  * Prompts operators for process inspections on the most recent work card of any production
- * station. RefrehStatus asks ProductionHelper for the next inspection type. For a first-piece
+ * station. RefreshStatus asks ProductionHelper for the next inspection type. For a first-piece
  * check it opens the entry dialog at once; for any other type it starts a countdown through
  * StartNext. A one-second DispatcherTimer updates TimeLeft while Waiting and calls CollectEpiAsync
- * when the countdown reaches zero. After the modal dialog closes, the job stops and RefrehStatus
+ * when the countdown reaches zero. After the modal dialog closes, the job stops and RefreshStatus
  * works out the next step. The job stops whenever IsEnabled is false, no work card exists or no
  * inspection is due.
  */
@@ -26,9 +26,9 @@ namespace Garveno.ProductionClient.Utility
 
          /// <summary>
          /// Holds the order the current countdown belongs to, so that a different order on the
-         /// latest work card makes RefrehStatus query again.
+         /// latest work card makes RefreshStatus query again.
          /// </summary>
-         int lastProdutionOrderId;
+         int lastProductionOrderId;
         readonly DispatcherTimer timer;
         readonly TimeSpan MinimalInterval = new TimeSpan(0, 5, 0);
 
@@ -200,13 +200,13 @@ namespace Garveno.ProductionClient.Utility
             // Timer ticks do nothing then, because Status is no longer Waiting.
             Status = JobStatus.Collecting;
             dialog.ShowDialog();
-            // Stopping first makes Status Stopped, so RefrehStatus always queries again and
+            // Stopping first makes Status Stopped, so RefreshStatus always queries again and
             // restarts the countdown from the current time.
             Stop();
-            RefrehStatus();
+            RefreshStatus();
         }
 
-        public async void RefrehStatus()
+        public async void RefreshStatus()
         {
             if (!IsEnabled)
             {
@@ -226,11 +226,11 @@ namespace Garveno.ProductionClient.Utility
             }
             // A running countdown is left as it is unless the order changed, the job is stopped or
             // the deadline has passed. Repeated calls therefore don't push NextTime back.
-            if (lastProdutionOrderId != workCard.ProductionOrderId || Status == JobStatus.Stopped || NextTime <= DateTime.Now)
+            if (lastProductionOrderId != workCard.ProductionOrderId || Status == JobStatus.Stopped || NextTime <= DateTime.Now)
             {
                 var inspectionType = await ProductionHelper.GetNextEpiTypeAsync(workCard.ProductionOrderId);
                 // A null result compares unequal here and falls through to the Stop branch.
-                // Because lastProdutionOrderId is not updated for a first piece, the RefrehStatus
+                // Because lastProductionOrderId is not updated for a first piece, the RefreshStatus
                 // call after the dialog still queries for this order.
                 if (inspectionType == MaterialGroupEpiLogType.FirstPiece && Status != JobStatus.Collecting)
                 {
@@ -238,7 +238,7 @@ namespace Garveno.ProductionClient.Utility
                 }
                 else if (inspectionType.HasValue)
                 {
-                    lastProdutionOrderId = workCard.ProductionOrderId;
+                    lastProductionOrderId = workCard.ProductionOrderId;
                     StartNext();
                 }
                 else
