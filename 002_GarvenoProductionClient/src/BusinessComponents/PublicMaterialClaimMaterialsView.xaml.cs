@@ -88,7 +88,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
                 // A null result leaves the current list untouched, so a failed fetch does not
                 // blank the panel.
-                List<MaterialClaimBox>? data = await ProductionUnitMaterialHelper.GetPublicMaterialCliamBoxesAsync(station.Id);
+                List<MaterialClaimBox>? data = await ProductionUnitMaterialHelper.GetPublicMaterialClaimBoxesAsync(station.Id);
                 if (data == null)
                 {
                     return;

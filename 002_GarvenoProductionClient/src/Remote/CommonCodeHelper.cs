@@ -22,9 +22,9 @@ namespace Garveno.ProductionClient.Remote
 
             string url = "api/core/CommonCodeItems/List?commonCode=" + Uri.EscapeDataString(commonCode);
 
-            var r = await AppStatus.Default.Rest.GetAsync<ApiResult<CommonCodeItem[]>>(url);
-            r?.ThrowIfError();
-            return r?.Value;
+            var result = await AppStatus.Default.Rest.GetAsync<ApiResult<CommonCodeItem[]>>(url);
+            result?.ThrowIfError();
+            return result?.Value;
         }
         
     }

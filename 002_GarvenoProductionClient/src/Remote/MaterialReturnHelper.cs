@@ -15,7 +15,7 @@ namespace Garveno.ProductionClient.Remote
         public static async Task<DataPage<MaterialReturn>> SearchAsync(
             int productionUnitId, int pageSize, int pageIndex)
         {
-            var obj = new
+            var parameters = new
             {
                 productionUnitId,
                 pageSize,
@@ -24,7 +24,7 @@ namespace Garveno.ProductionClient.Remote
 
             var path = $"api/MaterialReturns/Search";
             var res = await AppStatus.Default.Rest
-                .PostAsync<ApiResult<DataPage<MaterialReturn>>>(path, obj, true);
+                .PostAsync<ApiResult<DataPage<MaterialReturn>>>(path, parameters, true);
             // A null response skips the error check and the method returns null, so callers must
             // handle null as well as exceptions.
             res?.ThrowIfError();

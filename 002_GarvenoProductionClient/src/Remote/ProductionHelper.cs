@@ -140,7 +140,7 @@ namespace Garveno.ProductionClient.Remote
         {
             var result = await AppStatus.Default.Rest.GetAsync<ApiResult<List<ProductionOutputBox>>>($"api/Productions/UnstockedOutputBoxes?productionUnitId={productionUnitId}", true);
 
-            (result as ApiResult)?.ThrowIfError();
+            result?.ThrowIfError();
             return result?.Value;
         }
 

@@ -33,17 +33,17 @@ namespace Garveno.ProductionClient.Remote
         {
             // A null statuses leaves statusCsv null, so no status filter is sent, as opposed to an
             // empty filter.
-            string str = null;
+            string statusCsv = null;
 
             if (statuses != null)
             {
-                str = StringHelper.JoinArray(statuses);
+                statusCsv = StringHelper.JoinArray(statuses);
             }
 
             var param = new
             {
                 productionUnitId = productionUnitId,
-                statusCsv = str,
+                statusCsv = statusCsv,
                 processMethod = processMethod,
                 withSub = withSubUnits,
                 pageSize = pageSize,

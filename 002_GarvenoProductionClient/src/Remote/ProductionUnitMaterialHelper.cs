@@ -295,7 +295,7 @@ namespace Garveno.ProductionClient.Remote
         /// </summary>
         /// <param name="productionLineId"></param>
         /// <returns></returns>
-        public static async Task<List<MaterialClaimBox>> GetPublicMaterialCliamBoxesAsync(int productionLineId)
+        public static async Task<List<MaterialClaimBox>> GetPublicMaterialClaimBoxesAsync(int productionLineId)
         {
             var url = $"api/ProductionUnitMaterials/PublicMaterialCliamBoxes?productionLineId={productionLineId}";
             var result = await AppStatus.Default.Rest.GetAsync<ApiResult<List<MaterialClaimBox>>>(url);

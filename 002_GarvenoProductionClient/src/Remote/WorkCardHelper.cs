@@ -47,13 +47,13 @@ namespace Garveno.ProductionClient.Remote
         {
             // When statuses is null the query sends an empty "statuses=" value, which the
             // parameter doc treats as all statuses.
-            string stss = null;
+            string statusCsv = null;
             if (statuses != null)
-                stss = statuses.JoinArray();
+                statusCsv = statuses.JoinArray();
 
             // productionUnitId is not checked here, unlike the order-based overload, so zero or a
             // negative id is sent as is.
-            var url = $"api/WorkCards/ByProductionUnit?productionUnitId={productionUnitId}&statuses={stss}&withSubUnits={withSubUnits}&pageSize={pageSize}&pageIndex={pageIndex}";
+            var url = $"api/WorkCards/ByProductionUnit?productionUnitId={productionUnitId}&statuses={statusCsv}&withSubUnits={withSubUnits}&pageSize={pageSize}&pageIndex={pageIndex}";
             var result = await AppStatus.Default.Rest.GetAsync<ApiResult<DataPage<WorkCard>>>(url);
             result?.ThrowIfError();
 
