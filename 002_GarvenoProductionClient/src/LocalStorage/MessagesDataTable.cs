@@ -135,19 +135,19 @@ namespace Garveno.ProductionClient.LocalStorage
 
             using (var db = await SQLiteDb.OpenAsync())
             {
-                var sbsql = "Select Id, Title, Summary, Body, Icon, ProductionUnitCode, Level, Behaviour, Source, GroupName, IsActive, CreateTime From " + TableName + " ";
+                var sql = "Select Id, Title, Summary, Body, Icon, ProductionUnitCode, Level, Behaviour, Source, GroupName, IsActive, CreateTime From " + TableName + " ";
                 // The level is formatted into the SQL as its integer value, so no parameter is
                 // needed for it.
                 if (level.HasValue)
-                    sbsql += string.Format("Where Level={0} ", (int)level.Value);
+                    sql += string.Format("Where Level={0} ", (int)level.Value);
 
                 // Offset is pageIndex * pageSize, so pageSize 20 and pageIndex 2 skip 40 rows and
                 // return rows 41 to 60.
-                sbsql += "Order By CreateTime Desc " +
+                sql += "Order By CreateTime Desc " +
                          string.Format("Limit {0} ", pageSize) +
                          string.Format("Offset {0};", pageIndex * pageSize);
 
-                var reader = db.ExecuteReader(sbsql);
+                var reader = db.ExecuteReader(sql);
                 while (await reader.ReadAsync())
                 {
                     var msg = new Message
@@ -171,11 +171,11 @@ namespace Garveno.ProductionClient.LocalStorage
 
                 // The count uses the same level filter as the page query, so the total matches the
                 // filtered list.
-                sbsql = "Select Count(*) From " + TableName + " ";
+                sql = "Select Count(*) From " + TableName + " ";
                 if (level.HasValue)
-                    sbsql += string.Format("Where Level={0} ", (int)level.Value);
+                    sql += string.Format("Where Level={0} ", (int)level.Value);
 
-                totalRecords = (await db.ExecuteScalarAsync(sbsql)).GetIntDefault();
+                totalRecords = (await db.ExecuteScalarAsync(sql)).GetIntDefault();
             }
 
             return new DataPage<Message>(rows, pageSize, pageIndex)

@@ -119,20 +119,20 @@ namespace Garveno.ProductionClient.LocalStorage
             using (var db = await SQLiteDb.OpenAsync())
             {
 
-                var sbsql = "Select Id, DocumentType, Subject, Status, Url, PrinterName, LocalFileName, ErrorMessage, CreateTime From " + TableName + " ";
+                var sql = "Select Id, DocumentType, Subject, Status, Url, PrinterName, LocalFileName, ErrorMessage, CreateTime From " + TableName + " ";
                 // The status is formatted into the SQL as its integer value.
                 if (status.HasValue)
-                    sbsql += string.Format(" Where Status={0} ", (int) status.Value);
+                    sql += string.Format(" Where Status={0} ", (int) status.Value);
 
                 // With pageSize 10 and pageIndex 3 the query skips 30 rows and returns up to 10.
-                sbsql += "Order By CreateTime Desc " +
+                sql += "Order By CreateTime Desc " +
                          string.Format("Limit {0} ", pageSize) +
                          string.Format("Offset {0};", pageIndex * pageSize);
 
-                var reader = db.ExecuteReader(sbsql);
+                var reader = db.ExecuteReader(sql);
                 while (await reader.ReadAsync())
                 {
-                    var msg = new PrintJob
+                    var job = new PrintJob
                     {
                         Id = reader.GetInt64(0),
                         DocumentType = reader.GetStringOrDefault(1),
@@ -144,7 +144,7 @@ namespace Garveno.ProductionClient.LocalStorage
                         ErrorMessage = reader.GetStringOrDefault(7),
                         CreateTime = new DateTime(reader.GetInt64(8))
                     };
-                    rows.Add(msg);
+                    rows.Add(job);
                 }
                 reader.Dispose();
             }

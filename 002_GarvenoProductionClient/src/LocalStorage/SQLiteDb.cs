@@ -210,15 +210,15 @@ namespace Garveno.ProductionClient.LocalStorage
         /// Doubles single quotes so the text can sit inside a SQL string literal, for example
         /// O'Brien becomes O''Brien. Null is passed through unchanged.
         /// </summary>
-        public static string SafeString(string title)
+        public static string SafeString(string text)
         {
-            if (title == null)
+            if (text == null)
             {
-                return title;
+                return text;
             }
             else
             {
-                return title.Replace("'", "''");
+                return text.Replace("'", "''");
             }
         }
     }
