@@ -23,7 +23,7 @@ namespace Garveno.ProductionClient.ApiResultErrorFormaters
                 var procedureIds = apiResult.Errors.Select(e => e.Id).Where(id => id.HasValue).Select(id => id.Value).Distinct().ToList();
                 // Finds stations with a work card for any reported procedure id; each station is
                 // listed once.
-                var pus = BusinessContent.Default.ProductionStations.SelectMany(pu => pu.WorkCards, (pu, wc) => new { pu, wc }).Where(a => procedureIds.Contains(a.wc.ProcedureId)).Select(a => a.pu).Distinct().ToList();
+                var pus = BusinessContent.Default.ProductionStations.SelectMany(pu => pu.WorkCards, (pu, wc) => new { pu, wc }).Where(pair => procedureIds.Contains(pair.wc.ProcedureId)).Select(pair => pair.pu).Distinct().ToList();
                 if (pus.Any())
                 {
                     foreach (var pu in pus)
