@@ -21,8 +21,8 @@ namespace Garveno.ProductionClient.Dialogs
             InitializeComponent();
             // The scan handler is registered on Loaded and removed on Unloaded, so it stays active
             // only while the window is shown.
-            Loaded += PrintPanel_Loaded;
-            Unloaded += PrintPanel_Unloaded;
+            Loaded += ManualPrintAgainDialog_Loaded;
+            Unloaded += ManualPrintAgainDialog_Unloaded;
         }
 
         public string Code
@@ -37,12 +37,12 @@ namespace Garveno.ProductionClient.Dialogs
             }
         }
 
-        private void PrintPanel_Unloaded(object sender, RoutedEventArgs e)
+        private void ManualPrintAgainDialog_Unloaded(object sender, RoutedEventArgs e)
         {
             BarcodeHelper.UnregisterBarcodeMonitor(OnBarcodeInput);
         }
 
-        private void PrintPanel_Loaded(object sender, RoutedEventArgs e)
+        private void ManualPrintAgainDialog_Loaded(object sender, RoutedEventArgs e)
         {
             BarcodeHelper.RegisterBarcodeMonitor(OnBarcodeInput, false);
         }

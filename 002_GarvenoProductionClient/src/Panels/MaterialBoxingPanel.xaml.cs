@@ -31,7 +31,7 @@ namespace Garveno.ProductionClient.Panels
             InitializeComponent();
 
             // Loaded may fire more than once, and the list is reloaded each time.
-            Loaded += new RoutedEventHandler(DisassemblePackingPanel_Loaded);
+            Loaded += new RoutedEventHandler(MaterialBoxingPanel_Loaded);
         }
 
         // properties =========================
@@ -47,7 +47,7 @@ namespace Garveno.ProductionClient.Panels
 
         // event methods =========================
 
-        private void DisassemblePackingPanel_Loaded(object sender, RoutedEventArgs e)
+        private void MaterialBoxingPanel_Loaded(object sender, RoutedEventArgs e)
         {
             LoadMaterials();
         }
