@@ -71,12 +71,12 @@ namespace Garveno.ProductionClient.Panels
             // OnPropertyChanged saves it back and starts a load before the panel is shown.
             SelectedStatus = StatusList
                 .FirstOrDefault(l => l.EqualsValue(Settings.Default
-                    .Get("PrintJobs_Status_Filter", (string)null).GetEnumValue<PrintJobStatus>()));
+                    .Get("PrintJobs_Status_Filter", null).GetEnumValue<PrintJobStatus>()));
 
-            this.Loaded += NotificationsPanel_Loaded;
+            this.Loaded += PrintPanel_Loaded;
         }
 
-        private void NotificationsPanel_Loaded(object sender, RoutedEventArgs e)
+        private void PrintPanel_Loaded(object sender, RoutedEventArgs e)
         {
             LoadData();
         }
