@@ -96,7 +96,7 @@ namespace Garveno.ProductionClient.Panels
 
             // Loaded can fire again when the panel is re-added to the visual tree, so the box list
             // is reloaded each time the panel is shown.
-            Loaded += ProductInStockPanel_Loaded;
+            Loaded += InStockPanel_Loaded;
         }
 
         // main methods =========================
@@ -104,7 +104,7 @@ namespace Garveno.ProductionClient.Panels
         /// <summary>
         /// 加载面板时加载盒子数据
         /// </summary>
-        private void ProductInStockPanel_Loaded(object sender, RoutedEventArgs e)
+        private void InStockPanel_Loaded(object sender, RoutedEventArgs e)
         {
             RefreshData();
         }
@@ -174,10 +174,10 @@ namespace Garveno.ProductionClient.Panels
                 // even when the request throws.
                 IsWaiting = true;
 
-                var list = await Remote.ProductionUnitHelper.GetUnstockedOutputBoxesAsync(
+                var boxes = await Remote.ProductionUnitHelper.GetUnstockedOutputBoxesAsync(
                     BusinessContent.Default.ProductionLine.Id);
                 // A null result keeps the current list and selections unchanged.
-                if (list != null)
+                if (boxes != null)
                 {
                     // store seletced material box ids temporarily
                     var selections = MaterialBoxes.Where(mb => mb.IsSelected)
@@ -186,7 +186,7 @@ namespace Garveno.ProductionClient.Panels
                     // Selections are matched by Id, so a box that stays in the list keeps its tick
                     // and a box the server no longer returns loses it.
                     MaterialBoxes.Clear();
-                    foreach (var item in list)
+                    foreach (var item in boxes)
                     {
                         // Selection is set before the handler is attached, so adding items does
                         // not trigger a recount per item; one recount follows the loop.
