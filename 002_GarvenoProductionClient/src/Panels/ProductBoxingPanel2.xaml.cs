@@ -74,7 +74,7 @@ namespace Garveno.ProductionClient.Panels
         public ProductBoxingPanel()
         {
             this.InitializeComponent();
-            this.Loaded += this.BoxPackingPanel_Loaded;
+            this.Loaded += this.ProductBoxingPanel_Loaded;
         }
         /// <summary>
         /// Gets or sets the SelectedProductionOrder.
@@ -160,7 +160,7 @@ namespace Garveno.ProductionClient.Panels
             set { this.SetValue(MaterialProperty, value); }
         }
 
-        private void BoxPackingPanel_Loaded(object sender, RoutedEventArgs e)
+        private void ProductBoxingPanel_Loaded(object sender, RoutedEventArgs e)
         {
             this.RefreshProductionOrders(0);
         }
@@ -389,8 +389,7 @@ namespace Garveno.ProductionClient.Panels
 
         private void RefreshSelectedProductCount()
         {
-            var count = this.Products.Count(p => p.IsSelected);
-            this.SelectedProductCount = count;
+            this.SelectedProductCount = this.Products.Count(p => p.IsSelected);
             if (this.Material?.StandardPackageSize is double size && size > 0)
             {
                 // Rounds up so a partial box still counts: 25 selected with a standard size of 10
@@ -450,8 +449,8 @@ namespace Garveno.ProductionClient.Panels
                 if (boxes is not null && boxes.Any())
                 {
                     var boxIds = boxes.Select(bx => bx.Id).ToList();
-                    var str = StringHelper.JoinArray(boxes.Select(bx => bx.Code));
-                    PrintHelper.Default.Print("BoxTag", str, boxIds);
+                    var boxCodes = StringHelper.JoinArray(boxes.Select(bx => bx.Code));
+                    PrintHelper.Default.Print("BoxTag", boxCodes, boxIds);
                     // Reloading drops the packed products from the list and recomputes the counts.
                     this.LoadUnboxingProducts();
                     MessageHost.Default.AddMessage(MessageLevel.Information, "The new boxes have been created.", StringHelper.JoinArray(boxes.Select(bx => bx.Code)), MessageBehaviour.Toast);
@@ -521,8 +520,7 @@ namespace Garveno.ProductionClient.Panels
         {
             if (e.Parameter is PaginationParameter paginationParameter)
             {
-                var pageIndex = paginationParameter.PageIndex;
-                this.RefreshProductionOrders(pageIndex);
+                this.RefreshProductionOrders(paginationParameter.PageIndex);
             }
         }
     }
