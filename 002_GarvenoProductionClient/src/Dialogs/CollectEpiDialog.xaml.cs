@@ -107,7 +107,7 @@ namespace Garveno.ProductionClient.Dialogs
         {
             LoadEpiConfigs();
             BarcodeHelper.RegisterBarcodeMonitor(OnBarcodeInput);
-            FocusManager.AddGotFocusHandler(this, OnElementGotFocuse);
+            FocusManager.AddGotFocusHandler(this, OnElementGotFocus);
         }
 
         bool AllowFormClose;
@@ -246,14 +246,14 @@ namespace Garveno.ProductionClient.Dialogs
             }
 
             // The count is only tallied. The result depends only on whether every row validated.
-            int commit = 0;
+            int committedRows = 0;
             foreach (var item in equipment.Items)
             {
                 try
                 {
                     if (CommitRow(item))
                     {
-                        commit++;
+                        committedRows++;
                     }
                 }
                 catch (Exception ex)
@@ -377,7 +377,7 @@ namespace Garveno.ProductionClient.Dialogs
             }
         }
 
-        private void OnElementGotFocuse(object sender, RoutedEventArgs e)
+        private void OnElementGotFocus(object sender, RoutedEventArgs e)
         {
             FocusedTextBox = e.OriginalSource as TextBox;
         }
@@ -410,19 +410,19 @@ namespace Garveno.ProductionClient.Dialogs
                     {
                         // Only rows with all three readings are sent. Machines that were never
                         // scanned have no values and are skipped.
-                        var items = Equipments.SelectMany(lg => lg.Items, (lg, it) => new { lg = lg, it = it }).Where(a => a.it.Value1 != null && a.it.Value2 != null && a.it.Value3 != null).Select(a => new MaterialGroupEpiLog()
+                        var items = Equipments.SelectMany(equipment => equipment.Items, (equipment, item) => new { equipment, item }).Where(pair => pair.item.Value1 != null && pair.item.Value2 != null && pair.item.Value3 != null).Select(pair => new MaterialGroupEpiLog()
                         {
-                            ConfigId = a.it.ConfigId,
-                            EquipmentId = a.lg.Id,
+                            ConfigId = pair.item.ConfigId,
+                            EquipmentId = pair.equipment.Id,
                             ProductionUnitId = line.Id,
                             ProductionOrderId = workCard.ProductionOrderId,
                             MaterialId = workCard.MaterialId,
                             Type = this.InspectionType,
                             OperatorId = this.Inspector.Id,
                             OperationTime = DateTime.Now,
-                            Value1 = a.it.Value1.Value,
-                            Value2 = a.it.Value2.Value,
-                            Value3 = a.it.Value3.Value
+                            Value1 = pair.item.Value1.Value,
+                            Value2 = pair.item.Value2.Value,
+                            Value3 = pair.item.Value3.Value
 
                         }).ToList();
 
