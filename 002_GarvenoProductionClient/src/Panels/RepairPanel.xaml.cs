@@ -103,11 +103,11 @@ namespace Garveno.ProductionClient.Panels
             {
                 // The handler moves from the old unit's WorkCards to the new one's, so cards
                 // changing on a previous unit no longer refresh this panel.
-                if (e.OldValue is ProductionUnit t1)
-                    t1.WorkCards.CollectionChanged -= WorkCards_CollectionChanged;
+                if (e.OldValue is ProductionUnit oldUnit)
+                    oldUnit.WorkCards.CollectionChanged -= WorkCards_CollectionChanged;
 
-                if (e.NewValue is ProductionUnit t2)
-                    t2.WorkCards.CollectionChanged += WorkCards_CollectionChanged;
+                if (e.NewValue is ProductionUnit newUnit)
+                    newUnit.WorkCards.CollectionChanged += WorkCards_CollectionChanged;
 
                 this.RefreshWorkCard();
             }
@@ -175,8 +175,8 @@ namespace Garveno.ProductionClient.Panels
             {
                 // Only scanned products with a positive Id count. The repair report needs at least
                 // one, so confirming with an empty list is refused here.
-                var products = this.Products.Where(pt => pt.Id > 0).Select(pt => pt.Id).ToList();
-                if (!products.Any())
+                var productIds = this.Products.Where(pt => pt.Id > 0).Select(pt => pt.Id).ToList();
+                if (!productIds.Any())
                 {
                     MessageDialog.Error("Please enter at least one product to be repaired.");
                     return;
@@ -190,16 +190,16 @@ namespace Garveno.ProductionClient.Panels
                 // confirms doesn't redirect the report to another line.
                 var unit = this.ProductionUnit;
 
-                MessageDialog.ConfirmToDo("Are you sure you want to complete this repair batch?", () => Finish(workCard, unit, products, materials));
+                MessageDialog.ConfirmToDo("Are you sure you want to complete this repair batch?", () => Finish(workCard, unit, productIds, materials));
             }
         }
 
         // 完成
-        private async void Finish(WorkCard workCard, ProductionUnit productionUnit, List<int> repairProducts, List<MaterialUsage> materials)
+        private async void Finish(WorkCard workCard, ProductionUnit productionUnit, List<int> repairProductIds, List<MaterialUsage> materials)
         {
             try
             {
-                if (await BusinessContent.Default.WorkReportRepairAsync(productionUnit, workCard, repairProducts, materials))
+                if (await BusinessContent.Default.WorkReportRepairAsync(productionUnit, workCard, repairProductIds, materials))
                 {
                     // These lines run only when the service reports success. On a false result or
                     // an exception, the scanned products and entered quantities stay, so the
@@ -254,7 +254,7 @@ namespace Garveno.ProductionClient.Panels
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     Title = m.MaterialCode,
                     Message = string.Format("{0}\n{1}", m.MaterialName, m.MaterialSpec),
-                    Value = (double)m.Quantity,
+                    Value = m.Quantity,
                     ValueValidation = value => value >= 0,
                     ShowInTaskbar = false
                 };
@@ -264,7 +264,7 @@ namespace Garveno.ProductionClient.Panels
                     // A keypad entry of 0 is ignored, so the keypad can raise a value but not
                     // reset it to zero. Use the minus button for that.
                     if (dlg.Value > 0)
-                        m.Quantity = (double)dlg.Value;
+                        m.Quantity = dlg.Value;
                 }
             }
         }
