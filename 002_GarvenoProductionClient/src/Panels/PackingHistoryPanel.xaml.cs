@@ -82,9 +82,9 @@ namespace Garveno.ProductionClient.Panels
             {
                 this.IsRefreshing = true;
 
-                var dp = await ProductionUnitHelper.GetPackingHistoryAsync(BusinessContent.Default.ProductionLine.Id, null, Pallets.PageSize, pageIndex);
-                if (dp != null)
-                    Pallets.Assign(dp);
+                var page = await ProductionUnitHelper.GetPackingHistoryAsync(BusinessContent.Default.ProductionLine.Id, null, Pallets.PageSize, pageIndex);
+                if (page != null)
+                    Pallets.Assign(page);
             }
             catch (Exception ex)
             {

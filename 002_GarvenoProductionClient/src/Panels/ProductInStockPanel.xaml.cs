@@ -246,11 +246,11 @@ namespace Garveno.ProductionClient.Panels
                 printingBox = box;
                 ShowPrintOptions = true;
             }
-            else if (e.Parameter is string summary)
+            else if (e.Parameter is string option)
             {
                 // The comparison ignores case, so parameter strings from XAML need only match the
                 // enum member names.
-                if (summary.Equals(nameof(MaterialsListCommand.BoxTags), StringComparison.OrdinalIgnoreCase))
+                if (option.Equals(nameof(MaterialsListCommand.BoxTags), StringComparison.OrdinalIgnoreCase))
                 {
                     if (printingBox != null)
                     {
@@ -258,7 +258,7 @@ namespace Garveno.ProductionClient.Panels
                         ShowPrintOptions = false;
                     }
                 }
-                else if (summary.Equals(nameof(MaterialsListCommand.QcTags), StringComparison.OrdinalIgnoreCase))
+                else if (option.Equals(nameof(MaterialsListCommand.QcTags), StringComparison.OrdinalIgnoreCase))
                 {
                     if ( printingBox != null)
                     {
@@ -268,7 +268,7 @@ namespace Garveno.ProductionClient.Panels
                         ShowPrintOptions = false;
                     }
                 }
-                else if (summary.Equals($"{nameof(MaterialsListCommand.BoxTags)}-Selection", StringComparison.OrdinalIgnoreCase))
+                else if (option.Equals($"{nameof(MaterialsListCommand.BoxTags)}-Selection", StringComparison.OrdinalIgnoreCase))
                 {
                     // An empty selection does nothing and shows no message, unlike Submit.
                     var boxIds = MaterialBoxes.Where(bx => bx.IsSelected).Select(bx => bx.Id).ToList();
@@ -284,7 +284,7 @@ namespace Garveno.ProductionClient.Panels
                         });
                     }
                 }
-                else if (summary.Equals($"{nameof(MaterialsListCommand.QcTags)}-Selection", StringComparison.OrdinalIgnoreCase))
+                else if (option.Equals($"{nameof(MaterialsListCommand.QcTags)}-Selection", StringComparison.OrdinalIgnoreCase))
                 {
                     var boxIds = MaterialBoxes.Where(bx => bx.IsSelected).Select(bx => bx.Id).ToList();
                     if (boxIds.Any())

@@ -223,19 +223,19 @@ namespace Garveno.ProductionClient.Panels
         {
             // Only selected orders that are already ProductionConfirmed are sent; other selected
             // orders are skipped without a message.
-            var list = ProductionOrders.Where(po => po.IsSelected && po.Status == ProductionOrderStatus.ProductionConfirmed).ToList();
-            if (list.Any())
+            var confirmedOrders = ProductionOrders.Where(po => po.IsSelected && po.Status == ProductionOrderStatus.ProductionConfirmed).ToList();
+            if (confirmedOrders.Any())
             {
                 if (MessageBox.Show(Window.GetWindow(this), Lang.Current.GetText("Are you sure generate material claim?"), Lang.Current.GetText("Generate Material Claim"), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                 {
                     try
                     {
-                        var mc = await MaterialClaimHelper.GenerateAsync(list.Select(po => po.Id).ToList());
+                        var mc = await MaterialClaimHelper.GenerateAsync(confirmedOrders.Select(po => po.Id).ToList());
                         if (mc != null)
                         {
                             // The status is changed locally on success, without a reload, so the
                             // row moves out of its view only on the next refresh.
-                            list.ForEach(po => { po.Status = ProductionOrderStatus.MaterialClaiming; });
+                            confirmedOrders.ForEach(po => { po.Status = ProductionOrderStatus.MaterialClaiming; });
                             MessageHost.Default.AddMessage(MessageLevel.Information, mc.Number, "Generate Material Claim Success.", MessageBehaviour.Toast);
                         }
                     }
