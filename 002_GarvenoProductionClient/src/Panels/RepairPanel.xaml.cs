@@ -155,8 +155,8 @@ namespace Garveno.ProductionClient.Panels
             // Prefers the first station that has a repair card in production. Otherwise it falls
             // back to the first station, or null when there are none.
             return BusinessContent.Default.ProductionStations.SelectMany(pu => pu.WorkCards, (pu, wc) => new { pu, wc })
-                        .Where(a => a.wc.Status == WorkCardStatus.InProduction && string.Equals(a.wc.ProcessMethod, RepairFlag, StringComparison.OrdinalIgnoreCase))
-                        .Select(a => a.pu)
+                        .Where(pair => pair.wc.Status == WorkCardStatus.InProduction && string.Equals(pair.wc.ProcessMethod, RepairFlag, StringComparison.OrdinalIgnoreCase))
+                        .Select(pair => pair.pu)
                         .FirstOrDefault() ?? BusinessContent.Default.ProductionStations.FirstOrDefault();
         }
 
