@@ -31,8 +31,8 @@ namespace Garveno.ProductionClient.BusinessComponents
         public BarcodeTestBox()
         {
             InitializeComponent();
-            Loaded += BarcodeTestView_Loaded;
-            Unloaded += BarcodeTestView_Unloaded;
+            Loaded += BarcodeTestBox_Loaded;
+            Unloaded += BarcodeTestBox_Unloaded;
         }
 
         public string Prefix
@@ -62,12 +62,12 @@ namespace Garveno.ProductionClient.BusinessComponents
         }
 
 
-        private void BarcodeTestView_Unloaded(object sender, RoutedEventArgs e)
+        private void BarcodeTestBox_Unloaded(object sender, RoutedEventArgs e)
         {
             BarcodeHelper.UnregisterBarcodeMonitor(OnBarcodeInput);
         }
 
-        private void BarcodeTestView_Loaded(object sender, RoutedEventArgs e)
+        private void BarcodeTestBox_Loaded(object sender, RoutedEventArgs e)
         {
             // Registration follows Loaded and removal follows Unloaded, so the monitor is active
             // only while the control is in the visual tree.

@@ -20,7 +20,7 @@ namespace Garveno.ProductionClient.BusinessComponents {
 
 		public KeyMaterialsView() {
 			this.InitializeComponent();
-			this.Loaded += ProductionOrderKeyMaterialsView_Loaded;
+			this.Loaded += KeyMaterialsView_Loaded;
 		}
 
 		public List<int> WorkCardIds { get; set; }
@@ -40,7 +40,7 @@ namespace Garveno.ProductionClient.BusinessComponents {
 		/// </summary>
 		public PageCollection<ProductKeyMaterialPair> KeyMaterials { get; } = new PageCollection<ProductKeyMaterialPair>(50);
 
-		private void ProductionOrderKeyMaterialsView_Loaded(object sender, RoutedEventArgs e) {
+		private void KeyMaterialsView_Loaded(object sender, RoutedEventArgs e) {
 			// The first load waits for Loaded, so WorkCardIds must be set before the control
 			// enters the tree.
 			this.LoadKeyMaterials(0);

@@ -41,8 +41,8 @@ namespace Garveno.ProductionClient.BusinessComponents
 			this.ProductionUnits = new List<ProductionUnit>() { BusinessContent.Default.ProductionLine };
 			this.ProductionUnits.AddRange(BusinessContent.Default.ProductionStations);
 			this.SelectedProductionUnit = this.ProductionUnits.FirstOrDefault();
-			this.Loaded += ReturnMaterialsBox_Loaded;
-			this.Unloaded += ReturnMaterialsBox_Unloaded;
+			this.Loaded += LineSideReturnMaterialsBox_Loaded;
+			this.Unloaded += LineSideReturnMaterialsBox_Unloaded;
 		}
 
 		public ProductionUnit SelectedProductionUnit
@@ -92,13 +92,13 @@ namespace Garveno.ProductionClient.BusinessComponents
 			}
 		}
 
-		private void ReturnMaterialsBox_Loaded(object sender, RoutedEventArgs e)
+		private void LineSideReturnMaterialsBox_Loaded(object sender, RoutedEventArgs e)
 		{
 			this.LoadMaterials(0);
 			BarcodeHelper.RegisterBarcodeMonitor(OnBarcodeInput, false);
 		}
 
-		private void ReturnMaterialsBox_Unloaded(object sender, RoutedEventArgs e)
+		private void LineSideReturnMaterialsBox_Unloaded(object sender, RoutedEventArgs e)
 		{
 			BarcodeHelper.UnregisterBarcodeMonitor(OnBarcodeInput);
 		}

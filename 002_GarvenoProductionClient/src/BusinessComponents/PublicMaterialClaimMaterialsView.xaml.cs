@@ -23,7 +23,7 @@ namespace Garveno.ProductionClient.BusinessComponents
         {
             InitializeComponent();
 
-            this.Loaded += LineSideMaterialsView_Loaded;
+            this.Loaded += PublicMaterialClaimMaterialsView_Loaded;
         }
 
         public static readonly DependencyProperty IsWaitingProperty = WaitingBox.IsWaitingProperty.AddOwner(typeof(PublicMaterialClaimMaterialsView));
@@ -38,7 +38,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
 
 
-        private async void LineSideMaterialsView_Loaded(object sender, RoutedEventArgs e)
+        private async void PublicMaterialClaimMaterialsView_Loaded(object sender, RoutedEventArgs e)
         {
             // Only the first load fetches data; reloading the view keeps what is already shown.
             if (!Materials.Any())

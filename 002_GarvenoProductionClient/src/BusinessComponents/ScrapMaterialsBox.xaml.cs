@@ -61,8 +61,8 @@ namespace Garveno.ProductionClient.BusinessComponents
             ProductionUnits.AddRange(BusinessContent.Default.ProductionStations);
             SelectedProductionUnit = ProductionUnits.FirstOrDefault();
 
-            Loaded += new RoutedEventHandler(ReturnMaterialsBox_Loaded);
-            Unloaded += ReturnMaterialsBox_Unloaded;
+            Loaded += new RoutedEventHandler(ScrapMaterialsBox_Loaded);
+            Unloaded += ScrapMaterialsBox_Unloaded;
         }
 
         public ProductionUnit SelectedProductionUnit
@@ -122,7 +122,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
         }
 
-        private void ReturnMaterialsBox_Loaded(object sender, RoutedEventArgs e)
+        private void ScrapMaterialsBox_Loaded(object sender, RoutedEventArgs e)
         {
             LoadMaterials(0);
 
@@ -131,7 +131,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             BarcodeHelper.RegisterBarcodeMonitor(OnBarcodeInput, false);
         }
 
-        private void ReturnMaterialsBox_Unloaded(object sender, RoutedEventArgs e)
+        private void ScrapMaterialsBox_Unloaded(object sender, RoutedEventArgs e)
         {
             BarcodeHelper.UnregisterBarcodeMonitor(OnBarcodeInput);
         }

@@ -48,7 +48,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
             // The first load is deferred to Loaded because OnPropertyChanged ignores changes while
             // the control is not loaded, including the selections set above.
-            Loaded += WorkStationTasksDialog_Loaded;
+            Loaded += StationTasksView_Loaded;
         }
 
         #region SelectedProductionUnit
@@ -158,7 +158,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         #endregion
 
-        private void WorkStationTasksDialog_Loaded(object sender, RoutedEventArgs e)
+        private void StationTasksView_Loaded(object sender, RoutedEventArgs e)
         {
             // Skips reloading when the control is loaded again (for example re-added to the visual
             // tree) and already holds orders.

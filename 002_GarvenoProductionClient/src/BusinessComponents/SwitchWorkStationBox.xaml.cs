@@ -32,7 +32,7 @@ namespace Garveno.ProductionClient.BusinessComponents
         public SwitchWorkStationBox()
         {
             InitializeComponent();
-            Loaded += ProductionLineStartBox_Loaded;
+            Loaded += SwitchWorkStationBox_Loaded;
             Unloaded += SwitchWorkStationBox_Unloaded;
         }
 
@@ -75,7 +75,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             set { SetValue(EmployeeNumberProperty, value); }
         }
 
-        private void ProductionLineStartBox_Loaded(object sender, RoutedEventArgs e)
+        private void SwitchWorkStationBox_Loaded(object sender, RoutedEventArgs e)
         {
             LoadDatas();
             // The Unloaded handler removes this same delegate, so scans reach this control only
