@@ -77,11 +77,11 @@ namespace Garveno.ProductionClient.BusinessComponents
             {
                 // Both lists share one GoToPage command, and the pager's data source decides which
                 // list is paged.
-                if (pagination.DataSource == (object)this.MaterialScraps)
+                if (pagination.DataSource == this.MaterialScraps)
                 {
                     await RefreshAsync(pagination.PageIndex);
                 }
-                else if (pagination.DataSource == (object)this.Items)
+                else if (pagination.DataSource == this.Items)
                 {
                     await RefreshItemsAsync(pagination.PageIndex);
                 }

@@ -49,7 +49,7 @@ namespace Garveno.ProductionClient.BusinessComponents {
 
 			// Restores the saved status by value, ignoring case; an unknown or missing value falls
 			// back to the first entry, All.
-			var defaultStatus = Settings.Default.Get("ProductCompletions_Status", (string)null);
+			var defaultStatus = Settings.Default.Get("ProductCompletions_Status", null);
 			// Set after the filter is attached, so the property change refreshes an already
 			// filtered view.
 			this.SelectedStatus = StatusList.FirstOrDefault(s => s.EqualsValue<string>(defaultStatus, StringComparer.OrdinalIgnoreCase))

@@ -229,7 +229,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
             // The loaded page is checked first (case-insensitive) to avoid a server call. Only the
             // current page is searched, so boxes on other pages go to the server lookup.
-            var unitMaterial = ((IEnumerable<ProductionUnitMaterial>)MaterialBoxes).FirstOrDefault(bx => boxCode.Equals(bx.MaterialBoxCode, StringComparison.OrdinalIgnoreCase));
+            var unitMaterial = MaterialBoxes.FirstOrDefault(bx => boxCode.Equals(bx.MaterialBoxCode, StringComparison.OrdinalIgnoreCase));
             if (unitMaterial != null)
             {
                 var materialBox = new MaterialBox

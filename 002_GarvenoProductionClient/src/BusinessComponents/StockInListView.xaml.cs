@@ -75,11 +75,11 @@ namespace Garveno.ProductionClient.BusinessComponents
         {
             if (e.Parameter is PaginationParameter pagination)
             {
-                if (pagination.DataSource == (object)this.StockIns)
+                if (pagination.DataSource == this.StockIns)
                 {
                     await RefreshAsync(pagination.PageIndex);
                 }
-                else if (pagination.DataSource == (object)this.Items)
+                else if (pagination.DataSource == this.Items)
                 {
                     await RefreshItemsAsync(pagination.PageIndex);
                 }

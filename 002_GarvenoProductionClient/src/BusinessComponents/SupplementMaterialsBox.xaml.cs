@@ -275,7 +275,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     Title = material.MaterialCode,
                     Message = string.Format("{0}\n{1}", material.MaterialName, material.MaterialSpec),
-                    Value = (double)material.Quantity,
+                    Value = material.Quantity,
                     ValueValidation = (value) => value >= 0,
                     ShowInTaskbar = false,
                 };
