@@ -24,7 +24,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             // refresh runs only on first display.
             if (IsInited == false)
             {
-                RefreshWorkders();
+                RefreshWorkers();
 
                 IsInited = true;
             }
@@ -34,7 +34,7 @@ namespace Garveno.ProductionClient.BusinessComponents
         /// async void, so exceptions must be caught here; any escaping one would go to the
         /// dispatcher.
         /// </summary>
-        private async void RefreshWorkders()
+        private async void RefreshWorkers()
         {
             // The IsWaiting check stops a second refresh from starting while one is still awaited.
             // The flag is cleared in finally, so it resets after both success and failure.

@@ -77,7 +77,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         private void SwitchWorkStationBox_Loaded(object sender, RoutedEventArgs e)
         {
-            LoadDatas();
+            LoadWorkShifts();
             // The Unloaded handler removes this same delegate, so scans reach this control only
             // while it is loaded.
             BarcodeHelper.RegisterBarcodeMonitor(OnBarcodeInput, false);
@@ -93,16 +93,16 @@ namespace Garveno.ProductionClient.BusinessComponents
         /// also calls it, which resets the selection to the first shift, or to null if the fetch
         /// returns null.
         /// </summary>
-        private async void LoadDatas()
+        private async void LoadWorkShifts()
         {
             try
             {
-                var datas = await WorkShiftHelper.GetAllAsync();
+                var workShifts = await WorkShiftHelper.GetAllAsync();
 
                 WorkShifts.Clear();
-                if (datas != null)
+                if (workShifts != null)
                 {
-                    WorkShifts.AddRange(datas);
+                    WorkShifts.AddRange(workShifts);
                 }
                 SelectedWorkShift = WorkShifts.FirstOrDefault();//初始化下拉框
             }
@@ -183,7 +183,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         private void Refresh_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            LoadDatas();
+            LoadWorkShifts();
         }
 
         private void OK_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -198,15 +198,15 @@ namespace Garveno.ProductionClient.BusinessComponents
         /// <param name="barcode"></param>
         private bool OnBarcodeInput(string barcode)
         {
-            var items = BarcodeHelper.ParseBarcodeWithPrefix(barcode, out string prefix);//不判断Prefix
+            var code = BarcodeHelper.ParseBarcodeWithPrefix(barcode, out string prefix);//不判断Prefix
             // Returns true only when the parsed text matches the employee-number pattern;
             // otherwise the field is left unchanged.
-            if (items != null && BusinessContent.Default.EmployeeNumberCodeRegex.IsMatch(items))
+            if (code != null && BusinessContent.Default.EmployeeNumberCodeRegex.IsMatch(code))
             {
                 // Dispatcher.Invoke moves the assignment onto the UI thread that owns the property
                 // and blocks until it runs; Background priority queues it behind higher-priority
                 // UI work.
-                Dispatcher.Invoke(() => EmployeeNumber = items, System.Windows.Threading.DispatcherPriority.Background);
+                Dispatcher.Invoke(() => EmployeeNumber = code, System.Windows.Threading.DispatcherPriority.Background);
                 return true;
             }
             return false;
