@@ -110,10 +110,9 @@ namespace Garveno.ProductionClient.BusinessComponents
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
-            var q = e.Property;
-            if (q == SelectedProductionUnitProperty
-                || q == ShowNormalMaterialsProperty || q == ShowSmallPieceMaterialsProperty
-                || q == SelectedTaskScopeProperty)
+            if (e.Property == SelectedProductionUnitProperty
+                || e.Property == ShowNormalMaterialsProperty || e.Property == ShowSmallPieceMaterialsProperty
+                || e.Property == SelectedTaskScopeProperty)
             {
                 if (IsLoaded)
                 {
@@ -176,8 +175,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         private void Remove_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var para = e.Parameter;
-            if (para is MaterialScrapItem item)
+            if (e.Parameter is MaterialScrapItem item)
             {
                 if (ScrappedItems.Contains(item))
                 {

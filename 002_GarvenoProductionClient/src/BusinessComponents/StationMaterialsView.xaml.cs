@@ -120,15 +120,15 @@ namespace Garveno.ProductionClient.BusinessComponents
                 {
                     // The filter flags are read here, so a change to either one affects the next
                     // fetch.
-                    var cards = await WorkCardMaterialHelper.GetCurrentMaterialsAsync(wcIds, this.OnlyOnlineBoxes, this.OnlyInsufficientMaterials, false, this.WithPublicMaterialClaims);
+                    var materials = await WorkCardMaterialHelper.GetCurrentMaterialsAsync(wcIds, this.OnlyOnlineBoxes, this.OnlyInsufficientMaterials, false, this.WithPublicMaterialClaims);
                     if (version != this.waitingVersion) return;
 
                     // Cleared after the await so the old rows stay until new data arrives; a null
                     // result leaves the list empty.
                     this.Materials.Clear();
-                    if (cards != null)
+                    if (materials != null)
                     {
-                        foreach (var material in cards)
+                        foreach (var material in materials)
                         {
                             // Demand is the unfinished quantity of the matching work card times
                             // the per-unit quantity, for example 40 unfinished x 2.5 = 100. A
