@@ -148,13 +148,13 @@ namespace Garveno.ProductionClient.BusinessComponents
 
 		private void Select_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			if (e.Parameter is ProductionUnitMaterial mb1)
+			if (e.Parameter is ProductionUnitMaterial unitMaterial)
 			{
-				mb1.IsSelected = !mb1.IsSelected;
+				unitMaterial.IsSelected = !unitMaterial.IsSelected;
 			}
-			else if (e.Parameter is MaterialBox mb2) //为了兼容原来的库存选择器，如果传递了MaterialBox
+			else if (e.Parameter is MaterialBox materialBox) //为了兼容原来的库存选择器，如果传递了MaterialBox
 			{
-				mb2.IsSelected = !mb2.IsSelected;
+				materialBox.IsSelected = !materialBox.IsSelected;
 			}
 		}
 
@@ -198,10 +198,9 @@ namespace Garveno.ProductionClient.BusinessComponents
 
 		private void Remove_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			var o = e.Parameter;
 			// Only boxes already in SelectedBoxes can be removed. The actual removal happens
 			// through the IsSelected handler once the operator confirms.
-			if (o is ProductionUnitMaterial box && this.SelectedBoxes.Contains(box))
+			if (e.Parameter is ProductionUnitMaterial box && this.SelectedBoxes.Contains(box))
 			{
 				MessageDialog.ConfirmToDo("Are you sure to remove this box?", () =>
 					{
@@ -287,14 +286,14 @@ namespace Garveno.ProductionClient.BusinessComponents
 			var line = BusinessContent.Default.ProductionLine;
 			// Snapshot the selection now, so the confirmation submits exactly the boxes that were
 			// selected when OK was pressed.
-			var selectedBoxs = this.SelectedBoxes.ToList();
-			if (!this.IsSubmitting && selectedBoxs.Any())
+			var selectedBoxes = this.SelectedBoxes.ToList();
+			if (!this.IsSubmitting && selectedBoxes.Any())
 			{
 				MessageDialog.ConfirmToDo("Are you sure you want to return these material boxes?", () =>
 				{
 					// The return is always created against the production line id, whatever unit
 					// is selected.
-					this.Submit(line.Id, selectedBoxs);
+					this.Submit(line.Id, selectedBoxes);
 				});
 			}
 		}
@@ -315,10 +314,10 @@ namespace Garveno.ProductionClient.BusinessComponents
 					this.IsSubmitting = true;
 
 					var boxIds = boxes.Select(bx => bx.MaterialBoxId).ToList();
-					var rs = await MaterialReturnHelper.CreateAsync(productionUnitId, boxIds);
-					if (rs != null)
+					var materialReturn = await MaterialReturnHelper.CreateAsync(productionUnitId, boxIds);
+					if (materialReturn != null)
 					{
-						MessageHost.Default.AddMessage(MessageLevel.Information, rs.Number, "Successfully generated material return.", MessageBehaviour.Toast);
+						MessageHost.Default.AddMessage(MessageLevel.Information, materialReturn.Number, "Successfully generated material return.", MessageBehaviour.Toast);
 
 						// Submitted boxes are removed from the visible page instead of reloading
 						// it.
@@ -327,7 +326,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
 						// The return document is printed first, then the box tags if
 						// AutoPrintBoxTags is on.
-						PrintHelper.Default.Print("ProductionMaterialReturn", rs.Number, rs.Id);
+						PrintHelper.Default.Print("ProductionMaterialReturn", materialReturn.Number, materialReturn.Id);
 						if (this.AutoPrintBoxTags)
 						{
 							// Box codes are de-duplicated for the tag print label text.

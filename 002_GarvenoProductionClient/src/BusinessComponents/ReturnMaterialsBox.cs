@@ -182,10 +182,10 @@ namespace Garveno.ProductionClient.BusinessComponents
                     {
                         // Removal looks up by Id because the stored object may be an earlier
                         // instance than the one whose tick was cleared.
-                        var t = this.SelectedBoxes.FirstOrDefault(sb => sb.Id == mb.Id);
-                        if (t != null)
+                        var selectedBox = this.SelectedBoxes.FirstOrDefault(sb => sb.Id == mb.Id);
+                        if (selectedBox != null)
                         {
-                            this.SelectedBoxes.Remove(t);
+                            this.SelectedBoxes.Remove(selectedBox);
                         }
                     }
                 }
@@ -215,7 +215,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         private bool OnBarcodeInput(string barcode)
         {
-            var boxCode = BarcodeHelper.ParseBarcodeWithPrefix(barcode, out var macId);
+            var boxCode = BarcodeHelper.ParseBarcodeWithPrefix(barcode, out _);
             if (boxCode != null && BusinessContent.Default.BoxTagCodeRegex.IsMatch(boxCode))
             {
                 if (this.CheckAccess())
@@ -253,27 +253,25 @@ namespace Garveno.ProductionClient.BusinessComponents
                 return;
             }
 
-            var productionLine = this.SelectedProductionUnit ?? BusinessContent.Default.ProductionLine;
-
-            MaterialBox b;
+            MaterialBox scannedBox;
             try
             {
-                b = await MaterialBoxHelper.GetAsync(boxCode);
+                scannedBox = await MaterialBoxHelper.GetAsync(boxCode);
             }
             catch (Exception ex)
             {
                 MessageDialog.Exception(this, ex, null);
                 return;
             }
-            if (b == null)
+            if (scannedBox == null)
             {
                 Toast.Default.Error("Invalid Material Box Code.", boxCode);
             }
-            else if (b.StockStatus != WarehouseStatus.ProductionStation)
+            else if (scannedBox.StockStatus != WarehouseStatus.ProductionStation)
             {
                 Toast.Default.Error("The box is still in the stock.", boxCode);
             }
-            else if (b.Quantity <= 0)
+            else if (scannedBox.Quantity <= 0)
             {
                 Toast.Default.Error("The box is empty.", boxCode);
             }
@@ -281,7 +279,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             {
                 // A scanned box from another page or search is added to SelectedBoxes directly and
                 // is watched so that clearing its tick later removes it again.
-                box = b;
+                box = scannedBox;
                 if (!this.SelectedBoxes.Any(sb => sb.Id == box.Id))
                 {
                     box.IsSelected = true;
@@ -325,10 +323,10 @@ namespace Garveno.ProductionClient.BusinessComponents
                 var productionLineId = BusinessContent.Default.ProductionLine.Id;
                 // Distinct guards against one box appearing twice in the request.
                 var boxIds = boxes.Select(bx => bx.Id).Distinct().ToList();
-                var t = await MaterialReturnHelper.CreateAsync(productionLineId, boxIds);
-                if (t != null)
+                var materialReturn = await MaterialReturnHelper.CreateAsync(productionLineId, boxIds);
+                if (materialReturn != null)
                 {
-                    MessageHost.Default.AddMessage(MessageLevel.Information, t.Number, "Successfully generated material return.",
+                    MessageHost.Default.AddMessage(MessageLevel.Information, materialReturn.Number, "Successfully generated material return.",
                         MessageBehaviour.Toast);
 
                     // Returned boxes are taken off the visible page and out of the selection only
@@ -338,14 +336,14 @@ namespace Garveno.ProductionClient.BusinessComponents
 
                     // The return form is printed under the number of the new return record; box
                     // tags follow only when AutoPrintBoxTags is set, which it is by default.
-                    PrintHelper.Default.Print("ProductionMaterialReturn", t.Number, t.Id);
+                    PrintHelper.Default.Print("ProductionMaterialReturn", materialReturn.Number, materialReturn.Id);
 
                     if (this.AutoPrintBoxTags)
                     {
                         // The tag print job is labelled with the joined box codes, deduplicated
                         // the same way as the ids.
-                        var np = StringHelper.JoinArray(boxes.Select(bx => bx.Code).Distinct());
-                        PrintHelper.Default.Print("BoxTag", np, boxIds);
+                        var boxCodes = StringHelper.JoinArray(boxes.Select(bx => bx.Code).Distinct());
+                        PrintHelper.Default.Print("BoxTag", boxCodes, boxIds);
                     }
                 }
             }
@@ -395,8 +393,8 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
 
             var ids = boxes.Select(bx => bx.Id).ToList();
-            var formNumber = StringHelper.JoinArray(boxes.Select(bx => bx.Code));
-            PrintHelper.Default.Print("BoxTag", formNumber, ids);
+            var boxCodes = StringHelper.JoinArray(boxes.Select(bx => bx.Code));
+            PrintHelper.Default.Print("BoxTag", boxCodes, ids);
         }
 
         private void SelectAll_Executed(object sender, ExecutedRoutedEventArgs e)
