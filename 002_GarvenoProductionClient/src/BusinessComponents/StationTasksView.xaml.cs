@@ -33,14 +33,13 @@ namespace Garveno.ProductionClient.BusinessComponents
             // is not null.
             SelectedProductionUnit = ProductionUnits.FirstOrDefault();
 
-            List<OptionItem> allFilters =
+            AllFilters =
             [
                 new OptionItem { Name = "Today", Title = "Today" },
                 new OptionItem { Name = "Active", Title = "Is Active", Value = new ProductionOrderStatus[] { 
                     ProductionOrderStatus.ProductionConfirmed, ProductionOrderStatus.MaterialClaiming, ProductionOrderStatus.MaterialReceived, ProductionOrderStatus.InProduction} },
                 new OptionItem { Name = "Finished", Title = "Is Finished", Value = new ProductionOrderStatus[]{ ProductionOrderStatus.Finished } }
             ];
-            AllFilters = allFilters;
 
             // Restores the persisted filter by name; an unknown or missing setting falls back to
             // index 1, the Active filter.
@@ -146,7 +145,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         #endregion
 
-        #region ShowProductionLineTasks
+        #region ShowProductionUnits
 
         public bool ShowProductionUnits
         {
@@ -200,8 +199,8 @@ namespace Garveno.ProductionClient.BusinessComponents
         {
             if (IsRefreshing)
                 return;
-            var productionLine = SelectedProductionUnit;
-            if (productionLine is null)
+            var productionUnit = SelectedProductionUnit;
+            if (productionUnit is null)
                 return;
 
             try
@@ -236,7 +235,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                 bool isLineOnly = false;
                 // The line-only query applies only when the line itself (not a station) is
                 // selected and unit switching is shown.
-                if (productionLine == BusinessContent.Default.ProductionLine && ShowProductionUnits)
+                if (productionUnit == BusinessContent.Default.ProductionLine && ShowProductionUnits)
                 {
                     isLineOnly = true;
                 }
@@ -245,7 +244,7 @@ namespace Garveno.ProductionClient.BusinessComponents
                 // after the page is replaced.
                 var selectedId = SelectedProductionOrder?.Id;
 
-                var page = await ProductionOrderHelper.GetAsync(productionLine.Id, statuses, ProcessMethod, fromActualStartTime, toActualFinishTime, isLineOnly, ProductionOrders.PageSize, pageIndex);
+                var page = await ProductionOrderHelper.GetAsync(productionUnit.Id, statuses, ProcessMethod, fromActualStartTime, toActualFinishTime, isLineOnly, ProductionOrders.PageSize, pageIndex);
                 if (page != null)
                 {
                     // Assigning a new page raises no selection change by itself; the selection is
@@ -351,10 +350,10 @@ namespace Garveno.ProductionClient.BusinessComponents
                     ShowInTaskbar = false,
                     Message = "Are you sure you want to abort the production of this production order?"
                 };
-                bool? b = dlg.ShowDialog();
+                bool? dialogResult = dlg.ShowDialog();
                 // Only an explicit true dialog result proceeds; cancel or closing the window
                 // returns null or false.
-                if(b.HasValue && b.Value)
+                if(dialogResult.HasValue && dialogResult.Value)
                     AbortProduction(po);
             }
         }
@@ -515,8 +514,8 @@ namespace Garveno.ProductionClient.BusinessComponents
                 // current works after the call.
                 List<int> productionUnitIds = productionUnits.Select(pu => pu.Id).ToList();
 
-                bool r = await ProductionOrderHelper.StartProductionAsync(productionOrder, productionUnits);
-                if(r)
+                bool started = await ProductionOrderHelper.StartProductionAsync(productionOrder, productionUnits);
+                if(started)
                 {
                     // Local status is set to InProduction only when the server reports success; a
                     // false result leaves the order unchanged without a message.
