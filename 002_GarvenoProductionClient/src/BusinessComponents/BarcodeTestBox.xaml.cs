@@ -84,10 +84,10 @@ namespace Garveno.ProductionClient.BusinessComponents
             {
                 // Called off the UI thread, this re-enters itself on the dispatcher, because the
                 // dependency properties below may only be set on the thread that owns the control.
-                object o = Dispatcher.Invoke(new Func<string, bool>(OnBarcodeInput),
+                object invokeResult = Dispatcher.Invoke(new Func<string, bool>(OnBarcodeInput),
                     System.Windows.Threading.DispatcherPriority.Background, barcode);
                 // If the dispatched call yields no bool, control falls through to return false.
-                if (o is bool result)
+                if (invokeResult is bool result)
                     return result;
                 
             }

@@ -215,9 +215,9 @@ namespace Garveno.ProductionClient.BusinessComponents
                 {
                     // Only the Active and Finished options carry a status array; Today leaves
                     // statuses null and filters by time window instead.
-                    if (CurrentFilter?.Value is ProductionOrderStatus[] ss)
+                    if (CurrentFilter?.Value is ProductionOrderStatus[] filterStatuses)
                     {
-                        statuses = ss;
+                        statuses = filterStatuses;
                     }
                     if (CurrentFilter?.Name == "Today")
                     {
