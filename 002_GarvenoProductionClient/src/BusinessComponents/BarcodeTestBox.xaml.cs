@@ -31,8 +31,8 @@ namespace Garveno.ProductionClient.BusinessComponents
         public BarcodeTestBox()
         {
             InitializeComponent();
-            Loaded += BarcodeTestView_Loaded;
-            Unloaded += BarcodeTestView_Unloaded;
+            Loaded += BarcodeTestBox_Loaded;
+            Unloaded += BarcodeTestBox_Unloaded;
         }
 
         public string Prefix
@@ -62,12 +62,12 @@ namespace Garveno.ProductionClient.BusinessComponents
         }
 
 
-        private void BarcodeTestView_Unloaded(object sender, RoutedEventArgs e)
+        private void BarcodeTestBox_Unloaded(object sender, RoutedEventArgs e)
         {
             BarcodeHelper.UnregisterBarcodeMonitor(OnBarcodeInput);
         }
 
-        private void BarcodeTestView_Loaded(object sender, RoutedEventArgs e)
+        private void BarcodeTestBox_Loaded(object sender, RoutedEventArgs e)
         {
             // Registration follows Loaded and removal follows Unloaded, so the monitor is active
             // only while the control is in the visual tree.
@@ -84,10 +84,10 @@ namespace Garveno.ProductionClient.BusinessComponents
             {
                 // Called off the UI thread, this re-enters itself on the dispatcher, because the
                 // dependency properties below may only be set on the thread that owns the control.
-                object o = Dispatcher.Invoke(new Func<string, bool>(OnBarcodeInput),
+                object invokeResult = Dispatcher.Invoke(new Func<string, bool>(OnBarcodeInput),
                     System.Windows.Threading.DispatcherPriority.Background, barcode);
                 // If the dispatched call yields no bool, control falls through to return false.
-                if (o is bool result)
+                if (invokeResult is bool result)
                     return result;
                 
             }

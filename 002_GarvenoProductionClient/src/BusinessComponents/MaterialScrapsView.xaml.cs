@@ -77,11 +77,11 @@ namespace Garveno.ProductionClient.BusinessComponents
             {
                 // Both lists share one GoToPage command, and the pager's data source decides which
                 // list is paged.
-                if (pagination.DataSource == (object)this.MaterialScraps)
+                if (pagination.DataSource == this.MaterialScraps)
                 {
                     await RefreshAsync(pagination.PageIndex);
                 }
-                else if (pagination.DataSource == (object)this.Items)
+                else if (pagination.DataSource == this.Items)
                 {
                     await RefreshItemsAsync(pagination.PageIndex);
                 }
@@ -127,10 +127,10 @@ namespace Garveno.ProductionClient.BusinessComponents
                         // Reselecting the same record avoids resetting the items list to page 0.
                         // If it is gone, selection falls to the first row, or null on an empty
                         // page.
-                        var select = this.MaterialScraps.FirstOrDefault(ms => ms.Id == selectedId.Value);
-                        if (select != null)
+                        var selectedItem = this.MaterialScraps.FirstOrDefault(ms => ms.Id == selectedId.Value);
+                        if (selectedItem != null)
                         {
-                            SelectedMaterialScrap = select;
+                            SelectedMaterialScrap = selectedItem;
                             return;
                         }
                     }

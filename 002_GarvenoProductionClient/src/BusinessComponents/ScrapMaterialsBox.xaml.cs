@@ -61,8 +61,8 @@ namespace Garveno.ProductionClient.BusinessComponents
             ProductionUnits.AddRange(BusinessContent.Default.ProductionStations);
             SelectedProductionUnit = ProductionUnits.FirstOrDefault();
 
-            Loaded += new RoutedEventHandler(ReturnMaterialsBox_Loaded);
-            Unloaded += ReturnMaterialsBox_Unloaded;
+            Loaded += new RoutedEventHandler(ScrapMaterialsBox_Loaded);
+            Unloaded += ScrapMaterialsBox_Unloaded;
         }
 
         public ProductionUnit SelectedProductionUnit
@@ -110,10 +110,9 @@ namespace Garveno.ProductionClient.BusinessComponents
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
-            var q = e.Property;
-            if (q == SelectedProductionUnitProperty
-                || q == ShowNormalMaterialsProperty || q == ShowSmallPieceMaterialsProperty
-                || q == SelectedTaskScopeProperty)
+            if (e.Property == SelectedProductionUnitProperty
+                || e.Property == ShowNormalMaterialsProperty || e.Property == ShowSmallPieceMaterialsProperty
+                || e.Property == SelectedTaskScopeProperty)
             {
                 if (IsLoaded)
                 {
@@ -122,7 +121,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             }
         }
 
-        private void ReturnMaterialsBox_Loaded(object sender, RoutedEventArgs e)
+        private void ScrapMaterialsBox_Loaded(object sender, RoutedEventArgs e)
         {
             LoadMaterials(0);
 
@@ -131,7 +130,7 @@ namespace Garveno.ProductionClient.BusinessComponents
             BarcodeHelper.RegisterBarcodeMonitor(OnBarcodeInput, false);
         }
 
-        private void ReturnMaterialsBox_Unloaded(object sender, RoutedEventArgs e)
+        private void ScrapMaterialsBox_Unloaded(object sender, RoutedEventArgs e)
         {
             BarcodeHelper.UnregisterBarcodeMonitor(OnBarcodeInput);
         }
@@ -176,8 +175,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
         private void Remove_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var para = e.Parameter;
-            if (para is MaterialScrapItem item)
+            if (e.Parameter is MaterialScrapItem item)
             {
                 if (ScrappedItems.Contains(item))
                 {
@@ -229,7 +227,7 @@ namespace Garveno.ProductionClient.BusinessComponents
 
             // The loaded page is checked first (case-insensitive) to avoid a server call. Only the
             // current page is searched, so boxes on other pages go to the server lookup.
-            var unitMaterial = ((IEnumerable<ProductionUnitMaterial>)MaterialBoxes).FirstOrDefault(bx => boxCode.Equals(bx.MaterialBoxCode, StringComparison.OrdinalIgnoreCase));
+            var unitMaterial = MaterialBoxes.FirstOrDefault(bx => boxCode.Equals(bx.MaterialBoxCode, StringComparison.OrdinalIgnoreCase));
             if (unitMaterial != null)
             {
                 var materialBox = new MaterialBox
