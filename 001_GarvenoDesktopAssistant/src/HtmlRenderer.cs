@@ -130,7 +130,7 @@ namespace Garveno.DesktopAssistant
                 sb.AppendFormat(@" viewport=""{0},{1}""", ViewPortSize.Width, ViewPortSize.Height);
             }
  
-            var process = new Process()
+            using var process = new Process()
             {
                 StartInfo = new ProcessStartInfo(PhantomjsPath)
                 {
@@ -146,14 +146,10 @@ namespace Garveno.DesktopAssistant
             bool success = await process.WaitForExitAsync(60 * 1000);
             if (success)
             {
-                using (process)
-                {
-                    return process.ExitCode == 0;
-                }
+                return process.ExitCode == 0;
             }
 
             process.Kill();                   
-            process.Dispose();
             throw new Exception("Generate file time out.");
         }
 

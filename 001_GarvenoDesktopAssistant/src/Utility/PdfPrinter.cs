@@ -78,7 +78,7 @@ namespace Garveno.DesktopAssistant.Utility
             sb.Append(" -sOutputFile=\"%printer%" + StripQuotes(PrinterName) + "\"");
             sb.Append(" \"" + pdfFilename + "\"");
 
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo = new ProcessStartInfo(GhostscriptPath)
                 {
@@ -93,13 +93,9 @@ namespace Garveno.DesktopAssistant.Utility
             Log.Default.Information("Ghostscript > " + sb.ToString());
             process.Start();
             if (await process.WaitForExitAsync(60000))
-            {
-                process.Dispose();
                 return true;
-            }
 
             process.Kill();
-            process.Dispose();
             throw new Exception("Print to printer time out.");
         }
 
