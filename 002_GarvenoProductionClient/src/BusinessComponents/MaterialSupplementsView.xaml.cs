@@ -127,10 +127,10 @@ namespace Garveno.ProductionClient.BusinessComponents
                         // Reselecting the same record avoids resetting the items list to page 0.
                         // If it is gone, selection falls to the first row, or null on an empty
                         // page.
-                        var selectedItem = this.MaterialSupplements.FirstOrDefault(ms => ms.Id == selectedId.Value);
-                        if (selectedItem != null)
+                        var selectedSupplement = this.MaterialSupplements.FirstOrDefault(ms => ms.Id == selectedId.Value);
+                        if (selectedSupplement != null)
                         {
-                            SelectedMaterialSupplement = selectedItem;
+                            SelectedMaterialSupplement = selectedSupplement;
                             return;
                         }
                     }
